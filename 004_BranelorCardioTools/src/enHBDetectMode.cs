@@ -1,0 +1,12 @@
+namespace Branelor.CardioTools
+{
+    /// <summary>
+    /// defines a detection mode for heartbeat detections, i.e. how the detection
+    /// should determine the current max or min inside a signal.
+    /// </summary>
+    public enum enHBDetectMode
+    {
+        UserDefinedThreshold = 0,
+        SignalDefinedThreshold = 1
+    };
+}

@@ -1,0 +1,12 @@
+namespace Branelor.CardioTools
+{
+    /// <summary>
+    /// TimeStampType is used to distinguish R-waves
+    /// </summary>
+    public enum enHBTimeStampType
+    {
+        Minimum = 0,    // first segment min towards threshold level
+        Maximum = 1,    // first segment max towards threshold level
+        MaxSlope = 2    // max slope towards threshold level
+    }
+}

@@ -1,0 +1,539 @@
+using System;
+using System.Diagnostics;
+using BranelorCardioTools;
+
+namespace Branelor.CardioFileIO
+{
+        /// <summary>
+        /// Specifies the data acquisition system
+        /// </summary>
+        public enum enDataAcquisitionSystem
+        {
+            /// <summary>
+            /// Undefined or unsupported data acquisition system
+            /// </summary>
+            UndefinedOrNotSupported         = 0,
+            /// <summary>
+            /// MC_Card system
+            /// </summary>
+            MC_Card                         = 33000,
+            /// <summary>
+            /// USB_MEA64 system
+            /// </summary>
+            USB_MEA64                       = 50433,
+            /// <summary>
+            /// USB_MEA256 system
+            /// </summary>
+            USB_MEA256                      = 50496,
+            /// <summary>
+            /// USB_ME256 system
+            /// </summary>
+            USB_ME256                       = 50436,
+            /// <summary>
+            /// USB_ME128 system
+            /// </summary>
+            USB_ME128                       = 50437,
+            /// <summary>
+            /// USB_ME64 system
+            /// </summary>
+            USB_ME64                        = 50438,
+            /// <summary>
+            /// USB_ME32 system
+            /// </summary>
+            USB_ME32                        = 50439,
+            /// <summary>
+            /// MEA2100 system
+            /// </summary>
+            MEA2100                         = 50497,
+            /// <summary>
+            /// MEA2100 lite system
+            /// </summary>
+            MEA2100_Lite                    = 50499,
+            /// <summary>
+            /// MEA2100 system with 256 channels
+            /// </summary>
+            MEA2100_256                     = 50501,
+            /// <summary>
+            /// ME2100 system with 32 channels
+            /// </summary>
+            ME2100                          = 50502,
+            /// <summary>
+            /// MEA2100_Mini_system
+            /// </summary>
+            MEA2100_Mini                    = 50504,
+        }
+
+        /// <summary>
+        /// Specifies recording type
+        /// </summary>
+        public enum enRecordingType
+        {
+            /// <summary>
+            /// Undefined recording
+            /// </summary>
+            Undefined   = 0,
+            /// <summary>
+            /// Viability recording
+            /// </summary>
+            Viability   = 1,
+            /// <summary>
+            /// Standby recording
+            /// </summary>
+            Standby     = 2,
+            /// <summary>
+            /// Apply/Experiment recording
+            /// </summary>
+            Apply       = 3,
+            /// <summary>
+            /// Test recording
+            /// </summary>
+            Test        = 4,
+        }
+
+        /// <summary>
+        /// Layout loaded into the device
+        /// </summary>
+        public enum enLayout
+        {
+            /// <summary>
+            /// 8x8 electrodes, 100 um spacing, 10 ZIF device connector layout
+            /// </summary>
+            MEA_8x8_100_10 = 0,
+
+            /// <summary>
+            /// 8x8 electrodes, 200 um spacing, 10 ZIF device connector layout
+            /// </summary>
+            MEA_8x8_200_10 = 1,
+
+            /// <summary>
+            /// 8x8 electrodes, 200 um spacing, 30 ZIF device connector layout
+            /// </summary>
+            MEA_8x8_200_30 = 2,
+
+            /// <summary>
+            /// 8x8 electrodes, 1000 um spacing, 30 ZIF device connector layout
+            /// </summary>
+            MEA_8x8_1000_30 = 3,
+
+            /// <summary>
+            /// 6x10 electrodes, 500 um spacing, 10 device connector layout
+            /// </summary>
+            MEA_6x10_500_10 = 4,
+
+            /// <summary>
+            /// 6x10 electrodes, 500 um spacing, 30 device connector layout
+            /// </summary>
+            MEA_6x10_500_30 = 5,
+
+            /// <summary>
+            /// 6x10 electrodes with Optogenetics LED-gyorup, 500 um spacing, 30 device connector layout
+            /// </summary>
+            MEA_10x6_100_30 = 6,
+
+            /// <summary>
+            /// 12x10 electrodes, 1500 um edge, 1000 um spacing, 30 device connector layout
+            /// </summary>
+            MEA_12x10_1500_1000_30 = 44,
+
+            /// <summary>
+            /// 12x12 electrodes, 30 um spacing guard ring, 10 device connector layout
+            /// </summary>
+            MEA_12x12_30_10 = 7,
+
+            /// <summary>
+            /// 12x12 electrodes, 100 um spacing guard ring, 30 device connector layout
+            /// </summary>
+            MEA_12x12_100_30 = 8,
+
+            /// <summary>
+            /// 12x12 electrodes, 200 um spacing, 30 device connector layout
+            /// </summary>
+            MEA_12x12_200_30 = 9,
+
+            /// <summary>
+            /// 16x16 electrodes, 30 um spacing, 8 device connector layout, 2 x 64 ME interface
+            /// </summary>
+            MEA_16x16_30_8 = 10,
+
+            /// <summary>
+            /// 16x16 electrodes, 30 um spacing, 8 device connector layout, 256 ME interface
+            /// </summary>
+            MEA_16x16_30_8_MEA2100_v2 = 28,
+
+            /// <summary>
+            /// 16x16 electrodes, 30 um spacing, 8 device connector layout, 256 ME interface & MEA2100-MINI 6Well´headstage
+            /// </summary>
+            MEA_16x16_30_8_MEA2100_v3_6w = 36,
+
+            /// <summary>
+            /// 16x16 electrodes, 60 um spacing, 10 device connector layout, 2 x 64 ME interface
+            /// </summary>
+            MEA_16x16_60_10 = 11,
+
+            /// <summary>
+            /// 16x16 electrodes, 60 um spacing, 10 device connector layout, 256 ME interface
+            /// </summary>
+            MEA_16x16_60_10_MEA2100_v2 = 29,
+
+            /// <summary>
+            /// 16x16 electrodes, 60 um spacing, 10 device connector layout, 256 ME interface & MEA2100-MINI 6Well´headstage
+            /// </summary>
+            MEA_16x16_60_10_MEA2100_v3_6w = 37,
+
+            /// <summary>
+            /// 16x16 electrodes, 100 um spacing, 30 device connector layout, 2 x 64 ME interface
+            /// </summary>
+            MEA_16x16_100_30 = 12,
+
+            /// <summary>
+            /// 16x16 electrodes, 100 um spacing, 30 device connector layout, 256 ME interface
+            /// </summary>
+            MEA_16x16_100_30_MEA2100_v2 = 30,
+
+            /// <summary>
+            /// 16x16 electrodes, 100 um spacing, 30 device connector layout, 256 ME interface & MEA2100-MINI 6Well´headstage
+            /// </summary>
+            MEA_16x16_100_30_MEA2100_v3_6w = 38,
+
+            /// <summary>
+            /// 16x16 electrodes, 200 um spacing, 30 device connector layout, 2 x 64 ME interface
+            /// </summary>
+            MEA_16x16_200_30 = 13,
+
+            /// <summary>
+            /// 16x16 electrodes, 200 um spacing, 30 device connector layout, 256 ME interface
+            /// </summary>
+            MEA_16x16_200_30_MEA2100_v2 = 31,
+
+            /// <summary>
+            /// 16x16 electrodes, 200 um spacing, 30 device connector layout, 256 ME interface & MEA2100-MINI 6Well´headstage
+            /// </summary>
+            MEA_16x16_200_30_MEA2100_v3_6w = 39,
+
+            /// <summary>
+            /// 2x10plus4 electrodes, 300 um spacing, 80 device connector layout
+            /// </summary>
+            EcoFlexMEA_2x10plus4_300_80 = 34,
+
+            /// <summary>
+            /// 2x10plus4 electrodes x2, 300 um spacing, 80 device connector layout x 2
+            /// </summary>
+            EcoFlexMEA_2x10plus4_300_80_x2 = 35,
+
+            /// <summary>
+            /// 6x6 electrodes, 300 um spacing, 50 device connector layout
+            /// </summary>
+            EcoFlexMEA_6x6_300_50 = 14,
+
+            /// <summary>
+            /// 6x6 electrodes x2, 300 um spacing, 50 device connector layout x 2
+            /// </summary>
+            EcoFlexMEA_6x6_300_50_x2 = 15,
+
+            /// <summary>
+            /// 12x12 electrodes, 2700 um spacing, 100 device connector layout
+            /// </summary>
+            EcoFlexMEA_12x12_2700_100 = 16,
+
+            /// <summary>
+            /// 6x6 electrodes, 300 um spacing, 30 device connector layout
+            /// </summary>
+            FlexMEA_6x6_300_30 = 17,
+
+            /// <summary>
+            /// 6x6 electrodes, 300 um spacing, 30 device connector layout x 2
+            /// </summary>
+            FlexMEA_6x6_300_30_x2 = 18,
+
+            /// <summary>
+            /// 12x6 electrodes, 750 um spacing, 100 device connector layout
+            /// </summary>
+            FlexMEA72_750_100 = 19,
+
+            /// <summary>
+            /// 6Well culture plate with FlexMEA´s 8x8, 200 um spacing, 30 device connector layout x 6
+            /// </summary>
+            MEA_6Well_60MEA_200_30 = 20,
+
+            /// <summary>
+            /// 6Well culture plate with FlexMEA´s 16x16, 200 um spacing, 30 device connector layout, 256 ME interface & MEA2100-MINI 6Well´headstage
+            /// </summary>
+            MEA_6Well_256MEA_200_30_MEA2100_v3_6w = 40,
+
+            /// <summary>
+            /// 9Well culture plate with FlexMEA´s 16x16, 300 um spacing, 30 device connector layout, 39 x 16 x 16 electrodes && MEA2100-MINI 6Well´headstage
+            /// </summary>
+            MEA_9Well_256MEA_300_30_MEA2100_v3_6w = 41,
+
+            /// <summary>
+            /// 6Well culture plate with FlexMEA´s 16x16, 200 um spacing, 30 device connector layout, 2 x 64 ME interface
+            /// </summary>
+            MEA_6Well_256MEA_200_30 = 21,
+
+            /// <summary>
+            /// 6Well culture plate with FlexMEA´s 16x16, 200 um spacing, 30 device connector layout, 256 ME interface
+            /// </summary>
+            MEA_6Well_256MEA_200_30_MEA2100_v2 = 32,
+
+            /// <summary>
+            /// 9Well culture plate with FlexMEA´s 16x16, 300 um spacing, 30 device connector layout, 39 x 16 x 16 electrodes, 2 x 64 ME interface
+            /// </summary>
+            MEA_9Well_256MEA_300_30 = 22,
+
+            /// <summary>
+            /// 9Well culture plate with FlexMEA´s 16x16, 300 um spacing, 30 device connector layout, 39 x 16 x 16 electrodes, 256 ME interface
+            /// </summary>
+            MEA_9Well_256MEA_300_30_MEA2100_v2 = 33,
+
+            /// <summary>
+            /// 8x8 electrodes, 700 um spacing, 100 device connector layout
+            /// </summary>
+            EcoMEA_8x8_700_100 = 23,
+
+            /// <summary>
+            /// 8x8 electrodes, 200 um spacing, 50 device connector layout
+            /// </summary>
+            SquareMEA_8x8_200_50 = 24,
+
+            /// <summary>
+            /// MEA2100-qwane with 6x10 electrodes, 400 um spacing, 70 device connector layout
+            /// </summary>
+            Qwane_MEA_6x10_400_70 = 25,
+
+            /// <summary>
+            /// MEA2100-qwane with 6x10 electrodes, 500 um spacing, 75 device connector layout
+            /// </summary>
+            Qwane_MEA_6x10_500_75 = 26,
+
+            /// <summary>
+            /// MEA2100-qwane with 6x10 electrodes, 600 um spacing, 80 device connector layout
+            /// </summary>
+            Qwane_MEA_6x10_600_80 = 27,
+
+            /// <summary>
+            /// MEA2100_6Well_2_6x5x6_30_500_10_Optogenetics layout consists of 2 planes with 6x5x6 electrodes, 30 um spacing, 500 um interval, 10 ZIF device connector layout
+            /// </summary>
+            MEA_2x5x6_30_500_10 = 42,
+
+            /// <summary>
+            /// MEA2100_6Well_2_6x5x6_30_150_10_Optogenetics layout consists of 2 planes with 6x5x6 electrodes, 30 um spacing, 150 um interval, 10 ZIF device connector layout
+            /// </summary>
+            MEA_2x5x6_30_150_10 = 43,
+        }
+        
+        /// <summary>
+        /// Specifies the device bus
+        /// </summary>
+        public enum enDeviceBus
+        {
+            /// <summary>
+            /// Undefined bus type
+            /// </summary>
+            Undefined = 0,
+            /// <summary>
+            /// Simulator  type
+            /// </summary>
+            Simulator = 1,
+            /// <summary>
+            /// PCI  type
+            /// </summary>
+            PCI = 2,
+            /// <summary>
+            /// USB  type
+            /// </summary>
+            USB = 3
+        }
+
+        /// <summary>
+        /// ME2100_HS32 reference electrode switch settings
+        /// </summary>
+        public enum enMe2100Hs32ReferenceElectrodeSwitch
+        {
+            /// <summary>
+            /// Reference electrode switch is off
+            /// </summary>
+            Off = 0,
+            /// <summary>
+            /// Reference electrode selected for connector C channel 8
+            /// </summary>
+            Ref8 = 1,
+            /// <summary>
+            /// Reference electrode selected for connector C channel 16
+            /// </summary>
+            Ref16 = 2,
+            /// <summary>
+            /// Reference electrode ref24 selected for connector C channel 24
+            /// </summary>
+            Ref24 = 3,
+            /// <summary>
+            /// Reference electrode selected for connector C channel 32
+            /// </summary>
+            Ref32 = 4
+        }
+
+        /// <summary>
+        /// MEA connector type
+        /// </summary>
+        public enum enMEAConnector
+        {
+            /// <summary>
+            /// Undefined connector
+            /// </summary>
+            Undefined = 0,
+
+            /// <summary>
+            /// Standard 68-pin connector (MEA, ePhy and many others).
+            /// </summary>
+            BRANELOR_Standard_68pin = 1,
+
+            /// <summary>
+            /// 60-channel high-speed HS60 connector for the MEA-2100
+            /// </summary>
+            MEA2100_HS60 = 2,
+
+            /// <summary>
+            /// Double 60-channel high-speed HS2x60 connector for the MEA-2100
+            /// </summary>
+            MEA2100_HS2x60 = 3,
+
+            /// <summary>
+            /// 120-channel high-speed HS120 connector for the MEA-2100
+            /// </summary>
+            MEA2100_HS120 = 4,
+
+            /// <summary>
+            /// 256-channel high-speed HS120 connector for the MEA-2100 version 2.0
+            /// </summary>
+            MEA2100_HS256_v2 = 10,
+
+            /// <summary>
+            /// 256-channel high-speed HS120 connector for the MEA-2100 version 3.6
+            /// </summary>
+            MEA2100_HS256_v3_6w = 12,
+
+            /// <summary>
+            /// Integrated MC_USB-MEA64
+            /// </summary>
+            USB_MEA64_integrated = 5,
+
+            /// <summary>
+            /// Integrated MC_USB-MEA256
+            /// </summary>
+            USB_MEA256_integrated = 6,
+
+            /// <summary>
+            /// Standard 37-pin connector (ePhy and many others).
+            /// </summary>
+            BRANELOR_Standard_37pin = 7,
+
+            /// <summary>
+            /// 32-channel ME2100_HS32 connector.
+            /// </summary>
+            ME2100_HS32 = 8,
+
+            /// <summary>
+            ///  ME2100_HS32_v2 connector with 4 reference electrode connectors.
+            /// </summary>
+            ME2100_HS32_v2 = 14,
+
+            /// <summary>
+            ///  ME2100_uPA32 distribution unit.
+            /// </summary>
+            ME2100_uPA32 = 11,
+
+            /// <summary>
+            ///  MEA2100 mini 60-channel high-speed HS60 connector
+            ///  </summary>
+            MEA2100_Mini_HS60 = 9,
+
+            /// <summary>
+            ///  MEA2100 mini 60-channel high-speed HS60_v2 connector
+            ///  </summary>
+            MEA2100_Mini_HS60_v2 = 13,
+
+            /// <summary>
+            ///  MEA2100 mini 120-channel high-speed HS60_v2 connector
+            ///  </summary>
+            MEA2100_Mini_HS120 = 15,
+
+            /// <summary>
+            /// None
+            /// </summary>
+            None = 1000
+        }
+
+        /// <summary>
+        /// Experiment types (all recorded in a single file).
+        /// </summary>
+        public enum enExperiment
+        {
+            /// <summary>
+            /// Basic experiment
+            /// </summary>
+            Basic,
+
+            /// <summary>
+            /// Compound experiment
+            /// </summary>
+            Compound
+        }
+
+        /// <summary>
+        /// Switch recording triggermode
+        /// </summary>
+        public enum enSwitchRecordingTrigger
+        {
+            /// <summary>
+            /// New data chunk is created by clicking the start/stop button in the offline viewer
+            /// </summary>
+            ClickIcon = 0,
+
+            /// <summary>
+            /// New data chunk is created automatically in a defined time intervall
+            /// </summary>
+            Timer = 1,
+
+            /// <summary>
+            /// New data chunk is created on each rising edge of the external trigger signal.
+            /// </summary>
+            ExternalTrigger = 2
+        }
+
+        /// <summary>
+        /// Files that are used by DataManager to load/save data.
+        /// </summary>
+        public enum enFileType
+        {
+            /// <summary>
+            /// Raw data
+            /// </summary>
+            RawData = 0,
+
+            /// <summary>
+            /// Result data
+            /// </summary>
+            Results = 1,
+
+            /// <summary>
+            /// Settings
+            /// </summary>
+            Settings = 2,
+        }
+
+
+
+    namespace Movie
+    {
+        /// <summary>
+        /// Specifies the format the recording is exported to
+        /// </summary>
+        public enum enMovieType 
+        {
+            /// <summary>
+            /// Avi Movie
+            /// </summary>
+            AVI 
+        };
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace Branelor.CardioFileIO {
+
+	public enum enDataSource:int {
+		Undefiend = 0,
+		Simulator,
+		PCI,
+		USB,
+	};
+}

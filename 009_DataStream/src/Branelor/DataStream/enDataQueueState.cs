@@ -1,0 +1,19 @@
+namespace Branelor.DataStream
+{
+
+    /// <summary>
+    /// State of data queue
+    /// </summary>
+    public enum enDataQueueState
+    {
+        /// <summary>
+        /// Started
+        /// </summary>
+        Started,
+
+        /// <summary>
+        /// Finished
+        /// </summary>
+        Finished
+    }
+}

@@ -1,0 +1,6 @@
+internal enum BlockType
+{
+    Stored,
+    Fixed,
+    Dynamic
+}

@@ -1,0 +1,8 @@
+namespace IxvoVex
+{
+    public enum enMapArrow
+    {
+        Off,
+        Gradient
+    }
+}

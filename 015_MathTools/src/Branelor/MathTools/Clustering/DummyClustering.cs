@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using Accord.Math;
+using Accord.Statistics.Distributions.Univariate;
+using Accord.Statistics.Models.Regression.Linear;
+using MathNet.Numerics.LinearAlgebra;
+
+namespace Branelor.MathTools.Clustering
+{
+    public class DummyClustering : I1DClustering
+    {
+        private readonly List<int> _clusters;
+
+        public DummyClustering(List<int> clusters)
+        {
+            _clusters = clusters;
+        }
+
+        public List<int> PerformClustering(List<double> values) => _clusters;
+    }
+}
