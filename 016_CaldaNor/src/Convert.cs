@@ -109,6 +109,34 @@ namespace CaldaNor {
       }
     }
 
+    /// <summary>
+    /// Splits a value string such as "5 ms", "5ms", "±5 ms" or "+-4096 mV" into its number and its unit.
+    /// A leading "±", "+-" or "+" gives the factor 2 (the whole span of a symmetric range).
+    /// </summary>
+    private static ResultTuple SplitValue(string text, string quantity, out long number, out string unit, out long factor) {
+      factor = 1;
+      number = 0;
+      unit = String.Empty;
+      text = text.Trim();
+      foreach (string prefix in new[] { "\u00B1", "+-", "+" }) {
+        if (text.StartsWith(prefix)) {
+          text = text.Substring(prefix.Length);
+          factor = 2;
+          break;
+        }
+      }
+      int end = text.StartsWith("-") ? 1 : 0;
+      while (end < text.Length && char.IsDigit(text[end])) {
+        end++;
+      }
+      if (!long.TryParse(text.Substring(0, end), out number)) {
+        return ResultTuple.CreateFailTuple("Cannot convert " + quantity + "." +
+          " The string representation has to start with a whole number.");
+      }
+      unit = text.Substring(end).Trim();
+      return ResultTuple.CreateOkTuple();
+    }
+
     // ************* time
 
 
@@ -138,22 +166,19 @@ namespace CaldaNor {
     }
 
     public static ResultTuple TryConvertDistance(string value, out int distance) {
-      string[] splitted = value.Split(' ');
-      if (splitted.Length != 2) {
-        distance = 0;
-        return ResultTuple.CreateFailTuple("Cannot convert Distance." +
-          " The string representation has to consist of two parts.");
+      long number, factor;
+      string unit;
+      var split = SplitValue(value, "Distance", out number, out unit, out factor);
+      distance = (int)number;
+      if (!split.IsOK()) {
+        return split;
       }
-      if (!int.TryParse(splitted[0], out distance)) {
-        return ResultTuple.CreateFailTuple("Cannot convert Distance." +
-          " The string representation has to consist of two parts.");
-      }
-      if (splitted[1] == "\u00B5m") {
-      } else if (splitted[1] == "mm") {
+      if (unit == "\u00B5m" || unit == "um") {
+      } else if (unit == "mm") {
         distance = distance * 1000;
-      } else if (splitted[1] == "cm") {
+      } else if (unit == "cm") {
         distance = distance * 10000;
-      } else if (splitted[1] == "m") {
+      } else if (unit == "m") {
         distance = distance * 1000000;
       } else {
         return ResultTuple.CreateFailTuple("Cannot convert Distance." +
@@ -174,20 +199,20 @@ namespace CaldaNor {
     public static ResultTuple TryConvertDistance(int v, out string distance) {
       int distanceInMicrons = v;
       if (distanceInMicrons == 0) {
-        distance = distanceInMicrons + "\u00B5m";
+        distance = distanceInMicrons + " " + "\u00B5m";
       } else if (distanceInMicrons % 1000000 == 0) {
         distanceInMicrons /= 1000000;
-        distance = distanceInMicrons + "m";
+        distance = distanceInMicrons + " " + "m";
       } else {
         if (distanceInMicrons % 10000 == 0) {
           distanceInMicrons /= 10000;
-          distance = distanceInMicrons + "cm";
+          distance = distanceInMicrons + " " + "cm";
         } else {
           if (distanceInMicrons % 1000 == 0) {
             distanceInMicrons /= 1000;
-            distance = distanceInMicrons + "mm";
+            distance = distanceInMicrons + " " + "mm";
           } else {
-            distance = distanceInMicrons + "\u00B5m";
+            distance = distanceInMicrons + " " + "\u00B5m";
           }
         }
       }
@@ -207,18 +232,15 @@ namespace CaldaNor {
     }
 
     public static ResultTuple TryConvertFrequency(string f, out int frequency) {
-      frequency = -1;
-      string[] splitted = f.Split(' ');
-      if (splitted.Length != 2) {
-        return ResultTuple.CreateFailTuple("Cannot convert Frequency." +
-          " The string representation has to consist of two parts.");
+      long number, factor;
+      string unit;
+      var split = SplitValue(f, "Frequency", out number, out unit, out factor);
+      frequency = (int)number;
+      if (!split.IsOK()) {
+        return split;
       }
-      if (!int.TryParse(splitted[0], out frequency)) {
-        return ResultTuple.CreateFailTuple("Cannot convert Frequency." +
-          " The string representation has to consist of two parts.");
-      }
-      if (splitted[1] == "Hz") {
-      } else if (splitted[1] == "kHz") {
+      if (unit == "Hz") {
+      } else if (unit == "kHz") {
         frequency = frequency * 1000;
       } else {
         return ResultTuple.CreateFailTuple("Cannot convert Frequency." +
@@ -242,9 +264,9 @@ namespace CaldaNor {
         if (f >= 1000000) {
           return ResultTuple.CreateFailTuple("Error parsing frequency. Frequency is too high");
         }
-        frequency = (f / 1000).ToString() + "kHz";
+        frequency = (f / 1000).ToString() + " kHz";
       } else {
-        frequency = f.ToString() + "Hz";
+        frequency = f.ToString() + " Hz";
       }
       return ResultTuple.CreateOkTuple();
     }
@@ -260,32 +282,43 @@ namespace CaldaNor {
       return time;
     }
 
+    /// <summary>
+    /// Converts a time string into µs: "5 ms", "10us", "2 min", "-1 Milliseconds", or "mm:ss" / "hh:mm:ss".
+    /// </summary>
     public static ResultTuple TryConvertTime(string t, out long time) {
-      long factor = 1;
-      if(t.Contains("+")) {
-        t = t.Replace("+", String.Empty);
-        factor = 2;
+      time = 0;
+      if (t.Contains(":")) {
+        foreach (string part in t.Trim().Split(':')) {
+          long partValue;
+          if (!long.TryParse(part, out partValue)) {
+            return ResultTuple.CreateFailTuple("Cannot convert Time." +
+              " Every part of hh:mm:ss has to be a whole number.");
+          }
+          time = time * 60 + partValue;
+        }
+        time = time * s2µs;
+        return ResultTuple.CreateOkTuple();
       }
-      string[] splitted = t.Split(' ');
-      if (splitted.Length != 2) {
-        time = 0;
-        return ResultTuple.CreateFailTuple("Cannot convert Time." +
-          " The string representation has to consist of two parts.");
+      long factor;
+      string unit;
+      var split = SplitValue(t, "Time", out time, out unit, out factor);
+      if (!split.IsOK()) {
+        return split;
       }
-      if (!long.TryParse(splitted[0], out time)) {
-        return ResultTuple.CreateFailTuple("Cannot convert Time." +
-          " The string representation has to consist of two parts.");
-      }
-      if (splitted[1] == "ps") {
-        // time in pico seconds, nothing to do
-      } else if (splitted[1] == "ns") {
-        time = time * 1000L;
-      } else if (splitted[1] == "\u00B5s") {
-        time = time * 1000000L;
-      } else if (splitted[1] == "ms") {
-        time = time * 60000000L;
-      } else if (splitted[1] == "s") {
-        time = time * 3600000000L;
+      if (unit == "ps") {
+        time = time / 1000000L;
+      } else if (unit == "ns") {
+        time = time / 1000L;
+      } else if (unit == "\u00B5s" || unit == "us" || unit == "Microseconds" || unit == "") {
+        // time in micro seconds, nothing to do
+      } else if (unit == "ms" || unit == "Milliseconds") {
+        time = time * ms2µs;
+      } else if (unit == "s") {
+        time = time * s2µs;
+      } else if (unit == "min") {
+        time = time * min2s * s2µs;
+      } else if (unit == "h") {
+        time = time * h2min * min2s * s2µs;
       } else {
         return ResultTuple.CreateFailTuple("Cannot convert Time." +
           " Time unit not recognized.");
@@ -304,38 +337,29 @@ namespace CaldaNor {
       return timeString;
     }
 
+    /// <summary>
+    /// Converts a time in µs into the largest whole unit: "500 \u00B5s", "5 ms", "30 s", "2 min", "1 h".
+    /// </summary>
     public static ResultTuple TryConvertTime(long t, out string timeString) {
       long time = t;
       int i = 0;
-      for (; time >= 1000 && i < 2; time /= 1000, ++i) {
+      for (; Math.Abs(time) >= 1000 && i < 2; time /= 1000, ++i) {
         if (time % 1000 != 0)
           break;
       }
-      timeString = String.Empty;
-      if (i == 0) {
-        timeString = (time).ToString() + "ps";
-      } else if (i == 1) {
-        timeString = (time).ToString() + "ns";
-      } else if (i == 2) {
-        i = 0;
-        for (; time >= 60 && i < 3; time /= 60, ++i) {
+      if (i == 2) {
+        for (; Math.Abs(time) >= 60 && i < 4; time /= 60, ++i) {
           if (time % 60 != 0)
             break;
         }
-        if (i == 0) {
-          timeString = (time).ToString() + "\u00B5s";
-        } else if (i == 1) {
-          timeString = (time).ToString() + "ms";
-        } else if (i == 2) {
-          timeString = (time).ToString() + "s";
-        }
       }
+      timeString = (time).ToString() + " " + new[] { "\u00B5s", "ms", "s", "min", "h" }[i];
 
       return ResultTuple.CreateOkTuple();
     }
 
     /// <summary>
-    /// Converts <paramref name="t"/> from <see cref="long"/> into a <see cref="string"/>.
+    /// Converts <paramref name="t"/> (in µs) from <see cref="long"/> into a <see cref="string"/>.
     /// The possible units: ms, µs, ns, ps
     /// </summary>
     /// <param name="unit">("ms" | "µs" | "ns" | "ps")</param>
@@ -353,19 +377,16 @@ namespace CaldaNor {
       timeString = String.Empty;
       // return the value with the desired
       if (unit == "ps") {
-        timeString = t.ToString() + "ps";
+        t *= 1000 * 1000;
       } else if (unit == "ns") {
-        t /= 1000;
-        timeString = t.ToString() + "ns";
+        t *= 1000;
       } else if (unit == "\u00B5s") {
-        t /= 1000 * 1000;
-        timeString = t.ToString() + "\u00B5s";
       } else if (unit == "ms") {
-        t /= 1000 * 1000 * 60;
-        timeString = t.ToString() + "ms";
+        t /= 1000;
       } else {
         return ResultTuple.CreateFailTuple("Unrecognized unit");
       }
+      timeString = t.ToString() + " " + unit;
 
       return ResultTuple.CreateOkTuple();
     }
@@ -382,31 +403,27 @@ namespace CaldaNor {
       return voltage;
     }
 
+    /// <summary>
+    /// Converts a voltage string ("5 µV", "+-4096mV", "-1 Voltage") into units of 10^exponent V.
+    /// Stimulus amplitudes in current mode ("1nA") take the same prefixes.
+    /// </summary>
     public static ResultTuple TryConvertVoltage(string v, out long voltage, int exponent = -9) {
-      long factor = 1;
-      if (v.Contains("+")) {
-        v = v.Replace("+", String.Empty);
-        factor = 2;
+      long factor;
+      string unit;
+      var split = SplitValue(v, "Voltage", out voltage, out unit, out factor);
+      if (!split.IsOK()) {
+        return split;
       }
-      string[] splitted = v.Split(' ');
-      if (splitted.Length != 2) {
-        voltage = 0;
-        return ResultTuple.CreateFailTuple("Cannot convert Voltage." +
-          " The string representation has to consist of two parts.");
-      }
-      if (!long.TryParse(splitted[0], out voltage)) {
-        return ResultTuple.CreateFailTuple("Cannot convert Voltage." +
-          " The string representation has to consist of two parts.");
-      }
-      if (splitted[1] == "pV") {
+      unit = unit.Replace("uV", "\u00B5V").Replace("uA", "\u00B5A").Replace("A", "V");
+      if (unit == "pV") {
         voltage = (long)(voltage * Math.Pow(10, -12 - exponent));
-      } else if (splitted[1] == "nV") {
+      } else if (unit == "nV") {
         voltage = (long)(voltage * Math.Pow(10, -9 - exponent));
-      } else if (splitted[1] == "\u00B5V") {
+      } else if (unit == "\u00B5V") {
         voltage = (long)(voltage * Math.Pow(10, -6 - exponent));
-      } else if (splitted[1] == "mV") {
+      } else if (unit == "mV") {
         voltage = (long)(voltage * Math.Pow(10, -3 - exponent));
-      } else if (splitted[1] == "V") {
+      } else if (unit == "V" || unit == "Voltage") {
         voltage = (long)(voltage * Math.Pow(10, -exponent));
       } else {
         return ResultTuple.CreateFailTuple("Cannot convert Voltage." +
@@ -450,15 +467,15 @@ namespace CaldaNor {
         voltageString = "";
         return ResultTuple.CreateFailTuple("Voltage not defined.");
       } else if (voltageOrderOfMag == -12) {
-        voltageString = (voltage).ToString() + "pV";
+        voltageString = (voltage).ToString() + " pV";
       } else if (voltageOrderOfMag == -9) {
-        voltageString = (voltage).ToString() + "nV";
+        voltageString = (voltage).ToString() + " nV";
       } else if (voltageOrderOfMag == -6) {
-        voltageString = (voltage).ToString() + "\u00B5V";
+        voltageString = (voltage).ToString() + " \u00B5V";
       } else if (voltageOrderOfMag == -3) {
-        voltageString = (voltage).ToString() + "mV";
+        voltageString = (voltage).ToString() + " mV";
       } else {
-        voltageString = (voltage).ToString() + "V";
+        voltageString = (voltage).ToString() + " V";
       }
 
       return ResultTuple.CreateOkTuple();
@@ -478,19 +495,19 @@ namespace CaldaNor {
       // return the value with the desired
       if (unit == "pV") {
         v = (long)(v * Math.Pow(10, exponent + 12));
-        voltageString = (v).ToString() + "pV";
+        voltageString = (v).ToString() + " pV";
       } else if (unit == "nV") {
         v = (long)(v * Math.Pow(10, exponent + 9));
-        voltageString = (v).ToString() + "nV";
+        voltageString = (v).ToString() + " nV";
       } else if (unit == "\u00B5V") {
         v = (long)(v * Math.Pow(10, exponent + 6));
-        voltageString = (v).ToString() + "\u00B5V";
+        voltageString = (v).ToString() + " \u00B5V";
       } else if (unit == "mV") {
         v = (long)(v * Math.Pow(10, exponent + 3));
-        voltageString = (v).ToString() + "mV";
+        voltageString = (v).ToString() + " mV";
       } else if (unit == "V") {
         v = (long)(v * Math.Pow(10, exponent));
-        voltageString = (v).ToString() + "V";
+        voltageString = (v).ToString() + " V";
       }
       else {
         return ResultTuple.CreateFailTuple("Unit not recognized");
@@ -511,25 +528,15 @@ namespace CaldaNor {
     }
 
     public static ResultTuple TryConvertResistance(string resistance, out long resistanceInOhm) {
-      long factor = 1;
-      if (resistance.Contains("+")) {
-        resistance = resistance.Replace("\u2126", String.Empty);
-        factor = 2;
+      long factor;
+      string unit;
+      var split = SplitValue(resistance, "Resistance", out resistanceInOhm, out unit, out factor);
+      if (!split.IsOK()) {
+        return split;
       }
-      resistance = resistance.Trim();
-      string[] splitted = resistance.Split(' ');
-      if (splitted.Length != 2) {
-        resistanceInOhm = 0;
-        return ResultTuple.CreateFailTuple("Cannot convert Resistance." +
-          " The string representation has to consist of two parts.");
-      }
-      if (!long.TryParse(splitted[0], out resistanceInOhm)) {
-        return ResultTuple.CreateFailTuple("Cannot convert Resistance." +
-          " The string representation has to consist of two parts.");
-      }
-      if (splitted[1] == "\u2126") {
+      if (unit == "\u2126") {
         resistanceInOhm = resistanceInOhm * factor;
-      } else if (splitted[1] == "k\u2126") {
+      } else if (unit == "k\u2126") {
         resistanceInOhm = resistanceInOhm * (factor * 1000);
       } else {
         return ResultTuple.CreateFailTuple("Cannot convert Resistance." +
@@ -595,23 +602,23 @@ namespace CaldaNor {
       return doseInPicoMole;
     }
 
+    /// <summary>
+    /// Converts a dose string ("0", "1 nM", "10 µM", "3 pmol") into pM.
+    /// </summary>
     public static ResultTuple TryConvertDose(string dose, out long doseInPicoMole) {
-      string[] splitted = dose.Split(' ');
-      if (splitted.Length != 2) {
-        doseInPicoMole = 0;
-        return ResultTuple.CreateFailTuple("Cannot convert Dose." +
-          " The string representation has to consist of two parts.");
+      long factor;
+      string unit;
+      var split = SplitValue(dose, "Dose", out doseInPicoMole, out unit, out factor);
+      if (!split.IsOK()) {
+        return split;
       }
-      if (!long.TryParse(splitted[0], out doseInPicoMole)) {
-        return ResultTuple.CreateFailTuple("Cannot convert Dose." +
-          " The string representation has to consist of two parts.");
-      }
-      if (splitted[1] == "pmol") {
-      } else if (splitted[1] == "nmol") {
+      unit = unit.Replace("mol", "M").Replace("u", "\u00B5");
+      if (unit == "pM" || unit == "") {
+      } else if (unit == "nM") {
         doseInPicoMole = doseInPicoMole * 1000;
-      } else if (splitted[1] == "µmol") {
+      } else if (unit == "\u00B5M") {
         doseInPicoMole = doseInPicoMole * 1000000;
-      } else if (splitted[1] == "mmol") {
+      } else if (unit == "mM") {
         doseInPicoMole = doseInPicoMole * 1000000000;
       } else {
         return ResultTuple.CreateFailTuple("Cannot convert Dose." +
@@ -639,13 +646,13 @@ namespace CaldaNor {
       }
       doseString = String.Empty;
       if (i == 0)
-        doseString = (dose).ToString() + "pmol";
+        doseString = (dose).ToString() + " pM";
       else if (i == 1) {
-        doseString = (dose).ToString() + "nmol";
+        doseString = (dose).ToString() + " nM";
       } else if (i == 2) {
-        doseString = (dose).ToString() + "\u00B5mol";
+        doseString = (dose).ToString() + " \u00B5M";
       } else if (i == 3) {
-        doseString = (dose).ToString() + "mmol";
+        doseString = (dose).ToString() + " mM";
       }
 
       return ResultTuple.CreateOkTuple();

@@ -185,6 +185,8 @@ namespace Branelor.DataStream
 
             while (!breakRequested)
             {
+                // read before the count: what was added before Finish is in the queue by then
+                bool finishing = finishRequested;
                 long count = 0;
                 lock (queue) { count = queue.Count; }
 
@@ -195,11 +197,13 @@ namespace Branelor.DataStream
                         if (dataHandler != null)
                             dataHandler(this, item);
                     }
+                    else if (finishing)
+                    {
+                        breakRequested = true;
+                    }
                     else
                     {
                         Thread.Sleep(25);
-                        if (finishRequested)
-                            breakRequested = true;
                     }
             }
 

@@ -7,12 +7,10 @@ namespace Branelor.DataStream
         Digital = 2,
         StgWaveform = 3,
         AcquisitionInfo = 4,
-    }
-
-    public enum enDataQueueState
-    {
-        Started = 0,
-        Finished = 1,
+        RAW = Electrode,
+        RawData = Electrode,
+        AuxiliaryAnalog = Auxiliary,
+        DIGITAL = Digital,
     }
 
     public enum enEventSubType
@@ -25,12 +23,14 @@ namespace Branelor.DataStream
         ScuStgSideband = 5,
         Feedback = 6,
         Acquisition = 7,
+        SINGLE_SAMPLED = 8,
     }
 
     public enum enFrameSubType
     {
         Unknown = 0,
         CMosSensor = 1,
+        RAW = CMosSensor,
     }
 
     public enum enRawDataType
@@ -47,6 +47,14 @@ namespace Branelor.DataStream
         Single = 9,
         Double = 10,
         String = 11,
+        MillivoltScaled = 12,
+        Microvolt = 13,
+        None = Undefined,
+        Int16 = Short,
+        Int32 = Int,
+        UInt16 = UShort,
+        MultiDataInt16 = Short,
+        MultiDataInt32 = Int,
     }
 
     public enum enSegmentSubType
@@ -55,6 +63,7 @@ namespace Branelor.DataStream
         Spike = 1,
         Sweep = 2,
         Average = 3,
+        SPIKE = Spike,
     }
 
     public enum enSegmentType
@@ -62,6 +71,7 @@ namespace Branelor.DataStream
         Undefined = 0,
         Cutout = 1,
         Average = 2,
+        Analog = 3,
     }
 
     public enum enSpikeSubType
@@ -79,6 +89,15 @@ namespace Branelor.DataStream
         Event = 4,
         TimeStamp = 5,
         Spike = 6,
+        Unknown = Undefined,
+        ANALOG = Analog,
+        FRAME = Frame,
+        SEGMENT = Segment,
+        EVENT = Event,
+        TIMESTAMP = TimeStamp,
+        TIME_STAMP = TimeStamp,
+        STREAM_ANALOG = Analog,
+        STREAM_EVENT = Event,
     }
 
     public enum enTimeStampSubType
@@ -96,5 +115,9 @@ namespace Branelor.DataStream
         Bps = 5,
         Gram = 6,
         DegreePerSecond = 7,
+        Bit = 8,
+        U = Volt,
+        V = Volt,
+        Voltage = Volt,
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Xml;
 
 namespace Branelor.DataStream
@@ -53,6 +54,60 @@ namespace Branelor.DataStream
         public abstract void Write(XmlWriter writer);
 
         public abstract void Read(XmlReader reader);
+
+        /// <summary>
+        /// Writes ID, GroupID and Label as attributes of the current element.
+        /// </summary>
+        protected void WriteBaseAttributes(XmlWriter writer)
+        {
+            writer.WriteAttributeString("ID", ID.ToString());
+            writer.WriteAttributeString("GroupID", GroupID.ToString());
+            writer.WriteAttributeString("Label", Label);
+        }
+
+        /// <summary>
+        /// Moves the reader to the next element of the given name and reads ID, GroupID and Label from it.
+        /// </summary>
+        protected void ReadBaseAttributes(XmlReader reader, string elementName)
+        {
+            if (!reader.ReadToFollowing(elementName))
+            {
+                throw new FieldAccessException("Element " + elementName + " is missing");
+            }
+            ID = int.Parse(reader.GetAttribute("ID"));
+            GroupID = int.Parse(reader.GetAttribute("GroupID"));
+            Label = reader.GetAttribute("Label");
+        }
+
+        /// <summary>
+        /// Writes the source channels of an entity as a SourceChannels element.
+        /// </summary>
+        protected static void WriteSourceChannels(XmlWriter writer, Dictionary<int, InfoChannel> sourceChannels)
+        {
+            writer.WriteStartElement("SourceChannels");
+            writer.WriteAttributeString("Count", sourceChannels.Count.ToString());
+            foreach (InfoChannel channel in sourceChannels.Values)
+            {
+                channel.Write(writer);
+            }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Reads the source channels written by WriteSourceChannels.
+        /// </summary>
+        protected static void ReadSourceChannels(XmlReader reader, Dictionary<int, InfoChannel> sourceChannels)
+        {
+            reader.ReadToFollowing("SourceChannels");
+            int count = int.Parse(reader.GetAttribute("Count"));
+            sourceChannels.Clear();
+            for (int i = 0; i < count; i++)
+            {
+                InfoChannel channel = new InfoChannel();
+                channel.Read(reader);
+                sourceChannels.Add(channel.ID, channel);
+            }
+        }
 
         public virtual void Copy(InfoBase info)
         {

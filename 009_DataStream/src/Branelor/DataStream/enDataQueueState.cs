@@ -14,6 +14,11 @@ namespace Branelor.DataStream
         /// <summary>
         /// Finished
         /// </summary>
-        Finished
+        Finished,
+
+        /// <summary>
+        /// Cancelled
+        /// </summary>
+        Cancelled
     }
 }
