@@ -1629,9 +1629,9 @@ namespace Cardio2D
             dataQueueUS.Clear();
 
             simulator = new Dispatcher();
-            simulator.FileMagic = "Cardio2D";
+            simulator.FileMagic = RawDataFile.Magic;
             Branelor.RawDataFileIO.InfoFile info = simulator.GetFileInfo(SimulateFile);
-            if (info.Magic != "Cardio2D" || info.Version < 5)
+            if (info.Magic != RawDataFile.Magic || info.Version < 5)
             {
                 MessageBox.Show("For simulation, the file version has to be >=5.");
                 return false;

@@ -49,7 +49,7 @@ namespace Cardio2D
         {
             // DefaultExt is appended when the user types a file name without an extension.
             openFileDialog.DefaultExt = Branelor.CardioFileIO.RawDataFile.Extension;
-            openFileDialog.Filter = "Cardio2D Raw Data (*.c2d)|*.c2d";
+            openFileDialog.Filter = "Cardio2D Raw Data (*" + RawDataFile.Extension + ")|*" + RawDataFile.Extension;
             if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
                 // The text box is read-only, so this dialog is the user's only way to set the

@@ -38,7 +38,7 @@ namespace Cardio2D
         {
             string fileName = this.controlMEA.Control.ApplicationSettings.FileLocations.RawDataPath + System.IO.Path.DirectorySeparatorChar + 
                               this.controlMEA.Settings.LabBook.FileName + "_" +
-                              this.controlMEA.MEAName + "." + RawDataFile.Extension;
+                              this.controlMEA.MEAName + RawDataFile.Extension;
 
             this.controlMEA.Settings.Environment.ProgramName = this.controlMEA.Control.AssemblyProduct;
             this.controlMEA.Settings.Environment.ProgramVersion = this.controlMEA.Control.AssemblyVersion;
@@ -68,13 +68,13 @@ namespace Cardio2D
 
             string fileName = this.controlMEA.Control.ApplicationSettings.FileLocations.ResultsPath + System.IO.Path.DirectorySeparatorChar + 
                               this.controlMEA.Settings.LabBook.FileName + "_" +
-                              this.controlMEA.MEAName + "." + ResultsFile.Extension;
+                              this.controlMEA.MEAName + ResultsFile.Extension;
             this.controlMEA.Analyzer.Results.Save(fileName);
         }
 
         private string GetSettingsFileName()
         {
-            return ((("" + this.controlMEA.Control.ApplicationSettings.FileLocations.RawDataPath) + System.IO.Path.DirectorySeparatorChar) + this.controlMEA.Settings.LabBook.FileName) + "_" + this.controlMEA.MEAName + "." + SettingsFile.Extension;
+            return ((("" + this.controlMEA.Control.ApplicationSettings.FileLocations.RawDataPath) + System.IO.Path.DirectorySeparatorChar) + this.controlMEA.Settings.LabBook.FileName) + "_" + this.controlMEA.MEAName + SettingsFile.Extension;
         }
 
         public void SetNewRecording(int recordingID, string recordingType, long timeStamp)

@@ -1,6 +1,5 @@
 using System;
 
-using Branelor.Usb;
 
 
 namespace Branelor.RawDataFileIO

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Branelor.Usb;
 
 
 namespace Branelor.RawDataFileIO

@@ -32,6 +32,11 @@ namespace Branelor.RawDataFileIO
         Dictionary<Int32, RecordingHeader> RecordingHdr { get; }
 
         /// <summary>
+        /// Gets the IDs of the recordings in the file.
+        /// </summary>
+        List<int> Recordings { get; }
+
+        /// <summary>
         /// Gets file information.
         /// </summary>
         /// <param name="fileName">Name of the file to read.</param>
@@ -79,6 +84,30 @@ namespace Branelor.RawDataFileIO
         /// <param name="stream">The stream.</param>
         /// <param name="timeStamp">The timestamp of the pivot element.</param>
         bool SetReaderPosition(int recording, Guid stream, Int64 timeStamp);
+
+        /// <summary>
+        /// Sets the reader position of the given entities of a stream to the element defined by the time pivot.
+        /// </summary>
+        /// <param name="recording">The recording index.</param>
+        /// <param name="stream">The stream.</param>
+        /// <param name="channelIDs">The entity IDs.</param>
+        /// <param name="timeStamp">The timestamp of the pivot element.</param>
+        bool SetReaderPosition(int recording, Guid stream, List<int> channelIDs, Int64 timeStamp);
+
+        /// <summary>
+        /// Gets the time stamps between from and to; with stopBeforeEof only up to the end of the region of interest.
+        /// </summary>
+        DataTimeStamp GetDataTimeStamp(int recording, Guid stream, int timeStampID, long from, long to, long roiEnd, bool stopBeforeEof);
+
+        /// <summary>
+        /// Gets the segments between from and to; remaining is set when segments follow after the interval.
+        /// </summary>
+        (bool endOfDataSegments, List<DataSegment<int>> dataSegments) GetDataSegment(int recording, Guid stream, int segmentID, long from, long to, long roiEnd, bool stopBeforeEof, ref bool remaining);
+
+        /// <summary>
+        /// Gets the events between from and to; null once no event follows.
+        /// </summary>
+        List<DataEvent<int>> GetDataEvents(int recording, Guid stream, int eventID, long from, long to, long roiEnd, bool stopBeforeEof);
 
         /// <summary>
         /// Read the next or previous analog data element in a given stream.

@@ -125,7 +125,7 @@ namespace Branelor.RawDataFileIO
                 return result;
 
             int analogID = RecordingHdr[recording].streamEntityIDs[stream][id];
-            long fpo = RecordingHdr[recording].GetStreamFirstPacketPosition(stream, id);
+            long tick = RecordingHdr[recording].GetTick(stream, id);
             int rawDataBytes = RecordingHdr[recording].GetStreamRawDataBytes(stream, id);
 
             if (RecordingHdr[recording].GetStreamType(stream) == enStreamType.FRAME)
@@ -138,11 +138,11 @@ namespace Branelor.RawDataFileIO
             }
             else if (RecordingHdr[recording].GetStreamType(stream) == enStreamType.SEGMENT)
             {
-                return ReadSegmentDataChannel(recording, analogID, timeStamp, fpo, rawDataBytes, true, false);
+                return ReadSegmentDataChannel(recording, analogID, timeStamp, tick, rawDataBytes, true, false);
             }
             else
             {
-                return ReadAnalogDataChannel(recording, analogID, timeStamp, fpo, rawDataBytes);
+                return ReadAnalogDataChannel(recording, analogID, timeStamp, tick, rawDataBytes);
             }
         }
 
@@ -159,10 +159,10 @@ namespace Branelor.RawDataFileIO
                 return result;
 
             int analogID = RecordingHdr[recording].streamEntityIDs[stream][id];
-            long fpo = RecordingHdr[recording].GetStreamFirstPacketPosition(stream, id);
+            long tick = RecordingHdr[recording].GetTick(stream, id);
             int rawDataBytes = RecordingHdr[recording].GetStreamRawDataBytes(stream, id);
 
-            return ReadSegmentDataChannel(recording, analogID, timeStamp, fpo, rawDataBytes, forward, true);
+            return ReadSegmentDataChannel(recording, analogID, timeStamp, tick, rawDataBytes, forward, true);
         }
 
         // set reader position (current recording, current stream, all channels and time stamp)
@@ -511,7 +511,7 @@ namespace Branelor.RawDataFileIO
                 dataAnalog = ReadNextTimeStamp(stream, timeStampID);
                 if (dataAnalog != null)
                 {
-                    result.AddRange(dataAnalog.TimeStamps);
+                    result.AddRange(dataAnalog.GetTimeStampsForAllTags());
                 }
             }
             while (dataAnalog != null && !dataAnalog.Last);
@@ -541,12 +541,12 @@ namespace Branelor.RawDataFileIO
             {
                 if (dataAnalog.To >= to)
                 {
-                    result.AddRange(dataAnalog.TimeStamps.Where(x => x < to));
+                    result.AddRange(dataAnalog.GetTimeStampsForAllTags().Where(x => x < to));
                     break;
                 }
                 else
                 {
-                    result.AddRange(dataAnalog.TimeStamps);
+                    result.AddRange(dataAnalog.GetTimeStampsForAllTags());
                     if (dataAnalog.Last)
                         break;
                 }
@@ -570,12 +570,12 @@ namespace Branelor.RawDataFileIO
                 {
                     if (dataTimeStamp.To >= to)
                     {
-                        result.AddRange(dataTimeStamp.TimeStamps.Where(x => x < to));
+                        result.AddRange(dataTimeStamp.GetTimeStampsForAllTags().Where(x => x < to));
                         break;
                     }
                     else
                     {
-                        result.AddRange(dataTimeStamp.TimeStamps);
+                        result.AddRange(dataTimeStamp.GetTimeStampsForAllTags());
                         if (dataTimeStamp.Last)
                             break;
                     }
@@ -589,11 +589,45 @@ namespace Branelor.RawDataFileIO
                 return null;
             }
 
-            bool isLast = result.Any() && result.Last() == dataTimeStamp.TimeStamps.Last() && dataTimeStamp.Last;
+            bool isLast = result.Any() && result.Last() == dataTimeStamp.GetTimeStampsForAllTags().Last() && dataTimeStamp.Last;
 
             // fill result
             DataTimeStamp dataTimeStampTrim = new DataTimeStamp(timeStampID, from, isLast ? RecordingHdr[recording].Duration : to, isLast, result.ToArray());
             return dataTimeStampTrim;
+        }
+
+        // read timestamps between from and to; with stopBeforeEof only up to the end of the region of interest, and the block that reaches it is the last
+        public DataTimeStamp GetDataTimeStamp(int recording, Guid stream, int timeStampID, long from, long to, long roiEnd, bool stopBeforeEof)
+        {
+            long end = stopBeforeEof ? Math.Min(to, roiEnd) : to;
+            DataTimeStamp dataTimeStamp = GetDataTimeStamp(recording, stream, timeStampID, from, end);
+            if (dataTimeStamp != null && stopBeforeEof && end >= roiEnd)
+                dataTimeStamp.SetLast();
+            return dataTimeStamp;
+        }
+
+        // read segments between from and to (with stopBeforeEof up to the end of the region of interest); remaining tells if segments follow after the interval
+        public (bool endOfDataSegments, List<DataSegment<int>> dataSegments) GetDataSegment(int recording, Guid stream, int segmentID, long from, long to, long roiEnd, bool stopBeforeEof, ref bool remaining)
+        {
+            long end = stopBeforeEof ? Math.Min(to, roiEnd) : to;
+            bool segmentsAfterEnd;
+            List<DataSegment<int>> dataSegments = GetDataSegment(recording, stream, segmentID, from, end, out segmentsAfterEnd);
+            remaining |= segmentsAfterEnd;
+            return (stopBeforeEof && end >= roiEnd, dataSegments);
+        }
+
+        // read the events between from and to (with stopBeforeEof up to the end of the region of interest); null once no event follows
+        public List<DataEvent<int>> GetDataEvents(int recording, Guid stream, int eventID, long from, long to, long roiEnd, bool stopBeforeEof)
+        {
+            long end = stopBeforeEof ? Math.Min(to, roiEnd) : to;
+            List<DataEvent<int>> allEvents = GetEvents<int>(recording, stream, eventID);
+            if (!allEvents.Any(e => e.TimeStamp >= from) || from >= end)
+                return null;
+
+            List<DataEvent<int>> dataEvents = allEvents.Where(e => e.TimeStamp >= from && e.TimeStamp < end).ToList();
+            if (dataEvents.Count > 0 && (dataEvents.Last() == allEvents.Last() || (stopBeforeEof && end >= roiEnd)))
+                dataEvents.Last().SetLast();
+            return dataEvents;
         }
 
         // read segment blocks from a segment channel and return a list of DataSegment objects and a bool meaning if there would be further segments within the segment interval

@@ -70,6 +70,38 @@ namespace Branelor.RawDataFileIO
             }
         }
 
+        // The Writer and the Reader know these members under their own names.
+
+        internal Dictionary<Guid, Dictionary<Int32, Int32>> DataItems => EntityIds;
+
+        internal Dictionary<Guid, Dictionary<Int32, Int32>> streamEntityIDs => EntityIds;
+
+        internal Dictionary<Int32, Int64> DataItemCounts => idDataSizes;
+
+        internal Dictionary<Int32, Int64[,]> currentHDRInfo => entityBlocks;
+
+        internal Dictionary<Int32, Int64> fsInfoHDR => itemDataSizes;
+
+        /// <summary>
+        /// Position of the first data part of the recording.
+        /// </summary>
+        internal long ThisRecordingThisRecordingHeaderPosition { get => DataPosition; set => DataPosition = value; }
+
+        /// <summary>
+        /// End of the recorded data, where the lookup table starts.
+        /// </summary>
+        internal long ThisRecordingThisRecordingHeaderPosition_old { get => EndPosition; set => EndPosition = value; }
+
+        /// <summary>
+        /// Position of the next recording header, -1 for the last recording.
+        /// </summary>
+        internal long ThisRecordingNextRecordingHeaderPosition { get; set; } = -1;
+
+        /// <summary>
+        /// Position of the first data part of each data item.
+        /// </summary>
+        internal Dictionary<Int32, Int64> channelHDRPositions { get; } = new Dictionary<Int32, Int64>();
+
         public Int32 RecordingID {
             get {
                 return recordingId;
@@ -490,6 +522,21 @@ namespace Branelor.RawDataFileIO
             }
 
             return -1;
+        }
+
+        internal List<Int32> GetStreamEntitiyIDs(Guid stream) => GetEntityIds(stream);
+
+        internal Boolean DoesSteamIDExist(Guid stream, Int32 item) => ContainsEntity(stream, item);
+
+        internal Int32 GetStreamRawDataBytes(Guid stream, Int32 ent) => GetRawDataBytes(stream, ent);
+
+        /// <summary>
+        /// Position of the first data part of a data item, -1 if it has none.
+        /// </summary>
+        internal Int64 GetFirstPacketPosition(Int32 item)
+        {
+            Int64 pos;
+            return channelHDRPositions.TryGetValue(item, out pos) ? pos : -1;
         }
 
         internal Int64 GetItemDataSize(Int32 item)

@@ -10,6 +10,93 @@ namespace Branelor.RawDataFileIO
 	/// </summary>
 	public class Writer : DataIO, IWriter
 	{
+		#region labels
+
+		// Keys of the header fields: "label=value", the keys the Reader checks come from StrHeader.
+		const string labelMagic = StrHeader.Name;
+		const string labelFileHdrStart = StrHeader.FileVersion;
+		const string labelNextRecordingPos = "FirstRecording";
+		const string labelMeaName = "MeaName";
+		const string labelMeaSN = "MeaSN";
+		const string labelMeaLayout = "MeaLayout";
+		const string labelDateTime = "DateTime";
+		const string labelDateTimeTicks = "DateTimeTicks";
+		const string labelProgName = "ProgramName";
+		const string labelProgVer = "ProgramVersion";
+		const string labelGUID = "GUID";
+		const string labelTickUnitType = "TickUnitType";
+		const string labelTickUnitExponent = "TickUnitExponent";
+		const string labelFileComment = "FileComment";
+		const string labelFileChecksum = "CheckSum";
+		const string labelRecordingID = StrHeader.RecordingID;
+		const string labelDataStreamBlockSize = "NextDataPart";
+		const string labelLastRecordingPos = "NextRecording";
+		const string labelLengthDataParts = "LookupTable";
+		const string labelRecordingType = "RecordingType";
+		const string labelTimeStamp = "TimeStamp";
+		const string labelRecordingDuration = "Duration";
+		const string labelDuration = "Duration";
+		const string labelLabel = "Label";
+		const string labelRecordingContainsStreams = StrHeader.RecordingStreams;
+		const string labelRecordingComment = "RecordingComment";
+		const string labelDataStreamBlockStart = StrHeader.RecordingStreamGUID;
+		const string labelStreamType = "StreamType";
+		const string labelDataSubType = "DataSubType";
+		const string labelSourceStream = "SourceStream";
+		const string labelFrameBlockStart = StrHeader.RecordingChannelCount;
+		const string labelAnalogChannelBlockStart = StrHeader.RecordingChannelCount;
+		const string labelEventBlockStart = StrHeader.RecordingChannelCount;
+		const string labelSegmentBlockStart = StrHeader.RecordingChannelCount;
+		const string labelTimestampBlockStart = StrHeader.RecordingChannelCount;
+		const string labelContinuousChannelBlockStart = StrHeader.BinaryID;
+		const string labelDataStreamBlockStartPos = "NextEntityPart";
+		const string labelDataStreamBlockEndPos = "OffsetTable";
+		const string labelReferenceFrame_Left = "ReferenceFrameLeft";
+		const string labelReferenceFrame_Top = "ReferenceFrameTop";
+		const string labelReferenceFrame_Right = "ReferenceFrameRight";
+		const string labelReferenceFrame_Bottom = "ReferenceFrameBottom";
+		const string labelFrame_Left = "FrameLeft";
+		const string labelFrame_Top = "FrameTop";
+		const string labelFrame_Right = "FrameRight";
+		const string labelFrame_Bottom = "FrameBottom";
+		const string labelID = "ID";
+		const string labelGroupID = "GroupID";
+		const string labelDataType = "DataType";
+		const string labelADZero = "ADZero";
+		const string labelADCBits = "ADCBits";
+		const string labelUnit_Type = "UnitType";
+		const string labelUnit_Exponent = "UnitExponent";
+		const string labelConversionFactor = "ConversionFactor";
+		const string labelTick = "Tick";
+		const string labelHPFilterType = "HPFilterType";
+		const string labelHPFilterOrder = "HPFilterOrder";
+		const string labelHPFilterCutOffFrequency = "HPFilterCutOff";
+		const string labelLPFilterType = "LPFilterType";
+		const string labelLPFilterOrder = "LPFilterOrder";
+		const string labelLPFilterCutOffFrequency = "LPFilterCutOff";
+		const string labelSelectedSensors = StrHeader.RecordingChannelFrameCFs;
+		const string labelDataLength = StrHeader.RecordingChannelCommentByteLength;
+		const string labelSrcChCount = StrHeader.RecordingChannelEventsSourceID;
+		const string labelSegmentType = "SegmentType";
+		const string labelPreInterval = "PreInterval";
+		const string labelPostInterval = "PostInterval";
+		const string labelFileChannelTable = StrHeader.BinaryCount;
+		const string labelNBytesInDataStream = StrHeader.BinaryPosition;
+		const string labelDataStreamOffsetCount = "OffsetCount";
+		const string labelDataBlockLength = "DataLength";
+		const string labelDataStreamBlockPos = "PreviousDataPart";
+		const string labelDataStreamBlockId = "PreviousEntityPart";
+		const string labelDataFrames = "Items";
+		const string labelDataFrameStartAddress = "ItemIndex";
+		const string labelFrom = "From";
+		const string labelTo = "To";
+		const string labelDataBlockID = "DataBlockID";
+		const string labelSamples = "Samples";
+		const string labelDataBlockMean = "Mean";
+		const string labelDataBlockStddev = "StdDev";
+
+		#endregion
+
 		#region members
 
 		/// <summary>
@@ -332,7 +419,7 @@ namespace Branelor.RawDataFileIO
 					{
 						for( int y = st.Frame.Top; y <= st.Frame.Bottom; y++ )
 						{
-							valAsString += ( st.GetSensorConversionFactor( x, y ).ToString() ) + ";";
+							valAsString += ( st.GetSensorConversionFactor( x, y ).ToString() ) + " ";
 						}
 					}
 					valAsString = valAsString.TrimEnd( new char[] { ' ' } );
@@ -1006,9 +1093,9 @@ namespace Branelor.RawDataFileIO
 			if( text.Length != 0 )
 			{
 				if( text.Length + label.Length + 3 < indent )
-					s = label + " ... " + text;
+					s = label + delimiter + text;
 				else
-					s = label + " ... " + text.Substring( 0, indent - label.Length - 3 );
+					s = label + delimiter + text.Substring( 0, indent - label.Length - 3 );
 			}
 			else
 				s = label;

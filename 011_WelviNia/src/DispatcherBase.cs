@@ -159,7 +159,7 @@ namespace WelviNia
         /// </summary>
         /// <param name="recording">Recording id.</param>
         /// <param name="stream">Stream </param>
-        public abstract void Start(int recording, (Guid, List<int>) stream);
+        public abstract void Start(int recording, (Guid StreamID, List<int> ChannelIDs) stream);
 
         /// <summary>
         /// Start the reading for a given recoring, stream and region of interest.
@@ -168,14 +168,14 @@ namespace WelviNia
         /// <param name="stream">Stream.</param>
         /// <param name="rois">List of regions of interest.</param>
         /// <param name="stopBeforeEof">True to stop the reading loop prior to reaching EOF.</param>
-        public abstract void Start(int recording, (Guid, List<int>) stream, List<RegionOfInterest> rois, bool stopBeforeEof);
+        public abstract void Start(int recording, (Guid StreamID, List<int> ChannelIDs) stream, List<RegionOfInterest> rois, bool stopBeforeEof);
 
         /// <summary>
         /// Start the reading for a given recoring and multiple streams.
         /// </summary>
         /// <param name="recording">Recording id.</param>
         /// <param name="streams">Streams. </param>
-        public abstract void Start(int recording, List<(Guid, List<int>)> streams);
+        public abstract void Start(int recording, List<(Guid StreamID, List<int> ChannelIDs)> streams);
 
         /// <summary>
         /// Start the reading for a given recoring, multiple streams and region of interest.
@@ -184,7 +184,7 @@ namespace WelviNia
         /// <param name="streams">Streams.</param>
         /// <param name="rois">List of regions of interest.</param>
         /// <param name="stopBeforeEof">True to stop the reading loop prior to reaching EOF.</param>
-        public abstract void Start(int recording, List<(Guid stream, List<int> channels)> streams, List<RegionOfInterest> rois, bool stopBeforeEof);
+        public abstract void Start(int recording, List<(Guid StreamID, List<int> ChannelIDs)> streams, List<RegionOfInterest> rois, bool stopBeforeEof);
 
         /// <summary>
         /// Start the reading for a given recording, list of streams and region of interest.
@@ -192,7 +192,7 @@ namespace WelviNia
         /// <param name="recording">Recording id.</param>
         /// <param name="rois">List of streams with their regions of interest.</param>
         /// <param name="stopBeforeEof">True to stop the reading loop prior to reaching EOF.</param>
-        public abstract void Start(int recording, List<(RegionOfInterest roi, Guid stream, List<int> channels)> rois, bool stopBeforeEof);
+        public abstract void Start(int recording, List<(RegionOfInterest roi, Guid StreamID, List<int> ChannelIDs)> rois, bool stopBeforeEof);
 
         /// <summary>
         /// Start the reading for a given recording, list of streams and region of interest.
@@ -200,14 +200,14 @@ namespace WelviNia
         /// <param name="recording">Recording id.</param>
         /// <param name="rois">List of streams with their regions of interest.</param>
         /// <param name="stopBeforeEof">True to stop the reading loop prior to reaching EOF.</param>
-        public abstract void Start(int recording, List<(RegionOfInterest roi, List<(Guid stream, List<int> channels)>)> rois, bool stopBeforeEof);
+        public abstract void Start(int recording, List<(RegionOfInterest roi, List<(Guid StreamID, List<int> ChannelIDs)> streams)> rois, bool stopBeforeEof);
 
         /// <summary>
         /// Start the reading for a given recording, multiple streams and rois and stop prior to eof
         /// </summary>
         /// <param name="recording">Recording id.</param>
         /// <param name="streams">Streams. </param>
-        public abstract void Replay(int recording, List<(Guid, List<int>)> streams);
+        public abstract void Replay(int recording, List<(Guid StreamID, List<int> ChannelIDs)> streams);
 
         /// <summary>
         /// Start the reading for a given recording, multiple streams and rois and stop prior to eof
@@ -215,7 +215,7 @@ namespace WelviNia
         /// <param name="recording">Recording id.</param>
         /// <param name="streams">Streams. </param>
         /// <param name="rois">List of regions of interest.</param>
-        public abstract void Replay(int recording, List<(Guid, List<int>)> streams, List<RegionOfInterest> rois);
+        public abstract void Replay(int recording, List<(Guid StreamID, List<int> ChannelIDs)> streams, List<RegionOfInterest> rois);
 
         /// <summary>
         /// Stop the file reading.

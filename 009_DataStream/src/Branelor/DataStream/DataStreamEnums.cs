@@ -47,14 +47,15 @@ namespace Branelor.DataStream
         Single = 9,
         Double = 10,
         String = 11,
-        MillivoltScaled = 12,
-        Microvolt = 13,
         None = Undefined,
         Int16 = Short,
         Int32 = Int,
         UInt16 = UShort,
-        MultiDataInt16 = Short,
+        // acquisition formats: 16 bit samples come as ushort around ADZero, 24/32 bit samples as signed int
+        MultiDataInt16 = UShort,
+        MillivoltScaled = UShort,
         MultiDataInt32 = Int,
+        Microvolt = Int,
     }
 
     public enum enSegmentSubType
