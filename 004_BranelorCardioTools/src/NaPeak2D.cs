@@ -66,7 +66,7 @@ namespace Branelor.CardioTools
 
             foreach (var lat in InterpolatedLatencies)
             {
-                string chName = "LAT*" + lat.Key;
+                string chName = "LATI_" + lat.Key;
                 writer.WriteAttributeString(chName, lat.Value.ToString());
             }
 
@@ -102,11 +102,11 @@ namespace Branelor.CardioTools
 
                 if (reader.Name.Contains("LAT_"))
                 {
-                    Latencies.Add(int.Parse(reader.Name.Remove(0, 6)), long.Parse(reader.Value));
+                    Latencies.Add(int.Parse(reader.Name.Remove(0, 4)), long.Parse(reader.Value));
                 }
-                else if (reader.Name.Contains("LAT*"))
+                else if (reader.Name.Contains("LATI_"))
                 {
-                    InterpolatedLatencies.Add(int.Parse(reader.Name.Remove(0, 6)), long.Parse(reader.Value));
+                    InterpolatedLatencies.Add(int.Parse(reader.Name.Remove(0, 5)), long.Parse(reader.Value));
                 }
             }
         }

@@ -170,7 +170,7 @@ namespace Branelor.CardioTools
 			{
 				int[] rawData = ringBuffer.Read(searchFrom, searchTo);
 
-				int[] ra = new int[rawData.Length - pointsToAverage];
+				int[] ra = new int[rawData.Length - pointsToAverage + 1];
 				if (pointsToAverage > 1)
 				{
 					int[] r = new int[pointsToAverage];
@@ -185,9 +185,6 @@ namespace Branelor.CardioTools
 							sum /= (double)pointsToAverage;
 							ra[i + 1 - pointsToAverage] = (int)Math.Round(sum);
 						}
-
-						if ((i + pointsToAverage / 2) == rawData.Length)
-							break;
 					}
 					rawData = ra.ToArray();
 				}

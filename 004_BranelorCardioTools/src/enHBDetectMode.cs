@@ -7,6 +7,11 @@ namespace Branelor.CardioTools
     public enum enHBDetectMode
     {
         UserDefinedThreshold = 0,
-        SignalDefinedThreshold = 1
+        SignalDefinedThreshold = 1,
+
+        // names the settings files and dialogs use
+        FixedAmplitude = UserDefinedThreshold,
+        NoTCalc = UserDefinedThreshold,
+        StandardDeviation = SignalDefinedThreshold
     };
 }

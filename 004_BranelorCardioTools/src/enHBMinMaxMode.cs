@@ -6,6 +6,9 @@ namespace Branelor.CardioTools
     public enum enHBMinMaxMode
     {
         Local = 0,
-        Global = 1
+        Global = 1,
+
+        // name the settings files use for the detector's default
+        TwentyPercent = Global
     }
 }

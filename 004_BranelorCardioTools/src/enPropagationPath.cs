@@ -11,6 +11,10 @@ namespace Branelor.CardioTools
 		/// The path is set manually by the user and may start in the inside of the electrode grid
 		/// or may have jumps between non-connected electrode positions.
 		/// </summary>
-		ManualPath = 1
+		ManualPath = 1,
+
+		// names the analyzer and the settings files use for the automatic path
+		AutomaticShortest = MinMax,
+		EntireArray = MinMax
 	}
 }

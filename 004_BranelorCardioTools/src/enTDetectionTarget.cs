@@ -11,5 +11,7 @@ namespace Branelor.CardioTools
         LatestDetection = 3,    // either LatestMax or LatestMin , depending on detected type
         LatestMax = 4,          // the last detected maximum (after the R-wave)
         LatestMin = 5,          // the last detected minimum (after the R-wave)
+
+        Negative = GlobalMin,   // name the settings files use
     }
 }

@@ -1,9 +1,9 @@
 /// <summary>
 /// Generalized bicubic function
 /// </summary>
-class CubicInterpolator
+static class CubicInterpolator
 {        
-    double F(double A, double B, double C, double D, double t)
+    internal static double F(double A, double B, double C, double D, double t)
     {
         double t2 = t * t;
 

@@ -6,7 +6,6 @@ using MathNet.Numerics;
 using MathNet.Numerics.Distributions;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;
-using Accord.Statistics.Models.Regression.Linear;
 
 internal class MixtureEstimator
 {

@@ -21,7 +21,7 @@ namespace Branelor.MathTools.Clustering
     public class ClusterCollection : Dictionary<int, Cluster>
     {
         public delegate double DelegateDistance(Vector<double> p0, Vector<double> p1);
-        public enum enSeeding { Random, KMeansPlusPlus, KMeansPlusPlusFixed }
+        public enum enSeeding { Random, KMeansPlusPlus, KMeansPlusPlusFixed, Eigenmedian = KMeansPlusPlusFixed }
 
         private DelegateDistance _Distance;
         private enSeeding _Seeding;
@@ -121,7 +121,7 @@ namespace Branelor.MathTools.Clustering
         }
         private void InitRandom(Matrix<double> observations)
         {
-            MathNet.Numerics.Permutation Permutation = new MathNet.Numerics.Permutation(Enumerable.Range(0, observations.ColumnCount).ToArray());
+            MathNet.Numerics.Permutation Permutation = new MathNet.Numerics.Permutation(MathNet.Numerics.Combinatorics.GeneratePermutation(observations.ColumnCount));
             int j = 0;
             Dictionary<int, Vector<double>> Initializations = new Dictionary<int, Vector<double>>();
             foreach (int i in Keys)

@@ -201,7 +201,7 @@ Vector<double>>();
 Centroid ).Normalize( 2.0 );
       double[] array = M1.EnumerateColumns().Select< Vector<double>,
 double>( ( column => column.DotProduct( direction ) ) ).ToArray<double>();
-      Tuple<double, double> tuple =
+      var tuple =
 MathNet.Numerics.Statistics.ArrayStatistics.MeanStandardDeviation( array );
       int index1 = 0;
       while ( index1 < array.Length )
@@ -296,13 +296,13 @@ Centroid.ToArray(), cluster.CovarianceMatrix.ToArray(), true );
 
 
     public List<
-(int ClusterLabel, double Confidence)> GetClusterMembershipWithConfidence
+(int, double)> GetClusterMembershipWithConfidence
       ( Matrix<double> observations )
     {
       List<
 (int ClusterLabel, double Confidence)> ValueTupleList = new List<
 (int ClusterLabel, double Confidence)>( observations.ColumnCount );
-      foreach ( Tuple<int, Vector<double>> tuple in
+      foreach ( var tuple in
 observations.EnumerateColumnsIndexed() )
       {
         double[] point = tuple.Item2.ToArray();
@@ -323,13 +323,13 @@ int, MultivariateNormalDistribution>, (int, double)>( (
     }
 
     public List<List<
-(int ClusterLabel, double Confidence)>> GetAllClusterMembershipConfidences
+(int, double)>> GetAllClusterMembershipConfidences
       ( Matrix<double> observations )
     {
       List<List<
 (int ClusterLabel, double Confidence)>> ValueTupleListList = new List<List<
 (int ClusterLabel, double Confidence)>>( observations.ColumnCount );
-      foreach ( Tuple<int, Vector<double>> tuple in
+      foreach ( var tuple in
 observations.EnumerateColumnsIndexed() )
       {
         double[] point = tuple.Item2.ToArray();

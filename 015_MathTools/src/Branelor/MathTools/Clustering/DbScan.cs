@@ -158,12 +158,12 @@ namespace Branelor.MathTools.Clustering
             throw new NotSupportedException();
         }
 
-        public List<(int clusterNum, double confidence)> GetClusterMembershipWithConfidence(Matrix<double> observations)
+        public List<(int, double)> GetClusterMembershipWithConfidence(Matrix<double> observations)
         {
             throw new NotSupportedException();
         }
 
-        public List<List<(int clusterNum, double confidence)>> GetAllClusterMembershipConfidences(Matrix<double> observations)
+        public List<List<(int, double)>> GetAllClusterMembershipConfidences(Matrix<double> observations)
         {
             throw new NotSupportedException();
         }

@@ -2,7 +2,6 @@ namespace Branelor.MathTools.Clustering
 {
     using System;
     using System.Collections.Generic;
-    using Branelor.MathTools.Visualization;
 
     /// <summary>
     /// Structure holding all relevant information about a merge step in computing a dendrogram.

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using Accord.Math;
-using Accord.Statistics.Distributions.Univariate;
-using Accord.Statistics.Models.Regression.Linear;
 using MathNet.Numerics.LinearAlgebra;
 
 namespace Branelor.MathTools.Clustering

@@ -3,10 +3,7 @@ namespace Branelor.MathTools.Clustering
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Branelor.MathTools.Visualization;
-    using Branelor.MathTools.Visualization.Extensions;
     using MathNet.Numerics.LinearAlgebra.Double;
-    using Branelor.MathTools.Extensions;
     using MathNet.Numerics.Integration;
     using MathNet.Numerics.LinearAlgebra.Double;
     using MathNet.Numerics.Statistics;

@@ -227,7 +227,7 @@ namespace Branelor.MathTools.Clustering
         /// <summary>
         /// Gets the most likely cluster membership with some confidence
         /// </summary>
-        public List<(int ClusterIndex, double Confidence)> GetClusterMembershipWithConfidence(Matrix<double> observations)
+        public List<(int, double)> GetClusterMembershipWithConfidence(Matrix<double> observations)
         {
             var identities = new Dictionary<int, MultivariateNormalDistribution>();
 
@@ -250,7 +250,7 @@ namespace Branelor.MathTools.Clustering
         /// <summary>
         /// Gets the confidences of membership in every cluster, ordered from the most to the least likely.
         /// </summary>
-        public List<List<(int ClusterIndex, double Confidence)>> GetAllClusterMembershipConfidences(Matrix<double> observations)
+        public List<List<(int, double)>> GetAllClusterMembershipConfidences(Matrix<double> observations)
         {
             var identities = new Dictionary<int, MultivariateNormalDistribution>();
 

@@ -201,7 +201,7 @@ namespace Branelor.MathTools.FeatureSpace
 
             for (var i = 0; i < data.ColumnCount; ++i)
             {
-                var meanAndStdDev = Statistics.MeanStandardDeviation(data.Column(i));
+                var meanAndStdDev = MathNet.Numerics.Statistics.Statistics.MeanStandardDeviation(data.Column(i));
 
                 if (meanAndStdDev.Item2 < 1E-6)
                 {

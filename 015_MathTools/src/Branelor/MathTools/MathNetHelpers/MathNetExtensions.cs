@@ -208,7 +208,7 @@ internal static class SvdHelper
         lock (lockobject)
         {
             var w = new MathNet.Numerics.LinearAlgebra.Double.DenseMatrix(covMatrix.ColumnCount);
-            MathNet.Numerics.Control.LinearAlgebraProvider.SingularValueDecomposition(true, ((MathNet.Numerics.LinearAlgebra.Double.DenseMatrix)covMatrix_clone).Values, covMatrix_clone.RowCount, covMatrix_clone.ColumnCount, ((MathNet.Numerics.LinearAlgebra.Double.DenseVector)eigenValues).Values, ((MathNet.Numerics.LinearAlgebra.Double.DenseMatrix)m).Values, w.Values);
+            MathNet.Numerics.Providers.LinearAlgebra.LinearAlgebraControl.Provider.SingularValueDecomposition(true, ((MathNet.Numerics.LinearAlgebra.Double.DenseMatrix)covMatrix_clone).Values, covMatrix_clone.RowCount, covMatrix_clone.ColumnCount, ((MathNet.Numerics.LinearAlgebra.Double.DenseVector)eigenValues).Values, ((MathNet.Numerics.LinearAlgebra.Double.DenseMatrix)m).Values, w.Values);
         }
     }
 }

@@ -1,5 +1,3 @@
-using Accord;
-using Accord.Math;
 using Branelor.MathTools.PeakDetection;
 using MathNet.Numerics;
 using MathNet.Numerics.LinearAlgebra;

@@ -75,12 +75,12 @@ namespace Branelor.MathTools.SignalProcessing {
         /// Scaling and wavelet coefficients of the given wavelet type as row vectors.
         /// </summary>
         private static (Vector<Double> C, Vector<Double> D) GetForegroundAndBackground(Type waveletType) {
-            var C = DwtScalingCoefficients[waveletType].ToVector(isColumn: false);
+            var C = DwtScalingCoefficients[waveletType].ToVector();
             var D = DwtScalingCoefficients[waveletType]
                 .Reverse()
                 .Select((c, i) => (i % 2 != 0) ? -c : c)
                 .ToArray()
-                .ToVector(isColumn: false);
+                .ToVector();
             return (C, D);
         }
 
@@ -99,7 +99,7 @@ namespace Branelor.MathTools.SignalProcessing {
             int coefficientsLength = signal.Length - (1 << (levels - decompLevel));
             var correlationResult = MathNet.Numerics.LinearAlgebra.CreateVector.Dense<double>(signal.Length + coefficientsLength);
             var newC = MathNet.Numerics.LinearAlgebra.CreateVector.Dense<double>(coefficientsLength);
-            correlationResult.SetSubVector(0, signal.Length, signal.ToVector(isColumn: false));
+            correlationResult.SetSubVector(0, signal.Length, signal.ToVector());
 
             int current_n = signal.Length;
             int readOffset = 0;
@@ -288,8 +288,8 @@ namespace Branelor.MathTools.SignalProcessing {
             var temp_C_backup = MathNet.Numerics.LinearAlgebra.CreateVector.Dense<double>(dwt.SignalLength);
 
             // Coefficients of the finest level
-            var a = dwt.ApproximationCoefficients(dwt.Levels - 1).ToVector(isColumn: false);
-            var d = dwt.DetailCoefficients(dwt.Levels - 1).ToVector(isColumn: false);
+            var a = dwt.ApproximationCoefficients(dwt.Levels - 1).ToVector();
+            var d = dwt.DetailCoefficients(dwt.Levels - 1).ToVector();
 
             // filter and sum
             for (int i = 0; i < a.Count; i++) {
@@ -314,7 +314,7 @@ namespace Branelor.MathTools.SignalProcessing {
                 throw new ArgumentOutOfRangeException(string.Format("Given param decompLevel {0} should be less than or equal to &2^{1}", decompLevel, levels));
             }
 
-            Vector<double> coarseLevel = decomposition.ToVector(isColumn: false);
+            Vector<double> coarseLevel = decomposition.ToVector();
             var (C, D) = GetForegroundAndBackground(wtType);
 
             int coarseLevelLength = decomposition.Length >> decompLevel;

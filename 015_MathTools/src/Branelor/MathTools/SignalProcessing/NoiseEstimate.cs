@@ -5,6 +5,6 @@ using MathNet.Numerics.Statistics;
 namespace Branelor.MathTools.SignalProcessing {
     public static class NoiseEstimate {
         public static double MedianAbsoluteDeviation(Vector<double> data) =>
-            Statistics.Median(data.Map(Math.Abs, MathNet.Numerics.LinearAlgebra.Zeros.Include)) / 0.6745;
+            MathNet.Numerics.Statistics.Statistics.Median(data.Map(Math.Abs, MathNet.Numerics.LinearAlgebra.Zeros.Include)) / 0.6745;
     }
 }

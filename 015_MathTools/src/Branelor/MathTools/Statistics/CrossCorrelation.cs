@@ -3,7 +3,7 @@ using MathNet.Numerics.IntegralTransforms;
 using MathNet.Numerics.LinearAlgebra;
 using System;
 using System.Linq;
-using System.Numerics;
+using Complex = System.Numerics.Complex;
 using Branelor.MathTools.MathNetHelpers;
 
 

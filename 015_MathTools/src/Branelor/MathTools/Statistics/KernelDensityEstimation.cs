@@ -2,7 +2,7 @@ using System;
 using MathNet.Numerics;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.IntegralTransforms;
-using System.Numerics;
+using Complex = System.Numerics.Complex;
 using System.Linq;
 using Branelor.MathTools.Optimization;
 using Branelor.MathTools.MathNetHelpers;
@@ -136,7 +136,7 @@ namespace Branelor.MathTools.Statistics
             double piSquared = Math.PI * Math.PI;
             double stages = 7;
             Vector<double> decay = Vector<double>.Build.Dense(squaredIndices.Count);
-            squaredIndices.Map<double>((double x) => Math.Exp(-x * piSquared * t), decay);
+            squaredIndices.Map((double x) => Math.Exp(-x * piSquared * t), decay);
             double functional = 2 * Math.Pow(Math.PI, 2 * stages) * squaredIndices.PointwisePower(stages).PointwiseMultiply(squaredCoefficients).PointwiseMultiply(decay).Sum();
 
             for (int s = 6; s > 1; s--)
@@ -149,7 +149,7 @@ namespace Branelor.MathTools.Statistics
                 k0 /= Math.Sqrt(2 * Math.PI);
                 double k1 = (1 + Math.Pow(0.5, s + 0.5)) / 3;
                 double time = Math.Pow(2 * k1 * k0 / numUniq / functional, 2.0 / (3 + 2 * s));
-                squaredIndices.Map<double>((double x) => Math.Exp(-x * piSquared * time), decay);
+                squaredIndices.Map((double x) => Math.Exp(-x * piSquared * time), decay);
                 functional = 2 * Math.Pow(Math.PI, 2 * s) * squaredIndices.PointwisePower((double)s).PointwiseMultiply(squaredCoefficients).PointwiseMultiply(decay).Sum();
             }
 
@@ -160,7 +160,7 @@ namespace Branelor.MathTools.Statistics
         private static Vector<double> ApplyGaussianKernel(Vector<double> coefficients, int n, double bandwidth)
         {
             var dgaxVect_2 = Generate.LinearRange(0, -1, -n + 1).ToVector().PointwisePower(2).Multiply(-Math.PI * Math.PI * bandwidth / 2);
-            dgaxVect_2.Map<double>((double x) => Math.Exp(x), dgaxVect_2);
+            dgaxVect_2.Map((double x) => Math.Exp(x), dgaxVect_2);
             return coefficients.PointwiseMultiply(dgaxVect_2);
         }
     }

@@ -72,8 +72,8 @@ namespace Branelor.MathTools.Analysis.ICA
 			result.DemixingMatrix = B;
 
 			// Calculate the InverseMatrix and
-			// Mixing matrix B^{-1}
-			Matrix<double> invB = result.DemixingMatrix.Inverse();
+			// Mixing matrix B^{-1} (the pseudo-inverse when there are fewer components than columns)
+			Matrix<double> invB = result.DemixingMatrix.PseudoInverse();
 
 			result.MixingMatrix = invB;
 
@@ -112,10 +112,10 @@ namespace Branelor.MathTools.Analysis.ICA
 			var ws = initial;
 			var temp = Matrix<double>.Build.Dense(i, i);
 
-            var wx = orthogonalize(whiteningData);
-            var gwx = orthogonalize(whiteningData);
-			var update = DenseMatrix.Create(p, p, 0);
-			var e = DenseVector.Create(initial.ColumnCount, 0);
+            var wx = Matrix<double>.Build.Dense(n, i);
+            var gwx = Matrix<double>.Build.Dense(n, i);
+			var update = DenseMatrix.Create(p, i, 0);
+			var e = DenseVector.Create(i, 0);
 
 			while (true)
 			{

@@ -1,0 +1,16 @@
+using MathNet.Numerics.LinearAlgebra;
+
+namespace Branelor.MathTools.Analysis.PCA
+{
+    /// <summary>
+    /// A principal component analysis: eigenvalues, components and the projection onto them.
+    /// </summary>
+    public interface IPrincipalComponentAnalysis
+    {
+        Vector<double> Eigenvalues { get; set; }
+
+        Matrix<double> ComponentMatrix { get; set; }
+
+        Matrix<double> Transform(Matrix<double> matrix, enCenteringMethod centering, int components = -1);
+    }
+}

@@ -1,0 +1,15 @@
+/// <summary>
+/// Accessor of the string table that the obfuscator hid from readers. The table is not decoded: every string is empty.
+/// </summary>
+internal static class ResourceStrings
+{
+    internal static string GetString(int id)
+    {
+        return string.Empty;
+    }
+
+    internal static string ald(int id)
+    {
+        return string.Empty;
+    }
+}
