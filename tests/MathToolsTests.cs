@@ -298,7 +298,7 @@ namespace Cardio2D.Tests
             double[,] grid = { { 0, 10 }, { 20, 30 } };
 
             double[,] bilinear = Interpolate.Resample2D(Interpolate.en2DResample.Bilinear, grid, 3, 3);
-            double[,] bicubic = Interpolate.Resample2D(Interpolate.en2DResample.Bicubic, grid, 3, 3);
+            double[,] bicubic = Interpolate.Resample2D(Interpolate.en2DResample.Cubic, grid, 3, 3);
 
             Assert.Equal(15, bilinear[1, 1], 6);
             Assert.Equal(5, bilinear[0, 1], 6);

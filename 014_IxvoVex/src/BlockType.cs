@@ -2,5 +2,11 @@ internal enum BlockType
 {
     Stored,
     Fixed,
-    Dynamic
+    Dynamic,
+
+    // MapCreator tags the samples Measured/Interpolated, MapRenderer draws them as Peak/Valley; Stored (0) is no data.
+    Measured = Fixed,
+    Interpolated = Dynamic,
+    Peak = Measured,
+    Valley = Interpolated
 }

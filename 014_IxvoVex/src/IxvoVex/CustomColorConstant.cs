@@ -106,7 +106,7 @@ namespace IxvoVex
         /// Consumes nodes until the end tag named by Name, so the reader must start inside that
         /// element.
         /// </summary>
-        internal override void __n5af0acca57065538ce20fc86(XmlReader reader, int v)
+        internal override void Read(XmlReader reader, int v)
         {
             // Resetting first means a missing Color or Ratio element leaves Transparent or 1
             // instead of stale values.

@@ -1,8 +1,8 @@
 /*
  * Builds a palette of colors by linear interpolation of each ARGB channel between FromColor and
  * ToColor, and saves or restores those settings as XML. The number of colors is Ratio times a
- * factor; the public GetPalette uses a factor of 1. Write emits the element names that ReadXml
- * looks for, and ReadXml first calls Prepare so that any missing child keeps its default value.
+ * factor; the public GetPalette uses a factor of 1. Write emits the element names that Read
+ * looks for, and Read first calls Prepare so that any missing child keeps its default value.
  */
 using System;
 using System.Drawing;
@@ -56,7 +56,7 @@ namespace IxvoVex
         }
 
         /// <summary>
-        /// Both colors stay at their default value until Prepare or ReadXml sets them.
+        /// Both colors stay at their default value until Prepare or Read sets them.
         /// </summary>
         internal CustomColorGradient()
             :base(2)
@@ -135,7 +135,7 @@ namespace IxvoVex
             writer.WriteEndElement();
         }
 
-        internal override void ReadXml(XmlReader reader, int legacyVersion)
+        internal override void Read(XmlReader reader, int legacyVersion)
         {
             // Resetting first means that children missing from the XML leave transparent colors
             // and ratio 2, not values left over from an earlier state.

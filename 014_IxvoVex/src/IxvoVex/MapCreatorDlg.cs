@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.ComponentModel;
-using Branelor.MathTools.Interpolate;
+using static Branelor.MathTools.Interpolate;
 using System.Drawing;
 
 namespace IxvoVex
@@ -28,9 +28,9 @@ namespace IxvoVex
 		private Label lbMinValue;
 		private Label lbMaxValue;
 		private Label lbColorMap;
-		private NumericUpDownSize numericUpDownSizeFactor;
-		private NumericUpDownUnit numericUpDownUnitMin;
-		private NumericUpDownUnit numericUpDownUnitMax;
+		private CardioPlots.NumericUpDownSize numericUpDownSizeFactor;
+		private CardioPlots.NumericUpDownUnit numericUpDownUnitMin;
+		private CardioPlots.NumericUpDownUnit numericUpDownUnitMax;
 		private TabPage TAB_DISPLAY;
 		private ComboBox cmbTimeStamp;
 		private Label lbTimeStamp;
@@ -304,9 +304,9 @@ namespace IxvoVex
 			this.lbMinValue = new System.Windows.Forms.Label ();
 			this.lbMaxValue = new System.Windows.Forms.Label ();
 			this.lbColorMap = new System.Windows.Forms.Label ();
-			this.numericUpDownSizeFactor = new IxvoVex.NumericUpDownSize ();
-			this.numericUpDownUnitMin = new IxvoVex.NumericUpDownUnit ();
-			this.numericUpDownUnitMax = new IxvoVex.NumericUpDownUnit ();
+			this.numericUpDownSizeFactor = new CardioPlots.NumericUpDownSize ();
+			this.numericUpDownUnitMin = new CardioPlots.NumericUpDownUnit ();
+			this.numericUpDownUnitMax = new CardioPlots.NumericUpDownUnit ();
 			this.checkPlotGrid = new System.Windows.Forms.CheckBox ();
 			this.TAB_SETTINGS = new System.Windows.Forms.TabPage ();
 			this.cmbTimeStamp = new System.Windows.Forms.ComboBox ();

@@ -1,7 +1,5 @@
 using Branelor.MathTools;
-using Branelor.MathTools.Helpers;
-using Branelor.MathTools.Interpolate;
-using Branelor.MathTools.Types;
+using static Branelor.MathTools.Interpolate;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

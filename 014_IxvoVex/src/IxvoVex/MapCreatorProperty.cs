@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Xml;
 
-using Branelor.MathTools.Interpolate;
+using static Branelor.MathTools.Interpolate;
 
 namespace IxvoVex
 {
@@ -723,7 +723,7 @@ namespace IxvoVex
 		public MapCreatorProperty(enMapParameter parameter)
 		{
 			this._name += parameter.ToString();
-			this._mapParameter = Mapping.MapParameter.Create(parameter);
+			this._mapParameter = IxvoVex.MapParameter.Create(parameter);
 			this.Reset(8, 8);
 		}
 
@@ -915,7 +915,7 @@ namespace IxvoVex
 					if ("MapParameter" == reader.Name)
 					{
 						enMapParameter p = (enMapParameter) Enum.Parse(typeof(enMapParameter), reader.ReadString());
-						this.MapParameter = Mapping.MapParameter.Create(p);
+						this.MapParameter = IxvoVex.MapParameter.Create(p);
 					}
 					else
 						if ("MissingDataInterpolation" == reader.Name)

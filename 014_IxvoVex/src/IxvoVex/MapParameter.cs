@@ -66,12 +66,12 @@ namespace IxvoVex
 
         public long Parse(string value)
         { 
-            return Tools.Convert.Voltage(value, -9);
+            return CaldaNor.Convert.Voltage(value, -9);
         }
 
         public string ToString(long value)
         { 
-            return Tools.Convert.Voltage(value, -9);
+            return CaldaNor.Convert.Voltage(value, -9);
         }
 
         public string ToString(double value)
@@ -81,7 +81,7 @@ namespace IxvoVex
 
         public string ToString(double value, string unit)
         {
-            return Tools.Convert.Voltage((long)System.Math.Round(value, System.MidpointRounding.AwayFromZero), unit, -9); 
+            return CaldaNor.Convert.Voltage((long)System.Math.Round(value, System.MidpointRounding.AwayFromZero), unit, -9); 
         }
 
         public long ConvertToDialogUnit(long value)
@@ -152,12 +152,12 @@ namespace IxvoVex
 
         public long Parse(string value)
         {
-            return Tools.Convert.Time(value);   // Returns µs
+            return CaldaNor.Convert.Time(value);   // Returns µs
         }
 
         public string ToString(long value)
         {
-             return Tools.Convert.Time(value);
+             return CaldaNor.Convert.Time(value);
         }
         public string ToString(double value)
         {
@@ -166,7 +166,7 @@ namespace IxvoVex
 
         public string ToString(double value, string unit)
         {
-            return Tools.Convert.Time((long)System.Math.Round(value, System.MidpointRounding.AwayFromZero), unit);  
+            return CaldaNor.Convert.Time((long)System.Math.Round(value, System.MidpointRounding.AwayFromZero), unit);  
         }
         public long ConvertToDialogUnit(long value)
         {
@@ -322,12 +322,12 @@ namespace IxvoVex
 
         public long Parse(string value)
         { 
-            return Tools.Convert.Resistance(value.Replace(" ", ""));  // Returns Ohm
+            return CaldaNor.Convert.Resistance(value.Replace(" ", ""));  // Returns Ohm
         }
 
         public string ToString(long value)
         {
-            return Tools.Convert.Resistance(value).Replace(" ", "");
+            return CaldaNor.Convert.Resistance(value).Replace(" ", "");
         }
 
         public string ToString(double value)
@@ -337,7 +337,7 @@ namespace IxvoVex
 
         public string ToString(double value, string unit)
         {
-            return Tools.Convert.Resistance((long)System.Math.Round(value, System.MidpointRounding.AwayFromZero), "Ohm").Replace(" ", ""); 
+            return CaldaNor.Convert.Resistance((long)System.Math.Round(value, System.MidpointRounding.AwayFromZero), "Ohm").Replace(" ", ""); 
         }
 
         public long ConvertToDialogUnit(long value)

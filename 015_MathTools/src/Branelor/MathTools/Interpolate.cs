@@ -13,8 +13,9 @@ namespace Branelor.MathTools
         /// </summary>
         public enum enMissingData
         {
-            Off,
-            NearestNeighbor
+            Ignore,
+            NearestNeighbor,
+            Anode
         }
 
         
@@ -25,7 +26,7 @@ namespace Branelor.MathTools
         {
             NearestNeighbor,
             Bilinear,
-            Bicubic
+            Cubic
         }
 
         /// <summary>
@@ -124,7 +125,7 @@ namespace Branelor.MathTools
                 case en2DResample.Bilinear:
                     Helpers.InterpolateWithNativeData(ref data, inHeight, inWidth, ref result, outHeight, outWidth);
                     break;
-                case en2DResample.Bicubic:
+                case en2DResample.Cubic:
                     Helpers.InterpolateWithoutNativeData(ref data, inHeight, inWidth, ref result, outHeight, outWidth);
                     break;
                 default:
