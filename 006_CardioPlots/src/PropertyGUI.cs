@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Iocomp.Instrumentation.Plot;
 using System.Windows.Forms;
 using System.Drawing;
 

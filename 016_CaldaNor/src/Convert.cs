@@ -534,6 +534,7 @@ namespace CaldaNor {
       if (!split.IsOK()) {
         return split;
       }
+      unit = unit.Replace("Ohm", "\u2126");
       if (unit == "\u2126") {
         resistanceInOhm = resistanceInOhm * factor;
       } else if (unit == "k\u2126") {
@@ -577,6 +578,7 @@ namespace CaldaNor {
     }
 
     public static ResultTuple TryConvertResistance(long resistance, string unit, out string resistanceString) {
+      unit = unit.Replace("Ohm", "\u2126");
       // return the value with the desired
       if (unit == "\u2126") {
         resistanceString = resistance.ToString() + "\u2126";

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using Iocomp.Classes;
-using Iocomp.Instrumentation;
 using Iocomp.Instrumentation.Plotting;
 using Iocomp.Types;
 

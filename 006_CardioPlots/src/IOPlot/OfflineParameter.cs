@@ -4,9 +4,6 @@ namespace CardioPlots.IOPlot
   using System.Drawing;
   using System.Windows.Forms;
   using Iocomp.Classes;
-  using Iocomp.Common;
-  using Iocomp.InstrumentationControls;
-  using Iocomp.Metrics.InstrumentationControls;
   using Iocomp.Types;
 
   public class OfflineParameter : PanelIocomp

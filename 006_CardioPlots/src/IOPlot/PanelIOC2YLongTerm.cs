@@ -1,6 +1,5 @@
 namespace CardioPlots.IOPlot
 {
-    using Iocomp;
     using Iocomp.Types;
     using System;
     using System.Drawing;

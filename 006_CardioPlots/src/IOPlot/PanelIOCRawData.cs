@@ -1,5 +1,4 @@
 using Iocomp.Classes;
-using Iocomp.Controllers;
 using Iocomp.Instrumentation.Plotting;
 using Iocomp.Types;
 using System;

@@ -1,11 +1,8 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Branelor.Usb;
 using Iocomp.Classes;
-using Iocomp.Instrumentation;
 using Iocomp.Types;
-using MEA_Tools;
 using CaldaNor;
 
 namespace CardioPlots.IOPlot

@@ -1,6 +1,5 @@
 using Iocomp.Classes;
 using Iocomp.Types;
-using CaldaNor.StringExtensions;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

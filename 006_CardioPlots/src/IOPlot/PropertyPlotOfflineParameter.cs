@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Drawing;
-using Branelor.Usb;
 using System.Windows.Forms;
 
 namespace CardioPlots.IOPlot

@@ -1,5 +1,4 @@
 using System;
-using Iocomp.Instrumentation;
 using Iocomp.Instrumentation.Plotting;
 using Iocomp.Classes;
 using Iocomp.Types;

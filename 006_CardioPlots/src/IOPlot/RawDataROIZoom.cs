@@ -1,7 +1,6 @@
 namespace CardioPlots.IOPlot
 {
     using Iocomp.Classes;
-    using Iocomp.Instrumentation.Formatting;
     using Iocomp.Instrumentation.Plotting;
     using Iocomp.Types;
     using System;

@@ -1,5 +1,4 @@
 using CardioPlots;
-using Iocomp.Instrumentation.WF2005.Plot;
 using CaldaNor;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
-using Iocomp.Instrumentation.Plot;
 
 namespace CardioPlots.MEA
 {

@@ -76,7 +76,7 @@ namespace CydeVo
 
             string ffmpegArgs = FfmpegArgumentBuilder.BuildCommand(Settings, fileName);
 
-            string exePath = AppDomain.CurrentDomain.BaseDirectory + "VideoCreator.exe";
+            string exePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VideoCreator.exe");
 
             if (!File.Exists(exePath))
             {

@@ -37,9 +37,9 @@ namespace IxvoVex
                 var pixelIncrement = (double)(property.Max - property.Min) / property.CustomMapColors.TotalShadesInDefinition;
 
                 double currentValue = property.Min;
-                for (int i = 0; i < property.CustomMapColors.Colors.Count - 1; i++)
+                for (int i = 0; i < property.CustomMapColors.ColorDefinitions.Count - 1; i++)
                 {
-                    currentValue += property.CustomMapColors.Colors[i].Ratio * pixelIncrement;
+                    currentValue += property.CustomMapColors.ColorDefinitions[i].Ratio * pixelIncrement;
                     long range = (long)Math.Round(currentValue, MidpointRounding.AwayFromZero);
                     if (!legendValuesDictionary.ContainsKey(range))
                     {
@@ -141,7 +141,7 @@ namespace IxvoVex
 
         private static string ToString(double value, IMapParameter property)
         {
-            if(property.Parameter == MapParameterType.Temperature)
+            if(property.Parameter == enMapParameter.Temperature)
             {
                 return property.ToString(value, "Mapping.2054");
             }

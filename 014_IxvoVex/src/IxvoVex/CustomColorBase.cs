@@ -35,13 +35,13 @@ namespace IxvoVex
                 int ratio = int.MaxValue;
                 if (reader.Name == CustomColorConstant.Name)
                 {
-                    ratio = int.Parse(reader.GetAttribute("Ratio"));
+                    int.TryParse(reader.GetAttribute("Ratio"), out ratio);  // the ratio is read from its element
                     customColor = new CustomColorConstant();
                     customColor.Read(reader, ratio);
                 }
                 else if (reader.Name == CustomColorGradient.Name)
                 {
-                    ratio = int.Parse(reader.GetAttribute("Ratio"));
+                    int.TryParse(reader.GetAttribute("Ratio"), out ratio);  // the ratio is read from its element
                     customColor = new CustomColorGradient();
                     customColor.Read(reader, ratio);
                 }

@@ -356,14 +356,14 @@ namespace IxvoVex
             MapGeneratorProperty();
             Property.Notify = false;
 
-            if (property.MaxAuto && property.MaxAutoScaleMode == EStatisticScaleMode.Global)
+            if (property.MaxAuto && property.MaxAutoScaleMode == enAutoScaleMode.Global)
             {
                 maxVal = max;
                 Property.Max = maxVal;
             }
             else maxVal = Property.Max;
 
-            if (property.MinAuto && property.MinAutoScaleMode == EStatisticScaleMode.Global)
+            if (property.MinAuto && property.MinAutoScaleMode == enAutoScaleMode.Global)
             {
                 minVal = min;
                 Property.Min = minVal;

@@ -28,9 +28,9 @@ namespace IxvoVex
 		private Label lbMinValue;
 		private Label lbMaxValue;
 		private Label lbColorMap;
-		private CardioPlots.NumericUpDownSize numericUpDownSizeFactor;
-		private CardioPlots.NumericUpDownUnit numericUpDownUnitMin;
-		private CardioPlots.NumericUpDownUnit numericUpDownUnitMax;
+		private NumericUpDownSize numericUpDownSizeFactor;
+		private NumericUpDownUnit numericUpDownUnitMin;
+		private NumericUpDownUnit numericUpDownUnitMax;
 		private TabPage TAB_DISPLAY;
 		private ComboBox cmbTimeStamp;
 		private Label lbTimeStamp;
@@ -304,9 +304,9 @@ namespace IxvoVex
 			this.lbMinValue = new System.Windows.Forms.Label ();
 			this.lbMaxValue = new System.Windows.Forms.Label ();
 			this.lbColorMap = new System.Windows.Forms.Label ();
-			this.numericUpDownSizeFactor = new CardioPlots.NumericUpDownSize ();
-			this.numericUpDownUnitMin = new CardioPlots.NumericUpDownUnit ();
-			this.numericUpDownUnitMax = new CardioPlots.NumericUpDownUnit ();
+			this.numericUpDownSizeFactor = new IxvoVex.NumericUpDownSize ();
+			this.numericUpDownUnitMin = new IxvoVex.NumericUpDownUnit ();
+			this.numericUpDownUnitMax = new IxvoVex.NumericUpDownUnit ();
 			this.checkPlotGrid = new System.Windows.Forms.CheckBox ();
 			this.TAB_SETTINGS = new System.Windows.Forms.TabPage ();
 			this.cmbTimeStamp = new System.Windows.Forms.ComboBox ();
@@ -505,7 +505,7 @@ namespace IxvoVex
 			this.numericUpDownSizeFactor.ValueScaleFactor = 0;
 			this.numericUpDownUnitMin.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.numericUpDownUnitMin.Increment = new decimal (new int[] {10, 0, 0, 0});
-			this.numericUpDownUnitMin.Location = new System.Drawing.Point (108, 137);
+			this.numericUpDownUnitMin.Location = new System.Drawing.Point (108, 110);
 			this.numericUpDownUnitMin.Maximum = new decimal (new int[] {15000, 0, 0, 0});
 			this.numericUpDownUnitMin.Minimum = new decimal (new int[] {15000, 0, 0, System.Int32.MinValue});
 			this.numericUpDownUnitMin.Name = "numericUpDownUnitMin";
@@ -514,7 +514,7 @@ namespace IxvoVex
 			this.numericUpDownUnitMin.Unit = null;
 			this.numericUpDownUnitMax.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.numericUpDownUnitMax.Increment = new decimal (new int[] {10, 0, 0, 0});
-			this.numericUpDownUnitMax.Location = new System.Drawing.Point (108, 110);
+			this.numericUpDownUnitMax.Location = new System.Drawing.Point (108, 137);
 			this.numericUpDownUnitMax.Maximum = new decimal (new int[] {15000, 0, 0, 0});
 			this.numericUpDownUnitMax.Minimum = new decimal (new int[] {15000, 0, 0, System.Int32.MinValue});
 			this.numericUpDownUnitMax.Name = "numericUpDownUnitMax";

@@ -10,7 +10,8 @@ namespace IxvoVex
         Hot,
         Cool,
         Gray,
-        Custom
+        Custom,
+        CUSTOM = Custom
     }
 
     public enum enMapParameter
@@ -18,7 +19,11 @@ namespace IxvoVex
         FieldPotential,
         Latency,
         Count,
-        Impedance
+        Impedance,
+        Temperature,
+        // the maps of the propagation (the latencies of the Na-peaks), as the settings name them
+        Propagation = Latency,
+        OnlineSummary_Latency = Latency
     }
 
     public enum enMovieType
@@ -51,12 +56,14 @@ namespace IxvoVex
         hhmmss,
         hhmmss_ms,
         hhmmss_µs,
-        DateTime
+        DateTime,
+        None = Off
     }
 
     public enum enSizeMode
     {
         Auto,
-        UserDefined
+        UserDefined,
+        MinMax = Auto
     }
 }
