@@ -589,6 +589,9 @@ namespace CardioInstruments
 			{
 				foreach (DataChunk<int> chunk in packet.Data.Values)
 				{
+					// a replayed channel that the MEA's channel list lacks is skipped
+					if (!this.hbDetector.ContainsKey(chunk.ID))
+						continue;
 					this.hbDetector[chunk.ID].AddRawData(chunk);
 
 					if (this.settings.Analyze.AveragerOn)

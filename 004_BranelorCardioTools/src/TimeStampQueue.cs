@@ -49,7 +49,8 @@ namespace Branelor.CardioTools
 		public enum enError
 		{
 			TimeStampOrder,
-			DoubleEntry
+			DoubleEntry,
+			TimeStampDoubleEntry = DoubleEntry
 		}
 
 		public class ErrorEventArgs : EventArgs

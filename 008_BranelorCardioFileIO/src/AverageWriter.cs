@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// Own assembilies
 using Branelor.DataStream;
 using Branelor.RawDataFileIO;
-using Branelor.CardioFileIO.Results;
+using static Branelor.CardioFileIO.Results;
 
 namespace Branelor.CardioFileIO
 {
@@ -87,10 +87,11 @@ namespace Branelor.CardioFileIO
             //** Create data object for writing
             Branelor.RawDataFileIO.RecordingHeader recordingHdr = new Branelor.RawDataFileIO.RecordingHeader();
 
+            PropertyExperiment.InfoRecording infoRecording = myMEASettings.Experiment.InfoRecordings.Find(info => info.RecordingID == recordingID);
             recordingHdr.RecordingID = recordingID;
-            recordingHdr.RecordingType = myMEASettings.Experiment.InfoRecordings[recordingID].RecordingType.ToString();
-            recordingHdr.TimeStamp = myMEASettings.Experiment.InfoRecordings[recordingID].TimeStamp;
-            recordingHdr.Duration = myMEASettings.Experiment.InfoRecordings[recordingID].Duration;
+            recordingHdr.RecordingType = infoRecording.RecordingType.ToString();
+            recordingHdr.TimeStamp = infoRecording.TimeStamp;
+            recordingHdr.Duration = infoRecording.Duration;
             recordingHdr.Label = "";
             recordingHdr.Comment = "";
 

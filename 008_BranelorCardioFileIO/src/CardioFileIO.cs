@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using BranelorCardioTools;
 
 namespace Branelor.CardioFileIO
 {
@@ -88,6 +87,14 @@ namespace Branelor.CardioFileIO
             /// Test recording
             /// </summary>
             Test        = 4,
+            /// <summary>
+            /// Control recording before the experiment (monitoring)
+            /// </summary>
+            Control     = 5,
+            /// <summary>
+            /// No recording type (same as Undefined)
+            /// </summary>
+            None        = Undefined,
         }
 
         /// <summary>
@@ -341,7 +348,15 @@ namespace Branelor.CardioFileIO
             /// <summary>
             /// USB  type
             /// </summary>
-            USB = 3
+            USB = 3,
+            /// <summary>
+            /// Raw data file replayed in place of live input (same as Simulator)
+            /// </summary>
+            FileReader = Simulator,
+            /// <summary>
+            /// Raw data file as data source (same as Simulator)
+            /// </summary>
+            FileSource = Simulator,
         }
 
         /// <summary>
@@ -475,7 +490,22 @@ namespace Branelor.CardioFileIO
             /// <summary>
             /// Compound experiment
             /// </summary>
-            Compound
+            Compound,
+
+            /// <summary>
+            /// Basic experiment under the name the control panel uses
+            /// </summary>
+            TemporalRef = Basic,
+
+            /// <summary>
+            /// Compound experiment under the name the control panel uses
+            /// </summary>
+            Series = Compound,
+
+            /// <summary>
+            /// No experiment selected
+            /// </summary>
+            NoSelection = 2
         }
 
         /// <summary>
@@ -496,7 +526,75 @@ namespace Branelor.CardioFileIO
             /// <summary>
             /// New data chunk is created on each rising edge of the external trigger signal.
             /// </summary>
-            ExternalTrigger = 2
+            ExternalTrigger = 2,
+
+            /// <summary>
+            /// Recordings are switched by hand (same as ClickIcon)
+            /// </summary>
+            Manual = ClickIcon,
+
+            /// <summary>
+            /// Recordings are switched by hand or after a fixed duration (same as Timer)
+            /// </summary>
+            ManualOrTimer = Timer,
+
+            /// <summary>
+            /// Recordings of a fixed duration (same as Timer)
+            /// </summary>
+            FixedDurationRecording = Timer,
+
+            /// <summary>
+            /// Recordings are switched by a digital input channel (same as ExternalTrigger)
+            /// </summary>
+            ExternalDigitalChannel = ExternalTrigger,
+
+            /// <summary>
+            /// No trigger selected
+            /// </summary>
+            None = -1
+        }
+
+        /// <summary>
+        /// Channel routing of a data source: the routing file (name + ".xml") that maps device channels to electrodes
+        /// </summary>
+        public enum enChannelRouting
+        {
+            Undefined,
+            Standard,
+            Row,
+            Column,
+            Matrix8x8,
+            Quarter3x3,
+            Quarter2x7Type2,
+            Quarter4x5Type2,
+            TriplicateHalf,
+            TriplicateAlternative,
+            TriplicateSplit,
+            MEA2100_60_2_L_256_2_R,
+            ChannelMergedM64,
+            ChannelMergedM128,
+            ForceChip1,
+            ForceChip2,
+            ForceChip3,
+            ForceChip4,
+            MEA1060_9chipsVersion,
+            MEA1060_16chipsVersion,
+            MEA1060_LNA,
+            MEA1060_Extended9chips,
+            MEA1060_Extended16chips,
+            MEA1060_ExtendedHS16_CO_StgIF16_StgDIF16,
+            ME1500_4_ConnectorSet,
+            ME1500_8_ConnectorSet,
+            CMOSMEA2D64R1024S1000,
+            CMOSMEA2D126R1024S1000,
+            CMOSMEA2D4096R1024S1000,
+            CMOSMEA2D64R1024S2000,
+            CMOSMEA2D126R1024S2000,
+            CMOSMEA2D4096R1024S2000,
+            CMOSMEA2D26400R12000S5000,
+            W2100,
+            Off,
+            Cluster
         }
 
         /// <summary>
@@ -532,7 +630,12 @@ namespace Branelor.CardioFileIO
             /// <summary>
             /// Avi Movie
             /// </summary>
-            AVI 
+            AVI,
+
+            /// <summary>
+            /// Basic movie type (same as AVI)
+            /// </summary>
+            basic = AVI
         };
 
     }

@@ -6,6 +6,16 @@ namespace Branelor.CardioFileIO
     public static class Define
     {
         /// <summary>
+        /// The root element of a settings template file.
+        /// </summary>
+        public const string TemplateToplevelNode = "Cardio2D-Settings";
+
+        /// <summary>
+        /// The version attribute of the root element of a settings template file.
+        /// </summary>
+        public const string TemplateVersionAttr = "Version";
+
+        /// <summary>
         /// The invalid channel id to identify a Max analog channel count
         /// due to the fact this is a non existing ID.
         /// </summary>

@@ -34,7 +34,9 @@ namespace Branelor.CardioFileIO
             AveragerOn,
             QTAnalyzerOn,
             PropagationPath,
-            PropagationPathElectrodeIDs
+            PropagationPathElectrodeIDs,
+            Default = All,
+            Enable_AveragerOn = AveragerOn
         }
 
         public delegate void PropertyAnalyzeRecordingChangedEventHandler(object obj, PropertyAnalyzeRecordingChangedEventArgs e);

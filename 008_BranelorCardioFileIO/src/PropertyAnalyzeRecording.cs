@@ -71,7 +71,9 @@ namespace Branelor.CardioFileIO
             /// <summary>TDetectorSearchStart</summary>
             TDetectorSearchStart,
             /// <summary>TDetectorSearchStop</summary>
-            TDetectorSearchStop
+            TDetectorSearchStop,
+            /// <summary>All values (same as All)</summary>
+            Default = All
         }
 
         /// <summary>Contains information about one time segment (with start and stop time).</summary>
@@ -211,8 +213,8 @@ namespace Branelor.CardioFileIO
         /// <summary>Get or set the minimum rise time of the r peak. (as string)</summary>
         public string DetectMinRiseTimeAS
         {
-            get { return Tools.Convert.Time(DetectMinRiseTime); }
-            set { DetectMinRiseTime = Tools.Convert.Time(value); }
+            get { return CaldaNor.Convert.Time(DetectMinRiseTime); }
+            set { DetectMinRiseTime = CaldaNor.Convert.Time(value); }
         }
 
         /// <summary>Get or set the minimum rise time of the r peak. (in microseconds)</summary>
@@ -225,8 +227,8 @@ namespace Branelor.CardioFileIO
         /// <summary>Get or set the maximum rise time of the r peak. (as string)</summary>
         public string DetectMaxRiseTimeAS
         {
-            get { return Tools.Convert.Time(DetectMaxRiseTime); }
-            set { DetectMaxRiseTime = Tools.Convert.Time(value); }
+            get { return CaldaNor.Convert.Time(DetectMaxRiseTime); }
+            set { DetectMaxRiseTime = CaldaNor.Convert.Time(value); }
         }
 
         /// <summary>Get or set the maximum rise time of the r peak. (in microseconds)</summary>
@@ -267,8 +269,8 @@ namespace Branelor.CardioFileIO
         /// <summary>Get or set the detect dead time. (as string)</summary>
         public string DetectDeadTimeAS
         {
-            get { return Tools.Convert.Time(DetectDeadTime); }
-            set { DetectDeadTime = Tools.Convert.Time(value); }
+            get { return CaldaNor.Convert.Time(DetectDeadTime); }
+            set { DetectDeadTime = CaldaNor.Convert.Time(value); }
         }
 
         /// <summary>Get or set the detect dead time. (in microseconds)</summary>
@@ -281,8 +283,8 @@ namespace Branelor.CardioFileIO
         /// <summary>Get or set the detect search interval. (as string)</summary>
         public string DetectSearchIntervalAS
         {
-            get { return "±" + Tools.Convert.Time(DetectSearchInterval/2); }
-            set { DetectSearchInterval = Tools.Convert.Time(value); }
+            get { return "±" + CaldaNor.Convert.Time(DetectSearchInterval/2); }
+            set { DetectSearchInterval = CaldaNor.Convert.Time(value); }
         }
 
         /// <summary>Get or set the detect search interval. (in microseconds)</summary>
@@ -360,8 +362,8 @@ namespace Branelor.CardioFileIO
         /// <summary>Get or set the maximum permissible difference between the activation times of the channels in the propagation path. (as string)</summary>
         public string PropagationTimeMaxAS
         {
-            get { return Tools.Convert.Time(this.PropagationTimeMax); }
-            set { PropagationTimeMax = Tools.Convert.Time(value); }
+            get { return CaldaNor.Convert.Time(this.PropagationTimeMax); }
+            set { PropagationTimeMax = CaldaNor.Convert.Time(value); }
         }
 
         /// <summary>Get or set the unit used for the velocity of propagation (Micrometers/Second, Millimeters/Second).</summary>

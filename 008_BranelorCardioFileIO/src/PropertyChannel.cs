@@ -42,6 +42,22 @@ namespace Branelor.CardioFileIO
     private const string nameOfSection = "Channel";
     private const int cVersion = 1;
 
+    // attribute names of a channel element
+    private const string str_V = "Version";
+    private const string str_ID = "ID";
+    private const string str_Name = "Name";
+    private const string str_RecordData = "RecordData";
+    private const string str_ProcessData = "ProcessData";
+    private const string str_ClusterID = "ClusterID";
+    private const string str_ElectrodeX = "Ex";
+    private const string str_ElectrodeY = "Ey";
+    private const string str_ElectrodeZ = "Ez";
+    private const string str_ElectrodeDiameter = "Ediameter";
+    private const string str_DisplayGridRow = "DisplayGridRow";
+    private const string str_DisplayGridColumn = "DisplayGridColumn";
+    private const string str_ElectrodeStimulate = "ElectrodeStimulate";
+    private const string str_ElectrodeRecord = "ElectrodeRecord";
+
     #region Fields private
 
     private int           channelID = -1;

@@ -458,7 +458,7 @@ namespace Branelor.CardioFileIO
 
         public string RangeAS
         {
-            get { return "+-" + MCCardRange.ToString() + "uV"; }
+            get { return "+-" + MCCardRange.ToString() + "mV"; }
             set { Range = CaldaNor.Convert.Voltage(value, -9); }
         }
 

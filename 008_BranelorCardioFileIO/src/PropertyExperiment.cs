@@ -123,7 +123,7 @@ namespace Branelor.CardioFileIO
       get
       {
         string vStr = "";
-        for (int vI = 0; vI < Series.Length; vI++) vStr += Tools.Convert.Dose(Series[vI]) + ", ";
+        for (int vI = 0; vI < Series.Length; vI++) vStr += CaldaNor.Convert.Dose(Series[vI]) + ", ";
         vStr = vStr.TrimEnd(new char[] { ' ', ',' });
         return vStr;
       }
@@ -134,7 +134,7 @@ namespace Branelor.CardioFileIO
         for (int vI = 0; vI < vStr1.Length; vI++)
         {
           vStr1[vI] = vStr1[vI].Trim();
-          vS[vI] = Tools.Convert.Dose(vStr1[vI]);
+          vS[vI] = CaldaNor.Convert.Dose(vStr1[vI]);
         }
         Series = vS;
       }
@@ -158,11 +158,11 @@ namespace Branelor.CardioFileIO
     {
       get
       {
-        return Tools.Convert.Time(TimerDuration);
+        return CaldaNor.Convert.Time(TimerDuration);
       }
       set
       {
-        TimerDuration = Tools.Convert.Time(value);
+        TimerDuration = CaldaNor.Convert.Time(value);
       }
     }
 
@@ -573,10 +573,10 @@ namespace Branelor.CardioFileIO
         writer.WriteStartElement(sElement);
                 writer.WriteElementString("RecordingID", RecordingID.ToString());
                 writer.WriteElementString("RecordingType", RecordingType.ToString());
-                writer.WriteElementString("TimeStamp", Tools.Convert.Time(TimeStamp));
-                writer.WriteElementString("Duration", Tools.Convert.Time(Duration));
+                writer.WriteElementString("TimeStamp", CaldaNor.Convert.Time(TimeStamp));
+                writer.WriteElementString("Duration", CaldaNor.Convert.Time(Duration));
                 writer.WriteElementString("Compound", Compound);
-                writer.WriteElementString("Dose", Tools.Convert.Dose(Dose));
+                writer.WriteElementString("Dose", CaldaNor.Convert.Dose(Dose));
                 writer.WriteElementString("Comment", Comment);
                 writer.WriteEndElement();
       }
@@ -596,10 +596,10 @@ namespace Branelor.CardioFileIO
               {
                 if ("RecordingID" == reader.Name) mRecordingID = int.Parse(reader.ReadString());
                 if ("RecordingType" == reader.Name) mRecordingType = (enRecordingType)Enum.Parse(typeof(enRecordingType), reader.ReadString());
-                if ("TimeStamp" == reader.Name) mTimeStamp = Tools.Convert.Time(reader.ReadString());
-                if ("Duration" == reader.Name) mDuration = Tools.Convert.Time(reader.ReadString());
+                if ("TimeStamp" == reader.Name) mTimeStamp = CaldaNor.Convert.Time(reader.ReadString());
+                if ("Duration" == reader.Name) mDuration = CaldaNor.Convert.Time(reader.ReadString());
                 if ("Compound" == reader.Name) mCompound = reader.ReadString();
-                if ("Dose" == reader.Name) mDose = Tools.Convert.Dose(reader.ReadString());
+                if ("Dose" == reader.Name) mDose = CaldaNor.Convert.Dose(reader.ReadString());
                 if ("Comment" == reader.Name) mComment = reader.ReadString();
               }
             }

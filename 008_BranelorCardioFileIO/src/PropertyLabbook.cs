@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 
 namespace Branelor.CardioFileIO {
-	public class PropertyLabbook: Property<PropertyLabbook> {
+	public class PropertyLabBook: Property<PropertyLabBook> {
 		public enum enValue {
 			All,
 			Date,
@@ -36,7 +36,7 @@ namespace Branelor.CardioFileIO {
 		string fsComment = "";
 		enValue fLastChangedValue;
 		//--------------------------------------------
-		public PropertyLabbook() { Reset(); } // Constructor
+		public PropertyLabBook() { Reset(); } // Constructor
 		// Standard values
 		public override void Reset() {
 			Date = ""; 
@@ -159,7 +159,7 @@ namespace Branelor.CardioFileIO {
 			}
 		}
 		//--------------------------------------------
-		public override void DeepCopy(PropertyLabbook property, bool notify) {
+		public override void DeepCopy(PropertyLabBook property, bool notify) {
 			bool lbNotify = Notify;
 			Notify = false;
 			Age = string.Copy(property.Age);
@@ -181,8 +181,8 @@ namespace Branelor.CardioFileIO {
 			Notify = lbNotify;
 		}
 		//--------------------------------------------
-		public override PropertyLabbook DeepCopy() {
-			PropertyLabbook property = new PropertyLabbook();
+		public override PropertyLabBook DeepCopy() {
+			PropertyLabBook property = new PropertyLabBook();
 			property.Notify = false;
 			property.Age = string.Copy(Age);
 			property.Comment = string.Copy(Comment);

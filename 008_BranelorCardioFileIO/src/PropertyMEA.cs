@@ -712,7 +712,7 @@ namespace Branelor.CardioFileIO
             
             switch (newChannel.LastChangedValue)
             {
-                case PropertyChannel.enValue.AmpConnection:
+                case PropertyChannel.enValue.ProcessData:
                     LastChangedValue = enValue.ProcessDataChIDs;
                     NotifyParameterChange();
                     break;

@@ -9,9 +9,20 @@ namespace Branelor.CardioFileIO
         #region private fields ...................................................................................
         const int cm_version = 1;
         const string cm_xmlELEMENT = "OnlineSummaryPage";
+
+        /// <summary>
+        /// XML names of the summary page settings
+        /// </summary>
+        public static class stg_common
+        {
+            public const string xmlATTRIBUTE_VERSION = "Version";
+            public const string xmlELEMENT_ENABLED = "Enabled";
+            public const string xmlELEMENT_RUNNING = "Running";
+            public const string xmlELEMENT_MAP_CREATOR_LATENCY = "MapCreatorLatency";
+        }
         private bool m_enabled = true;
         private bool m_running = true;
-        private Mapping.MapCreatorProperty m_mapCreatorLatency = new Mapping.MapCreatorProperty( enMapParameter.OnlineSummary_Latency );
+        private IxvoVex.MapCreatorProperty m_mapCreatorLatency = new IxvoVex.MapCreatorProperty( enMapParameter.OnlineSummary_Latency );
         #endregion private fields
 
         #region public fields ....................................................................................
@@ -48,7 +59,7 @@ namespace Branelor.CardioFileIO
             }
         }
 
-        public Mapping.MapCreatorProperty MapCreatorLatency {
+        public IxvoVex.MapCreatorProperty MapCreatorLatency {
             set {
                 m_mapCreatorLatency = value;
                 LastChangedValue = enValue.MapCreatorLatency;

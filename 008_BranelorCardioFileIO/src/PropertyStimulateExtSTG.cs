@@ -9,6 +9,30 @@ namespace Branelor.CardioFileIO
         #region private fields ...................................................................................
         const int cm_version = 1;
         const string cm_xmlELEMENT = "Stimulate";
+
+        /// <summary>
+        /// XML names of the stimulator settings
+        /// </summary>
+        public static class stg_common
+        {
+            public const string xmlATTRIBUTE_VERSION = "Version";
+            public const string xmlELEMENT_DEVICENAME = "DeviceName";
+            public const string xmlELEMENT_VENDOR_ID = "VendorID";
+            public const string xmlELEMENT_PRODUCT_ID = "ProductID";
+            public const string xmlELEMENT_BCD_DEVICE = "BCDDevice";
+            public const string xmlELEMENT_SERIALNUMBER = "SerialNumber";
+            public const string xmlELEMENT_STIMULATE = "Stimulate";
+            public const string xmlELEMENT_CURRENT_CHANNEL = "CurrentChannel";
+            public const string xmlELEMENT_STG_MODE = "StgMode";
+            public const string xmlELEMENT_SYMMETRIC_PULSE = "SymmetricPulse";
+            public const string xmlELEMENT_FIRST_PHASE_AMPLITUDE = "FirstPhaseAmplitude";
+            public const string xmlELEMENT_FIRST_PHASE_DURATION = "FirstPhaseDuration";
+            public const string xmlELEMENT_SECOND_PHASE_AMPLITUDE = "SecondPhaseAmplitude";
+            public const string xmlELEMENT_SECOND_PHASE_DURATION = "SecondPhaseDuration";
+            public const string xmlELEMENT_INTER_PULSE_INTERVAL = "InterPulseInterval";
+            public const string xmlELEMENT_SYNCOUT = "SyncOut";
+            public const string xmlELEMENT_SYNCOUT_EXTENSION = "SyncOutExtension";
+        }
         int m_vendorID;
         int m_productID;
         int m_BCDDevice;

@@ -734,4 +734,12 @@ namespace Branelor.CardioFileIO
 
         #endregion SubClasses
     }
+
+    /// <summary>
+    /// Texts of the results file errors.
+    /// </summary>
+    internal static class Tags
+    {
+        public const string Error_wrong_Tag = "Error: wrong XML tag in results file";
+    }
 }

@@ -21,7 +21,7 @@ namespace Branelor.CardioFileIO
         /// Default ctor. If the template file exists its settings are used, otherwise the default settings.
         /// </summary>
         /// <param name="defaultTemplate">The default template path - may be set but does not need to exist.</param>
-        public Settings(string defaultTemplate, string settingsPath, Config.Configuration config)
+        public Settings(string defaultTemplate, string settingsPath, Configuration config)
         {
             MyConstructer(settingsPath,config);
 
@@ -35,13 +35,13 @@ namespace Branelor.CardioFileIO
             }
         }
 
-        public Settings(string settingsPath, Config.Configuration config)
+        public Settings(string settingsPath, Configuration config)
         {
             MyConstructer(settingsPath, config);
         }
 
         // for both constructors
-        private void MyConstructer(string path, Config.Configuration config)
+        private void MyConstructer(string path, Configuration config)
         {
             Experiment = new PropertyExperiment();
             DataSource = new PropertyDataSource();
@@ -184,7 +184,7 @@ namespace Branelor.CardioFileIO
                         MEAs[meaID].Analyze.GetRecording(Define.MonitoringRecordingID).TDetectorDetectionMode = ((PropertyAnalyzeRecording)arg0).TDetectorDetectionMode;
                         break;
                     case PropertyAnalyzeRecording.enValue.TDetectorDiffNeighbours:
-                        MEAs[meaID].Analyze.GetRecording(Define.MonitoringRecordingID).TDetectorDetectionMode = ((PropertyAnalyzeRecording)arg0).TDetectorDetectionMode;
+                        MEAs[meaID].Analyze.GetRecording(Define.MonitoringRecordingID).TDetectorDiffNeighbours = ((PropertyAnalyzeRecording)arg0).TDetectorDiffNeighbours;
                         break;
                     case PropertyAnalyzeRecording.enValue.TDetectorMinPeakDuration:
                         MEAs[meaID].Analyze.GetRecording(Define.MonitoringRecordingID).TDetectorMinPeakDuration = ((PropertyAnalyzeRecording)arg0).TDetectorMinPeakDuration;

@@ -3,8 +3,6 @@ using System.IO;
 using System.Xml;
 
 using WelviNia;
-using MathTools;
-using ParameterManager;
 
 
 namespace Branelor.CardioFileIO
@@ -63,20 +61,20 @@ namespace Branelor.CardioFileIO
     private Branelor.StimulationTool.SettingsStimulationTool stimulationTool = new Branelor.StimulationTool.SettingsStimulationTool();
     private PropertyMEA mea                        = new PropertyMEA();
     private PropertyAnalyze analyze                = new PropertyAnalyze();
-    private IxvoVex.MapCreatorProperty mapFieldpotential = new Mapping.MapCreatorProperty(Mapping.enMapParameter.FieldPotential);
-    private IxvoVex.MapCreatorProperty mapPropagation    = new Mapping.MapCreatorProperty(Mapping.enMapParameter.Propagation);
-    private Branelor.CardioFileIO.Movie.PropertyMovieRecorder movieFieldPotential = new Branelor.CardioFileIO.Movie.PropertyMovieRecorder(Mapping.enMapParameter.FieldPotential);
-    private Branelor.CardioFileIO.Movie.PropertyMovieRecorder moviePropagation    = new Branelor.CardioFileIO.Movie.PropertyMovieRecorder(Mapping.enMapParameter.Propagation);
+    private IxvoVex.MapCreatorProperty mapFieldpotential = new IxvoVex.MapCreatorProperty(IxvoVex.enMapParameter.FieldPotential);
+    private IxvoVex.MapCreatorProperty mapPropagation    = new IxvoVex.MapCreatorProperty(IxvoVex.enMapParameter.Propagation);
+    private Branelor.CardioFileIO.Movie.PropertyMovieRecorder movieFieldPotential = new Branelor.CardioFileIO.Movie.PropertyMovieRecorder(IxvoVex.enMapParameter.FieldPotential);
+    private Branelor.CardioFileIO.Movie.PropertyMovieRecorder moviePropagation    = new Branelor.CardioFileIO.Movie.PropertyMovieRecorder(IxvoVex.enMapParameter.Propagation);
 
     public SettingsMEA()
     {
-      MapFieldPotential.MaxAutoScaleMode = Mapping.enAutoScaleMode.PerMap;
-      MapFieldPotential.MinAutoScaleMode = Mapping.enAutoScaleMode.PerMap;
+      MapFieldPotential.MaxAutoScaleMode = IxvoVex.enAutoScaleMode.PerMap;
+      MapFieldPotential.MinAutoScaleMode = IxvoVex.enAutoScaleMode.PerMap;
       MapFieldPotential.ShowMinMaxMarkers = false;
       MapFieldPotential.DisplayMinMaxMarkerOptionInSettingsDialog = false;
 
-      MapPropagation.MaxAutoScaleMode = Mapping.enAutoScaleMode.Advanced;
-      MapPropagation.MinAutoScaleMode = Mapping.enAutoScaleMode.Advanced;
+      MapPropagation.MaxAutoScaleMode = IxvoVex.enAutoScaleMode.Advanced;
+      MapPropagation.MinAutoScaleMode = IxvoVex.enAutoScaleMode.Advanced;
       MapPropagation.ShowMinMaxMarkers = false;
       MapPropagation.DisplayMinMaxMarkerOptionInSettingsDialog = true;
 
@@ -357,6 +355,26 @@ namespace Branelor.CardioFileIO
         if( reader.NodeType == XmlNodeType.EndElement && reader.Name == "Cardio2D-Template" )
           break;
       }
+    }
+
+    /// <summary>
+    /// Shares the recording settings (data source, experiment, stimulation) of the global settings with this MEA.
+    /// </summary>
+    public void UpdateChildSettingsPaths( Settings doc )
+    {
+      CopyRecordingSettings( doc );
+    }
+
+    /// <summary>
+    /// Takes the layout folder and the recording settings of the global settings without raising change events.
+    /// </summary>
+    public void InitializeWithoutEvents( Settings doc )
+    {
+      bool notify = Notify;
+      Notify = false;
+      LayoutPath = doc.MEAs.LayoutPath;
+      CopyRecordingSettings( doc );
+      Notify = notify;
     }
 
     internal void CopyRecordingSettings( Settings doc )

@@ -64,6 +64,7 @@ namespace Branelor.CardioFileIO
         #region Member
 
         private const string ELEMENT_MEAS = @"MEAs";
+        private const string ELEMENT_COUNT = @"Count";
 
         private Dictionary<int, SettingsMEA> _meaSettings = new Dictionary<int, SettingsMEA>();
         private string _layoutPath;

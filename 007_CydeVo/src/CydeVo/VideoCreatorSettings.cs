@@ -13,7 +13,8 @@ namespace CydeVo
             MPEG4,  
             MJPEG, //Motion JPEG
             VP9,
-            WMV
+            WMV,
+            MotionJpeg = MJPEG
         }
 
         public enum enFormat
@@ -24,7 +25,8 @@ namespace CydeVo
             Mpeg1,
             Mp4,
             Mov,
-            MpegTs //MPEG-TS -> for UDP stream with: ffplay udp://127.0.0.1:55555
+            MpegTs, //MPEG-TS -> for UDP stream with: ffplay udp://127.0.0.1:55555
+            Auto //format from the file name's extension
         }
 
 

@@ -59,7 +59,7 @@ namespace Branelor.CardioFileIO.Movie
 
         #region Members
 
-        Tools.Buffer _buffer;
+        CaldaNor.Buffer _buffer;
         PropertyMovieRecorder _propMovieRecorder;
         MapCreator _mapCreator;
         private Thread _thread;
@@ -127,7 +127,7 @@ namespace Branelor.CardioFileIO.Movie
         #endregion
 
         #region  Methods
-        public MovieCreator(Tools.Buffer buffer, MapCreator mapCreator, PropertyMovieRecorder property)
+        public MovieCreator(CaldaNor.Buffer buffer, MapCreator mapCreator, PropertyMovieRecorder property)
         {
             this._buffer = buffer;
             this._mapCreator = mapCreator;
