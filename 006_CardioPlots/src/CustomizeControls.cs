@@ -484,6 +484,17 @@ namespace CardioPlots
 			rectDisplay.Width = this.Width;
 			rectDisplay.Height = this.Height;
 		}
+		/// <summary>
+		/// Index of a tool strip.
+		/// </summary>
+		public enum enIndex
+		{
+			Left
+		}
+		public int AddToolStrip()
+		{
+			return AddToolStrip(DockStyle.Bottom, false);
+		}
 		public int AddToolStrip(DockStyle dock, bool centerItems)
 		{
 			ToolStrip newToolStrip = new ToolStrip();
@@ -512,6 +523,15 @@ namespace CardioPlots
 		public void AddToolStripItem(int index, ToolStripItem item)
 		{
 			AddToolStripItem(index, item, marginLR, marginLR);
+		}
+		public void AddToolStripItem(enIndex index, ToolStripItem item)
+		{
+			AddToolStripItem((int)index, item);
+		}
+		public void AddToolStripItem(int index, ToolStripItem item, ToolStripItemAlignment alignment)
+		{
+			item.Alignment = alignment;
+			AddToolStripItem(index, item);
 		}
 		public void AddToolStripItem(int index, ToolStripItem item, int marginLeft, int marginRight)
 		{

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using CardioPlots.MEA;
 
-class MeaKnobPlot : Plot
+class PlotMEA : Plot
 {
     private int m_Min = 50;
     private int m_Max = 150;
@@ -17,8 +17,9 @@ class MeaKnobPlot : Plot
     private SolidBrush mBrush;
     private Rectangle mEllipse;
 
+    public Color SelectedColor { get; set; } = Color.Black;
     public Color LabelColor { set { LabelBrush = new SolidBrush(m_Color); } }
-    public Color Color
+    public Color BorderColor
     {
         set
         {
@@ -30,7 +31,7 @@ class MeaKnobPlot : Plot
             return m_Color;
         }
     }
-    public bool Border
+    public bool SelectedSelect
     {
         set
         {
@@ -97,7 +98,7 @@ class MeaKnobPlot : Plot
             return m_TimerMS;
         }
     }
-    public MeaKnobPlot(int id) : base(id)
+    public PlotMEA(int id) : base(id)
     {
         m_Timer = new Timer();
         m_Timer.Tick += TimerTick;
@@ -120,7 +121,7 @@ class MeaKnobPlot : Plot
             mBrush = new SolidBrush(Color.FromArgb(m_Min, m_Color));
         Invalidate();
     }
-    public void Animate()
+    public void UpdateData()
     {
         m_CurrentStep = 0;
         int alpha = m_Max - (int)(m_Delta * m_CurrentStep);
@@ -149,7 +150,7 @@ class MeaKnobPlot : Plot
         e.Graphics.FillEllipse(mBrush, mEllipse);
         if (m_Border)
         {
-            Pen pen = new Pen(Color.Black, 2); //Stroke of 2px
+            Pen pen = new Pen(SelectedColor, 2); //Stroke of 2px
             e.Graphics.DrawEllipse(pen, mEllipse);
             pen.Dispose();
         }

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using CardioPlots.MEA;
 
-class MeaLinePlot : Plot
+class MeaPlot : Plot
 {
     private Queue<long> mData;
     private List<Point> points;
@@ -24,7 +24,7 @@ class MeaLinePlot : Plot
 
     private Pen pen;
     //properties
-    public long WindowTime
+    public long Tick
     {
         get { return mWindowTime;}
         set { mWindowTime = value; 
@@ -37,11 +37,12 @@ class MeaLinePlot : Plot
             }
         }
     }
-    public long SampleTime
+    public long SignalConversionFactor
     {
         get { return mSampleTimeUs; }
         set { mSampleTimeUs = value; }
     }
+    public long AxisXMin { get; set; }
     public long VerticalScale
     {
         get { return mScaleVertical; }
@@ -52,7 +53,7 @@ class MeaLinePlot : Plot
             }
         }
     }
-    public long WindowSample
+    public long AxisXSpan
     {
         get { return mWindowSample; }
         set { mWindowSample = value;
@@ -69,14 +70,14 @@ class MeaLinePlot : Plot
             }
         }
     }
-    public double PlotMax
+    public double AxisYMin
     {
         get { return plotMax; }
         set { plotMax = value;
               plotMin = plotMax + plotSpan;
         }
     }
-    public double PlotSpan
+    public double AxisYSpan
     {
         get { return plotSpan; }
         set { 
@@ -90,7 +91,7 @@ class MeaLinePlot : Plot
     }
 
 
-    public MeaLinePlot(int id) : base(id) 
+    public MeaPlot(int id) : base(id) 
     { 
         Init(); 
     }
@@ -122,13 +123,13 @@ class MeaLinePlot : Plot
         return "MEA Plot line";
     }
 
-    public void SetDataPen(Color color, int width)
+    public void SetPlotProperties(Color color, int width)
     {
         pen = new Pen(color, width);
     }
 
 
-    public void Clear()
+    public void ClearData()
     {
  
         lock (lockObject)
@@ -142,7 +143,7 @@ class MeaLinePlot : Plot
         this.Invalidate();
     }
 
-    public void ProcessMinMaxData(int[] data)
+    public void NewRawDataSegment(int[] data)
     {
         if (Width == 0)
             return;
@@ -176,7 +177,7 @@ class MeaLinePlot : Plot
         Invalidate();
     }
 
-    public void ProcessMinMaxData(double[] data)
+    public void NewRawDataSegment(double[] data)
     {
         if (Width == 0)
             return;
@@ -210,7 +211,7 @@ class MeaLinePlot : Plot
         Invalidate();
     }
 
-    public void ProcessMinMaxData(long[] data)
+    public void NewRawDataSegment(long[] data)
     {
         if (Width == 0)
             return;

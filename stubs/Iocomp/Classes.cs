@@ -336,13 +336,13 @@ namespace Iocomp.Classes
         {
             double low = Transform(Min);
             double high = Transform(Max);
-            return high == low ? 0 : (Transform(value) - low) / (high - low) * 100.0;
+            return high == low ? 0 : (Transform(value) - low) / (high - low);
         }
 
         public double PercentToValue(double percent)
         {
             double low = Transform(Min);
-            return Untransform(low + percent / 100.0 * (Transform(Max) - low));
+            return Untransform(low + percent * (Transform(Max) - low));
         }
 
         /// <summary>
@@ -351,7 +351,7 @@ namespace Iocomp.Classes
         public double PixelsToValue(int pixels)
         {
             double fraction = (double)(pixels - PixelStart) / Math.Max(1, PixelLength);
-            return PercentToValue(100.0 * (Vertical ? 1 - fraction : fraction));
+            return PercentToValue(Vertical ? 1 - fraction : fraction);
         }
 
         /// <summary>
@@ -363,7 +363,7 @@ namespace Iocomp.Classes
 
         internal float ValueToPixels(double value)
         {
-            double fraction = ValueToPercent(value) / 100.0;
+            double fraction = ValueToPercent(value);
             return (float)(PixelStart + (Vertical ? 1 - fraction : fraction) * PixelLength);
         }
     }

@@ -339,7 +339,6 @@ namespace Iocomp.Instrumentation.Plotting
             switch (unit)
             {
                 case PlotUnitType.Percent:
-                    return (float)(isX ? start + value / 100 * length : start + (1 - value / 100) * length);
                 case PlotUnitType.DataView:
                 case PlotUnitType.Normalized:
                 case PlotUnitType.RELATIVE:
@@ -387,8 +386,8 @@ namespace Iocomp.Instrumentation.Plotting
         {
             return new[]
             {
-                new PointF(ToPixel(line.Point1X, line.UnitTypeX, XAxisFor(line), true), ToPixel(line.Point1Y, line.UnitTypeY, YAxisFor(line), false)),
-                new PointF(ToPixel(line.Point2X, line.UnitTypeX, XAxisFor(line), true), ToPixel(line.Point2Y, line.UnitTypeY, YAxisFor(line), false))
+                new PointF(ToPixel(line.X + line.Point1X, line.UnitTypeX, XAxisFor(line), true), ToPixel(line.Y + line.Point1Y, line.UnitTypeY, YAxisFor(line), false)),
+                new PointF(ToPixel(line.X + line.Point2X, line.UnitTypeX, XAxisFor(line), true), ToPixel(line.Y + line.Point2Y, line.UnitTypeY, YAxisFor(line), false))
             };
         }
 
@@ -433,7 +432,7 @@ namespace Iocomp.Instrumentation.Plotting
                 {
                     for (int i = 0; i <= 5; i++)
                     {
-                        double value = axis.PercentToValue(i * 20);
+                        double value = axis.PercentToValue(i * 0.2);
                         float x = axis.ValueToPixels(value);
                         g.DrawLine(grid, x, dataRect.Top, x, dataRect.Bottom);
                         DrawText(g, axis.TextFormatting.Format(value), axis.Color, x, dataRect.Bottom + 2, StringAlignment.Center, StringAlignment.Near);
@@ -448,7 +447,7 @@ namespace Iocomp.Instrumentation.Plotting
                     bool right = axis.DockSide == AlignmentQuadSide.Right;
                     for (int i = 0; i <= 4; i++)
                     {
-                        double value = axis.PercentToValue(i * 25);
+                        double value = axis.PercentToValue(i * 0.25);
                         float y = axis.ValueToPixels(value);
                         g.DrawLine(grid, dataRect.Left, y, dataRect.Right, y);
                         DrawText(g, axis.TextFormatting.Format(value), axis.Color, right ? dataRect.Right + 3 : dataRect.Left - 3, y, right ? StringAlignment.Near : StringAlignment.Far, StringAlignment.Center);
@@ -675,15 +674,11 @@ namespace Iocomp.Instrumentation.Plotting
                     // a vertical line (a cursor) moves along X, a horizontal one along Y
                     if (line.Point1X == line.Point2X)
                     {
-                        line.Point1X += moveX;
-                        line.Point2X += moveX;
                         line.X += moveX;
                     }
                     else if (line.Point1Y == line.Point2Y)
                     {
-                        double moveY = FromPixelSpan(dy, line.UnitTypeY, yAxis, false);
-                        line.Point1Y += moveY;
-                        line.Point2Y += moveY;
+                        line.Y += FromPixelSpan(dy, line.UnitTypeY, yAxis, false);
                     }
                 }
                 else

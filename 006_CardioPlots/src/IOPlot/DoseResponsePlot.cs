@@ -234,17 +234,17 @@ namespace CardioPlots.IOPlot
             variation.Enabled = true;
             if (DeviationType == enVariationType.StdDev)
             {
-                variation.Point1X = singleResult.Dose;
-                variation.Point1Y = singleResult.MeanQT - singleResult.StdDev;
-                variation.Point2X = singleResult.Dose;
-                variation.Point2Y = singleResult.MeanQT + singleResult.StdDev;
+                variation.Point1X = singleResult.Dose * xAxisUnitFactor;
+                variation.Point1Y = (singleResult.MeanQT - singleResult.StdDev) * yAxisUnitFactor;
+                variation.Point2X = singleResult.Dose * xAxisUnitFactor;
+                variation.Point2Y = (singleResult.MeanQT + singleResult.StdDev) * yAxisUnitFactor;
             }
             else if (DeviationType == enVariationType.Range)
             {
-                variation.Point1X = singleResult.Dose;
-                variation.Point1Y = singleResult.MinQT;
-                variation.Point2X = singleResult.Dose;
-                variation.Point2Y = singleResult.MaxQT;
+                variation.Point1X = singleResult.Dose * xAxisUnitFactor;
+                variation.Point1Y = singleResult.MinQT * yAxisUnitFactor;
+                variation.Point2X = singleResult.Dose * xAxisUnitFactor;
+                variation.Point2Y = singleResult.MaxQT * yAxisUnitFactor;
             }
 
             variation.UserCanEdit = false;
@@ -322,5 +322,16 @@ namespace CardioPlots.IOPlot
         #endregion
 
         #endregion
+    }
+
+    /// <summary>
+    /// The variation that the error bars of a dose-response plot show.
+    /// </summary>
+    public enum enVariationType
+    {
+        /// <summary>Mean +- standard deviation</summary>
+        StdDev,
+        /// <summary>Minimum to maximum</summary>
+        Range
     }
 }

@@ -229,7 +229,7 @@ namespace CardioPlots.IOPlot
         {
             if (channels.ContainsKey(chID))
             {
-                RemoveChannel(chID);
+                RemoveTrace(channels[chID]);
                 channels.Remove(chID);
             }
         }

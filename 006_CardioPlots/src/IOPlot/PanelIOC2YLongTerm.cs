@@ -38,16 +38,16 @@ namespace CardioPlots.IOPlot
             this.btnTrackingY2.Checked = !this.btnTrackingY2.Checked;
             if (this.btnTrackingY2.Checked)
             {
-                this.plot.YAxes[this.yAxisID].Tracking.Enabled = true;
+                this.plot.YAxes[this.yAxis2ID].Tracking.Enabled = true;
                 this.nupdAxisY2Mult.Enabled = false;
                 this.nupdAxisY2Move.Enabled = false;
                 if (this.btnTracking.Checked)
                 {
-                    this.plot.YAxes[this.yAxisID].Tracking.Style = PlotTrackingStyle.ExpandCollapse;
+                    this.plot.YAxes[this.yAxis2ID].Tracking.Style = PlotTrackingStyle.ExpandCollapse;
                 }
                 else
                 {
-                    this.plot.YAxes[this.yAxisID].Tracking.Style = PlotTrackingStyle.ScrollSmooth;
+                    this.plot.YAxes[this.yAxis2ID].Tracking.Style = PlotTrackingStyle.ScrollSmooth;
                 }
             }
             else
@@ -56,11 +56,11 @@ namespace CardioPlots.IOPlot
                 this.nupdAxisY2Move.Enabled = true;
                 if (this.btnTracking.Checked)
                 {
-                    this.plot.YAxes[this.yAxisID].Tracking.Style = PlotTrackingStyle.Expand;
+                    this.plot.YAxes[this.yAxis2ID].Tracking.Style = PlotTrackingStyle.Expand;
                 }
                 else
                 {
-                    this.plot.YAxes[this.yAxisID].Tracking.Enabled = false;
+                    this.plot.YAxes[this.yAxis2ID].Tracking.Enabled = false;
                 }
             }
         }
@@ -248,8 +248,8 @@ namespace CardioPlots.IOPlot
 
         private void nupdAxisY2Mult_ValueChanged(object sender, EventArgs e)
         {
-            double num = (this.YMin + this.YSpan) - (((double) ((NumericUpDownUnit) sender).Value) / this.yAxisUnitFactor);
-            double num2 = this.YSpan - num;
+            double num = (this.Y2Min + this.Y2Span) - (((double) ((NumericUpDownUnit) sender).Value) / this.yAxis2UnitFactor);
+            double num2 = this.Y2Span - num;
             if (num2 < ((double) this.nupdIncrement))
             {
                 ((NumericUpDownUnit) sender).Value = this.savedZY2Offset;
@@ -257,7 +257,7 @@ namespace CardioPlots.IOPlot
             else
             {
                 this.savedZY2Offset = ((NumericUpDownUnit) sender).Value;
-                this.YSpan = num2;
+                this.Y2Span = num2;
             }
         }
 

@@ -84,15 +84,15 @@ namespace CardioPlots.IOPlot
 
             //Threshold
             this.toolStripButtonThreshold = new ToolStripButton();
-            this.toolStripButtonThreshold.ToolTipText = "Select to show the Threshold";
-            this.toolStripButtonThreshold.Image = Properties.Resources.plot_threshold;
+            this.toolStripButtonThreshold.ToolTipText = "Toggle Zoombox for displaying a selected range";
+            this.toolStripButtonThreshold.Image = Properties.Resources.zoom_selection;
             this.toolStripButtonThreshold.Click += new EventHandler(OnToggleZoomBox);
             this.AddToolStripItem(IDToolStrip, this.toolStripButtonThreshold);
 
             //Spike Derivative
             this.toolStripButtonDerivative = new ToolStripButton();
-            this.toolStripButtonDerivative.ToolTipText = "Select to show the first Derivative";
-            this.toolStripButtonDerivative.Image = Properties.Resources.plot_aphastat;
+            this.toolStripButtonDerivative.ToolTipText = "Reset to original / unzoomed view";
+            this.toolStripButtonDerivative.Image = Properties.Resources.arrow_in;
             this.toolStripButtonDerivative.Click += new EventHandler(OnReset);
             this.AddToolStripItem(IDToolStrip, this.toolStripButtonDerivative);
 
@@ -123,8 +123,8 @@ namespace CardioPlots.IOPlot
 
 
             this.toolStripButtonZoom = new ToolStripButton();
-            this.toolStripButtonZoom.ToolTipText = "Toggle Zoombox for displaying a selected range";
-            this.toolStripButtonZoom.Image = Properties.Resources.zoom_selection;
+            this.toolStripButtonZoom.ToolTipText = "Toogle Y-autoscale for displaying the maximum Y-data range";
+            this.toolStripButtonZoom.Image = Properties.Resources.auto_scale;
             this.toolStripButtonZoom.Click += new EventHandler(OnToggleYMaxAutoScale);
             this.AddToolStripItem(IDToolStrip, this.toolStripButtonZoom);
            
@@ -133,7 +133,7 @@ namespace CardioPlots.IOPlot
             this.toolStripNumericUpDownUnitYMax.NumericUpDownUnit.ReadOnly = false;
             this.toolStripNumericUpDownUnitYMax.AutoSize = false;
             this.toolStripNumericUpDownUnitYMax.Size = new System.Drawing.Size(70, 18);
-            this.toolStripNumericUpDownUnitYMax.ToolTipText = "Minimum of the value";
+            this.toolStripNumericUpDownUnitYMax.ToolTipText = "Maximum of the value";
             this.toolStripNumericUpDownUnitYMax.NumericUpDownUnit.Unit = "µV";
             this.toolStripNumericUpDownUnitYMax.NumericUpDownUnit.BorderStyle = BorderStyle.None;
             this.toolStripNumericUpDownUnitYMax.NumericUpDownUnit.Maximum = 100000;
@@ -149,7 +149,7 @@ namespace CardioPlots.IOPlot
             this.AddToolStripItem(IDToolStrip, this.toolStripSeparator8);
 
             this.toolStripButtonReset = new ToolStripButton();
-            this.toolStripButtonReset.ToolTipText = "Reset to original / unzoomed view";
+            this.toolStripButtonReset.ToolTipText = "Show or hide the plot toolbar";
             this.toolStripButtonReset.Image = Properties.Resources.arrow_in;
             this.toolStripButtonReset.Click += new EventHandler(onSelectHideToolstrip);
             this.AddToolStripItem(IDToolStrip, this.toolStripButtonReset); 

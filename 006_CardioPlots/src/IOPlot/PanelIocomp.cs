@@ -89,6 +89,10 @@ namespace CardioPlots.IOPlot
           case Iocomp.Types.PlotUnitType.Percent:
             ret = this.x1Axis.PercentToValue(this.branelorCursorX.X) / xAxisUnitFactor;
             break;
+          case Iocomp.Types.PlotUnitType.Axis:
+          case Iocomp.Types.PlotUnitType.XData:
+          case Iocomp.Types.PlotUnitType.Seconds:
+          case Iocomp.Types.PlotUnitType.index:
           case Iocomp.Types.PlotUnitType.Units:
             ret = this.branelorCursorX.X / xAxisUnitFactor;
             break;
@@ -102,6 +106,10 @@ namespace CardioPlots.IOPlot
           case Iocomp.Types.PlotUnitType.Percent:
             this.branelorCursorX.X = this.plot.XAxes[this.xAxisID].ValueToPercent(value * xAxisUnitFactor);
             break;
+          case Iocomp.Types.PlotUnitType.Axis:
+          case Iocomp.Types.PlotUnitType.XData:
+          case Iocomp.Types.PlotUnitType.Seconds:
+          case Iocomp.Types.PlotUnitType.index:
           case Iocomp.Types.PlotUnitType.Units:
             this.branelorCursorX.X = value * xAxisUnitFactor;
             break;
@@ -618,6 +626,10 @@ namespace CardioPlots.IOPlot
             return;
           }
           break;
+        case Iocomp.Types.PlotUnitType.Axis:
+        case Iocomp.Types.PlotUnitType.XData:
+        case Iocomp.Types.PlotUnitType.Seconds:
+        case Iocomp.Types.PlotUnitType.index:
         case Iocomp.Types.PlotUnitType.Units:
           if (LimitMinLower && this.branelorCursorX.X < this.LimitMinLowerValue)
           {
@@ -661,6 +673,10 @@ namespace CardioPlots.IOPlot
             return;
           }
           break;
+        case Iocomp.Types.PlotUnitType.Axis:
+        case Iocomp.Types.PlotUnitType.XData:
+        case Iocomp.Types.PlotUnitType.Seconds:
+        case Iocomp.Types.PlotUnitType.index:
         case Iocomp.Types.PlotUnitType.Units:
           //Restrict movement to the lower limit of the x-axis
           if (LimitMinLower && this.branelorCursorXInterval.X + this.branelorCursorXInterval.Width / 2 < this.LimitMinLowerValue)
@@ -688,6 +704,10 @@ namespace CardioPlots.IOPlot
           this.branelorCursorXInterval.Width = this.plot.XAxes[this.xAxisID].ValueToPercent((this.cursorXIntervalRight - this.cursorXIntervalLeft) * xAxisUnitFactor);
           this.branelorCursorXInterval.X = this.plot.XAxes[this.xAxisID].ValueToPercent(this.cursorXIntervalLeft * xAxisUnitFactor) + this.branelorCursorXInterval.Width / 2;
           break;
+        case Iocomp.Types.PlotUnitType.Axis:
+        case Iocomp.Types.PlotUnitType.XData:
+        case Iocomp.Types.PlotUnitType.Seconds:
+        case Iocomp.Types.PlotUnitType.index:
         case Iocomp.Types.PlotUnitType.Units:
           this.branelorCursorXInterval.Width = (this.cursorXIntervalRight - this.cursorXIntervalLeft) * xAxisUnitFactor;
           this.branelorCursorXInterval.X = this.cursorXIntervalLeft * xAxisUnitFactor + this.branelorCursorXInterval.Width / 2;
@@ -704,6 +724,10 @@ namespace CardioPlots.IOPlot
           this.branelorCursorXInterval.Width = this.plot.XAxes[this.xAxisID].ValueToPercent((this.cursorXIntervalRight - this.cursorXIntervalLeft) * xAxisUnitFactor);
           this.branelorCursorXInterval.X = this.plot.XAxes[this.xAxisID].ValueToPercent(this.cursorXIntervalRight * xAxisUnitFactor) - this.branelorCursorXInterval.Width / 2;
           break;
+        case Iocomp.Types.PlotUnitType.Axis:
+        case Iocomp.Types.PlotUnitType.XData:
+        case Iocomp.Types.PlotUnitType.Seconds:
+        case Iocomp.Types.PlotUnitType.index:
         case Iocomp.Types.PlotUnitType.Units:
           this.branelorCursorXInterval.Width = (this.cursorXIntervalRight - this.cursorXIntervalLeft) * xAxisUnitFactor;
           this.branelorCursorXInterval.X = this.cursorXIntervalRight * xAxisUnitFactor - this.branelorCursorXInterval.Width / 2;
@@ -719,6 +743,10 @@ namespace CardioPlots.IOPlot
           this.cursorXIntervalLeft = this.x1Axis.PercentToValue(this.branelorCursorXInterval.X - branelorCursorXInterval.Width / 2) / xAxisUnitFactor;
           this.cursorXIntervalRight = this.x1Axis.PercentToValue(this.branelorCursorXInterval.X + branelorCursorXInterval.Width / 2) / xAxisUnitFactor;
           break;
+        case Iocomp.Types.PlotUnitType.Axis:
+        case Iocomp.Types.PlotUnitType.XData:
+        case Iocomp.Types.PlotUnitType.Seconds:
+        case Iocomp.Types.PlotUnitType.index:
         case Iocomp.Types.PlotUnitType.Units:
           this.cursorXIntervalLeft = (this.branelorCursorXInterval.X - branelorCursorXInterval.Width / 2) / xAxisUnitFactor;
           this.cursorXIntervalRight = (this.branelorCursorXInterval.X + branelorCursorXInterval.Width / 2) / xAxisUnitFactor;

@@ -635,4 +635,17 @@ namespace CardioPlots.IOPlot
 
         #endregion methods
     }
+
+    /// <summary>
+    /// How the samples of a raw data segment are reduced to the points of a trace.
+    /// </summary>
+    public enum enDownSamplingMode
+    {
+        /// <summary>The minimum and the maximum of every group of samples</summary>
+        MinMax,
+        /// <summary>The average of every group of samples</summary>
+        Average,
+        /// <summary>The extreme values of every group of samples (same as MinMax)</summary>
+        Extremum = MinMax
+    }
 }

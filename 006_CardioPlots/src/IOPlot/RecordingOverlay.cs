@@ -8,6 +8,7 @@ using Iocomp.Instrumentation.Plotting;
 using Iocomp.Classes;
 
 using CardioPlots.Properties;
+using Branelor.CardioFileIO;
 
 
 namespace CardioPlots.IOPlot

@@ -27,6 +27,11 @@ namespace CardioPlots.MEA
             return Plots.GetEnumerator();
         }
 
+        public int Count
+        {
+            get { return Plots.Count; }
+        }
+
         public Plot this[int id] {
             get
             {
@@ -99,6 +104,11 @@ namespace CardioPlots.MEA
             {
                 plot.Value.BackColor = Color.Transparent;
             }
+        }
+
+        public void SetBorderLine(bool visible, Color color)
+        {
+            SetBorderLine(visible, color, 1);
         }
 
         public void SetBorderLine(bool visible, Color color, int width)
