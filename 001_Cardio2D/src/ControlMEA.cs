@@ -164,7 +164,7 @@ namespace Cardio2D
                     InitDataProcessing();
 
                     // initialize new raw data file
-                    recorder.ExperimentStart();
+                    recorder?.ExperimentStart();
                 }
                 else if (e.TaskState == enTaskState.Running)
                 {
@@ -178,7 +178,7 @@ namespace Cardio2D
                     MapCreator.Finish();
 
                     // finish raw data recording
-                    recorder.ExperimentFinished();
+                    recorder?.ExperimentFinished();
                 }
             }
             else if (e.Task == enTask.Viability)
@@ -223,7 +223,7 @@ namespace Cardio2D
 
             if (e.RecordingID != Branelor.CardioFileIO.Define.MonitoringRecordingID)
             {
-                recorder.SetNewRecording(e.RecordingID, e.RecordingType.ToString(), e.TimeStamp);
+                recorder?.SetNewRecording(e.RecordingID, e.RecordingType.ToString(), e.TimeStamp);
             }
 
             if (EvtNewRecording != null) EvtNewRecording(e);
@@ -233,7 +233,7 @@ namespace Cardio2D
         {
             // write raw data of the electrodes
             // write an entry to the xml file
-            recorder.RecordingFinished(e.Duration);
+            recorder?.RecordingFinished(e.Duration);
         }
 
         /// <summary>
@@ -408,7 +408,7 @@ namespace Cardio2D
                 dataChunks.Data.Add(kvp.Key, kvp.Value);
 
 			// on the fly data saving through a dedicated recorder class 
-            recorder.AddChannelData<T>(dataChunks.Data);
+            recorder?.AddChannelData<T>(dataChunks.Data);
         }
 
 		/// <summary>

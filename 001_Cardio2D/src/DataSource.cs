@@ -5,7 +5,6 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Branelor.CardioFileIO;
-using Branelor.CardioFileIO.Configuration;
 using Branelor.DataStream;
 using WelviNia;
 using Branelor.Usb;

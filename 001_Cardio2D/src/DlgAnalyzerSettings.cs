@@ -646,43 +646,43 @@ namespace Cardio2D
           case PropertyAnalyzeRecording.enValue.AveragePreHBInterval:
             upDownAveragerPreInterval.Value = (long)(e.PropertyAnalyzeRecording.AveragePreHBInterval * 1e-3);
             break;
-          case PropertyAnalyzeRecording.enValue.DetectMinRiseTimeAS:
+          case PropertyAnalyzeRecording.enValue.DetectMinRiseTime:
             comboBoxMinRiseTime.SelectedIndex = comboBoxMinRiseTime.FindStringExact(e.PropertyAnalyzeRecording.DetectMinRiseTimeAS);
             break;
-          case PropertyAnalyzeRecording.enValue.DetectMaxRiseTimeAS:
+          case PropertyAnalyzeRecording.enValue.DetectMaxRiseTime:
             comboBoxMaxRiseTime.SelectedIndex = comboBoxMaxRiseTime.FindStringExact(e.PropertyAnalyzeRecording.DetectMaxRiseTimeAS);
             break;
-          case PropertyAnalyzeRecording.enValue.DetectFixedThresholdAS:
+          case PropertyAnalyzeRecording.enValue.DetectFixedThreshold:
             comboBoxFixedThreshold.SelectedIndex = comboBoxFixedThreshold.FindStringExact(e.PropertyAnalyzeRecording.DetectFixedThresholdAS);
             break;
-          case PropertyAnalyzeRecording.enValue.DetectStdDevFactorAS:
+          case PropertyAnalyzeRecording.enValue.DetectStdDevFactor:
             comboBoxStdDev.SelectedIndex = comboBoxStdDev.FindStringExact(e.PropertyAnalyzeRecording.DetectStdDevFactorAS);
             break;
-          case PropertyAnalyzeRecording.enValue.DetectDeadTimeAS:
+          case PropertyAnalyzeRecording.enValue.DetectDeadTime:
             comboBoxDetectionDeadTime.SelectedIndex = comboBoxDetectionDeadTime.FindStringExact(e.PropertyAnalyzeRecording.DetectDeadTimeAS);
             break;
-          case PropertyAnalyzeRecording.enValue.DetectSearchIntervalAS:
+          case PropertyAnalyzeRecording.enValue.DetectSearchInterval:
             comboBoxMinMaxSearch.SelectedIndex = comboBoxMinMaxSearch.FindStringExact(e.PropertyAnalyzeRecording.DetectSearchIntervalAS);
             break;
-          case PropertyAnalyzeRecording.enValue.HBDetectModeAS:
+          case PropertyAnalyzeRecording.enValue.HBDetectMode:
             // Sets both radios from the mode, but does not switch which threshold combo is
             // enabled.
             radioButtonFixedAmplitude.Checked = e.PropertyAnalyzeRecording.HBDetectMode == enHBDetectMode.FixedAmplitude;
             radioButtonSignalDependent.Checked = e.PropertyAnalyzeRecording.HBDetectMode == enHBDetectMode.StandardDeviation;
             break;
-          case PropertyAnalyzeRecording.enValue.HBMinMaxModeAS:
+          case PropertyAnalyzeRecording.enValue.HBMinMaxMode:
             // The enum-valued combos are matched by text here: FindStringExact compares against
             // each item's display text, which is the enum member's name. A selection is made only
             // when the ...AS string equals that name.
             comboBoxMinMaxType.SelectedIndex = comboBoxMinMaxType.FindStringExact(e.PropertyAnalyzeRecording.HBMinMaxTypeAS);
             break;
-          case PropertyAnalyzeRecording.enValue.HBTimeStampTypeAS:
+          case PropertyAnalyzeRecording.enValue.HBTimeStampType:
             comboBoxTimeStampType.SelectedIndex = comboBoxTimeStampType.FindStringExact(e.PropertyAnalyzeRecording.HBTimeStampTypeAS);
             break;
-          case PropertyAnalyzeRecording.enValue.MinimumClusterChannelsAS:
+          case PropertyAnalyzeRecording.enValue.MinimumClusterChannels:
             upDown2DMinClusterChannels.Value = e.PropertyAnalyzeRecording.MinimumClusterChannels;
             break;
-          case PropertyAnalyzeRecording.enValue.PropagationTimeMaxAS:
+          case PropertyAnalyzeRecording.enValue.PropagationTimeMax:
             upDown2DPropagationTime.Value = (long)(e.PropertyAnalyzeRecording.PropagationTimeMax * 1e-3);
             break;
           default:

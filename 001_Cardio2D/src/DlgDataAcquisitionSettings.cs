@@ -167,7 +167,7 @@ namespace Cardio2D
 
                 // Product ID 0x80E8 gets the full MCCardRanges list; any other device gets only
                 // its current range.
-                if(control.DataSource.CurrentDevice.DeviceID.IdProduct == 0x80E8)
+                if((int)control.DataSource.CurrentDevice.DeviceID.IdProduct == 0x80E8)
                     comboBoxRange.Items.AddRange(PropertyDlgDataAcq.MCCardRanges);
                 else
                     comboBoxRange.Items.Add(control.Settings.DataSource.RangeAS);
@@ -232,8 +232,8 @@ namespace Cardio2D
                         // Only vendor and product ID are compared here, so with two devices of the
                         // same model the first in the list is selected; the drop-down handler also
                         // compares the serial number.
-                        if (devices[i].DeviceID.IdVendor == control.Settings.DataSource.VendorID &&
-                            devices[i].DeviceID.IdProduct == control.Settings.DataSource.ProductID)
+                        if ((int)devices[i].DeviceID.IdVendor == control.Settings.DataSource.VendorID &&
+                            (int)devices[i].DeviceID.IdProduct == control.Settings.DataSource.ProductID)
                         {
                             deviceFound = true;
                             comboBoxDevices.SelectedIndex = i;
@@ -379,7 +379,7 @@ namespace Cardio2D
                     combo.TabIndex = 19;
                     combo.SelectedIndexChanged += OnChipLayoutChanged;
 
-                    var layouts = control.Configuration.GetMEALayouts(currentDevice.DeviceID.IdVendor, currentDevice.DeviceID.IdProduct, connector);
+                    var layouts = control.Configuration.GetMEALayouts((int)currentDevice.DeviceID.IdVendor, (int)currentDevice.DeviceID.IdProduct, connector);
                     // MEA2100-HS32_####_StdIF-ExtI32 and -EXT can't be mounted at the Side connector
                     // if LNA is mounted
                     if (connector == enMEAConnector.Connector2 || connector == enMEAConnector.Connector3)
@@ -486,7 +486,7 @@ namespace Cardio2D
                 // entry but still uses up a slot number.
                 if (Enum.TryParse(comboBoxesMEA[pos]?.SelectedItem?.ToString(), out enLayout layout))
                 {
-                    var chip = control.Configuration.GetMEAChip(currentDevice.DeviceID.IdVendor, currentDevice.DeviceID.IdProduct, layout);
+                    var chip = control.Configuration.GetMEAChip((int)currentDevice.DeviceID.IdVendor, (int)currentDevice.DeviceID.IdProduct, layout);
 
                     // Routing is taken from each chip in turn, so with several slots the last
                     // parsed layout decides control.DataSource.ChannelRouting.
@@ -696,8 +696,8 @@ namespace Cardio2D
 
                 // Serial numbers are compared too, so identical models are told apart; with no
                 // match the combo stays unselected after Clear.
-                if (devices[i].DeviceID.IdVendor == control.Settings.DataSource.VendorID &&
-                    devices[i].DeviceID.IdProduct == control.Settings.DataSource.ProductID &&
+                if ((int)devices[i].DeviceID.IdVendor == control.Settings.DataSource.VendorID &&
+                    (int)devices[i].DeviceID.IdProduct == control.Settings.DataSource.ProductID &&
                     devices[i].SerialNumber == control.Settings.DataSource.SerialNumber) // Added SerialNumber in order to be able to find the right devices for MEA64
                 {
                     comboBoxDevices.SelectedIndex = i;
@@ -730,7 +730,7 @@ namespace Cardio2D
                 // to the control.
                 control.Command(enTask.DataAcquisitionSetup, enCommand.Start);
                 control.SetDevice(device);
-                if (control.DataSource.CurrentDevice.DeviceID.IdProduct == 0xC543)
+                if ((int)control.DataSource.CurrentDevice.DeviceID.IdProduct == 0xC543)
                 {
                     // Guarded because the last rate may already be missing from the list.
                     var idx = comboBoxSampleRate.FindStringExact(PropertyDlgDataAcq.SampleRates.Last());
@@ -744,7 +744,7 @@ namespace Cardio2D
                 // intermediate selections do not overwrite RangeAS.
                 comboBoxRange.SelectedIndexChanged -= OnRangeChanged;
                 comboBoxRange.Items.Clear();
-                if (control.DataSource.CurrentDevice.DeviceID.IdProduct == 0x80E8)
+                if ((int)control.DataSource.CurrentDevice.DeviceID.IdProduct == 0x80E8)
                     comboBoxRange.Items.AddRange(PropertyDlgDataAcq.MCCardRanges);
                 else
                     comboBoxRange.Items.Add(control.Settings.DataSource.RangeAS);
@@ -863,7 +863,7 @@ namespace Cardio2D
                 for (int i = 0; i < control.DataSource.CurrentDevice.MEAConnectors.Count; i++)
                 {
                     var connector = control.DataSource.CurrentDevice.MEAConnectors[i];
-                    layouts.Add(i, control.Configuration.GetMEALayouts(control.DataSource.CurrentDevice.DeviceID.IdVendor, control.DataSource.CurrentDevice.DeviceID.IdProduct, connector));
+                    layouts.Add(i, control.Configuration.GetMEALayouts((int)control.DataSource.CurrentDevice.DeviceID.IdVendor, (int)control.DataSource.CurrentDevice.DeviceID.IdProduct, connector));
 
                     // MEA2100-HS32_####_StdIF-ExtI32 and -EXT can't be mounted at the Side connector
                     // if LNA is mounted
@@ -901,7 +901,7 @@ namespace Cardio2D
                 }
 
             // the highest sample rate stays disabled for the USB 3.0 device
-            if (control.DataSource.CurrentDevice.DeviceID.IdProduct != 0xC543)
+            if ((int)control.DataSource.CurrentDevice.DeviceID.IdProduct != 0xC543)
             {
                 // add 50000 again if previously removed
                 if (chipCount < 2 || routing != enChannelRouting.ForceChip1)
@@ -943,7 +943,7 @@ namespace Cardio2D
                 return;
 
             var fromRouting = control.Settings.DataSource.ChannelRouting;
-            var toChip = control.Configuration.GetMEAChip(currentDevice.DeviceID.IdVendor, currentDevice.DeviceID.IdProduct, layout);
+            var toChip = control.Configuration.GetMEAChip((int)currentDevice.DeviceID.IdVendor, (int)currentDevice.DeviceID.IdProduct, layout);
             var toRouting = toChip.ChannelRouting;
 
             // disable update if new layout is assigned to same MEA

@@ -131,7 +131,7 @@ namespace Cardio2D
             this.textBoxComment.Text = this.settings.Comment;
             // MaxLength limits only what the user types; it does not shorten the stored comment
             // assigned just above.
-            this.textBoxComment.MaxLength = Branelor.CardioFileIO.RawDataIO.CommentSize;
+            this.textBoxComment.MaxLength = Branelor.RawDataFileIO.DataIO.CommentSize;
             this.textBoxDirector.Text = this.settings.Director;
             this.textBoxScientist.Text = this.settings.Scientist;
             this.textBoxOperator.Text = this.settings.Operator;

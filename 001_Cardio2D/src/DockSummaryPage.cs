@@ -18,7 +18,6 @@ using CardioInstruments;
 using Cardio2D.Properties;
 
 using Branelor.CardioFileIO;
-using Branelor.CardioFileIO.CardioMath;
 using IxvoVex;
 
 namespace Cardio2D
@@ -279,12 +278,12 @@ namespace Cardio2D
         }
 
         /// <summary>
-        /// Reacts only to GridSize changes. The channel layout is rebuilt, then the scale factor is
+        /// Reacts only to Layout changes, which set the grid size. The channel layout is rebuilt, then the scale factor is
         /// recomputed, because it depends on the grid's rows and columns.
         /// </summary>
         private void OnMEA_EvtPropertyChanged(object sender)
         {
-            if (((PropertyMEA)sender).LastChangedValue == PropertyMEA.enValue.GridSize)
+            if (((PropertyMEA)sender).LastChangedValue == PropertyMEA.enValue.Layout)
             {
                 int meaID = ((PropertyMEA)sender).MEAID;
                 this.SetMapCreatorLayout((PropertyMEA)sender);

@@ -207,6 +207,9 @@ namespace Cardio2D
                             }
                         }
                         splitCtrlData.Panel2.Controls.Add(dockData);
+                        // A template may have changed the experiment.
+                        foreach (KeyValuePair<enExperiment, ToolStripMenuItem> pair in menuExperimentItems)
+                            pair.Value.CheckState = pair.Key == control.Settings.Experiment.Experiment ? CheckState.Checked : CheckState.Unchecked;
                     }
                 }
             }

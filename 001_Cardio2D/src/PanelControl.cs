@@ -10,7 +10,7 @@ namespace Cardio2D
   class PanelControl : Panel
   {
     public enum enGUIItem { Labbook, Viability, Analyze, Start, Basic, Compound, Stimulate };
-    public enum enGUIItemState { Disabled, Enabled, EnabledMouseOver, Running, RunningMouseOver };
+    public enum enGUIItemState { Disabled, Enabled, EnabledMouseOver, Running, RunningMouseOver, Information };
 
     public PanelControl(Control control)
     {
@@ -21,6 +21,7 @@ namespace Cardio2D
       exp2GUIItem = new Dictionary<enExperiment, enGUIItem>();
       exp2GUIItem[enExperiment.TemporalRef] = enGUIItem.Basic;
       exp2GUIItem[enExperiment.Series] = enGUIItem.Compound;
+      exp2GUIItem[enExperiment.NoSelection] = enGUIItem.Basic;
 
       Initialize();
 
@@ -31,8 +32,8 @@ namespace Cardio2D
     {
       if (dlgStimulateOpen)
       {
-        if (control.Settings.DataSource.LastChangedValue == PropertyDataSource.enValue.DataPipeline ||
-          control.Settings.DataSource.LastChangedValue == PropertyDataSource.enValue.MappingFile)
+        if (control.Settings.DataSource.LastChangedValue == PropertyDataSource.enValue.ProductID ||
+          control.Settings.DataSource.LastChangedValue == PropertyDataSource.enValue.MEAConnectors)
         {
           if (dlgStimulusExtSTG != null && DeviceHelper.IsStg2100(control.Settings.DataSource))
           {

@@ -138,7 +138,7 @@ namespace Cardio2D
             var auxChEnabledList = this.controlMEA.Settings.DataSource.AuxAnalogChannelsEnabled.Values;
             foreach (var auxChEnabled in auxChEnabledList)
             {
-                if (auxChEnabled.isHwEnabled && auxChEnabled.isHeaderEnabled)
+                if (auxChEnabled.availability && auxChEnabled.state)
                 {
                     if (auxChannelAddedToHeader == false)
                     {
@@ -149,8 +149,8 @@ namespace Cardio2D
                     }
 
                     InfoChannel infoCh = new InfoChannel();
-                    infoCh.ID = auxChEnabled.channelswID;
-                    infoCh.Label = "Analog In " + auxChEnabled.channelswID; 
+                    infoCh.ID = auxChEnabled.index;
+                    infoCh.Label = "Analog In " + auxChEnabled.index; 
                     infoCh.ADZero = this.controlMEA.Settings.DataSource.ADZero;
                     infoCh.ConversionFactor = this.controlMEA.Settings.DataSource.AnalogConversionFactor;
                     infoCh.Tick = this.controlMEA.Settings.DataSource.Tick;

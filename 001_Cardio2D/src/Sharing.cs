@@ -14,7 +14,15 @@ namespace Cardio2D
     public enum enTask {
         Viability = 0,
         Experiment,
-        DataAcquisitionSetup
+        DataAcquisitionSetup,
+        /// <summary>
+        /// Cardio detection (same as Viability)
+        /// </summary>
+        DetectCardio = Viability,
+        /// <summary>
+        /// Offline analysis of a file
+        /// </summary>
+        FileOffline = 3
     };
     /// <summary>
     /// states of Tasks and its buttons

@@ -81,7 +81,7 @@ namespace Cardio2D
             UpdateDeviceList();
             foreach (CBranelorUsbListEntryNet device in DeviceList)
             {
-                if (device.DeviceId.IdProduct == this.propStimulate.ProductID && device.SerialNumber == this.propStimulate.SerialNumber)
+                if ((int)device.DeviceId.IdProduct == this.propStimulate.ProductID && device.SerialNumber == this.propStimulate.SerialNumber)
                 {
                     SetDevice(device);
                 }
@@ -236,7 +236,7 @@ namespace Cardio2D
             bool available = false;
             foreach (CBranelorUsbListEntryNet device in DeviceList)
             {
-                if (device.DeviceId.IdVendor == propertyStimulate.VendorID && device.DeviceId.IdProduct == propertyStimulate.ProductID && device.SerialNumber == propertyStimulate.SerialNumber)
+                if ((int)device.DeviceId.IdVendor == propertyStimulate.VendorID && (int)device.DeviceId.IdProduct == propertyStimulate.ProductID && device.SerialNumber == propertyStimulate.SerialNumber)
                 {
                     available = true;
                 }

@@ -33,7 +33,12 @@ namespace Branelor.RawDataFileIO
 
         public int MaxCommentSize
         {
-            get { return 1000; }
+            get { return CommentSize; }
         }
+
+        /// <summary>
+        /// The longest comment a file keeps.
+        /// </summary>
+        public const int CommentSize = 1000;
     }
 }

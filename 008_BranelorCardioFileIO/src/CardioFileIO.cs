@@ -60,6 +60,33 @@ namespace Branelor.CardioFileIO
             /// MEA2100_Mini_system
             /// </summary>
             MEA2100_Mini                    = 50504,
+            // systems under the names the device code uses
+            Undefined = UndefinedOrNotSupported,
+            Unknown = UndefinedOrNotSupported,
+            BIOCAM_X = 60000,
+            BRANELOR_USB1020SensorBoard = 60001,
+            BRANELOR_USB3_DEVICE = 60002,
+            BRANELOR_USB3_SensorBoard = 60003,
+            BRANELOR_USB_DEVICE = 60004,
+            MC_MEA60_USB = 60005,
+            MC_USB1020_SENSORBOARD = 60006,
+            MC_USB_DEVICE = 60007,
+            ME2100_120 = 60008,
+            MEA2100_120 = 60009,
+            MEA2100_120B = 60010,
+            MEA2100_32 = 60011,
+            MEA2100_60 = 60012,
+            MEAMEA1K1020SensorBoard = 60013,
+            MEAMEA1K1020SensorBoardHS32 = 60014,
+            MEAMEA2100256USBInterfaceAdapter = 60015,
+            MeaDual = 60016,
+            MeaNA64 = 60017,
+            USB_ME128_FAMILY_BS = 60018,
+            USB_ME64_BI = 60019,
+            USB_ME64_BI_MDF = 60020,
+            USB_ME64_BI_TUTOR = 60021,
+            USB_ME64_DMA = 60022,
+            UsbMea64 = 60023,
         }
 
         /// <summary>
@@ -326,6 +353,12 @@ namespace Branelor.CardioFileIO
             /// MEA2100_6Well_2_6x5x6_30_150_10_Optogenetics layout consists of 2 planes with 6x5x6 electrodes, 30 um spacing, 150 um interval, 10 ZIF device connector layout
             /// </summary>
             MEA_2x5x6_30_150_10 = 43,
+            // layouts under the names the device code uses
+            MEA1060_HS16_StdIF_EXT164 = 45,
+            MEA1060_HS16_StdIF_EXT_Extended = 46,
+            MEA1060_HS16_StdIF_LNA64_64_StdIF_EXT_128 = 47,
+            MEA2100_HS32_ExtI32 = 48,
+            MEA69_513_RE_GI = 49,
         }
         
         /// <summary>
@@ -357,6 +390,18 @@ namespace Branelor.CardioFileIO
             /// Raw data file as data source (same as Simulator)
             /// </summary>
             FileSource = Simulator,
+            /// <summary>
+            /// USB 2 device behind the USB bridge
+            /// </summary>
+            USBBridge = 4,
+            /// <summary>
+            /// Branelor USB device (same as USBBridge)
+            /// </summary>
+            BranelorUsb = USBBridge,
+            /// <summary>
+            /// Headstage bus
+            /// </summary>
+            HS1 = 5,
         }
 
         /// <summary>
@@ -383,7 +428,21 @@ namespace Branelor.CardioFileIO
             /// <summary>
             /// Reference electrode selected for connector C channel 32
             /// </summary>
-            Ref32 = 4
+            Ref32 = 4,
+            // switch positions under the names the device code uses
+            Channel8 = Ref8,
+            Channel16 = Ref16,
+            Channel24 = Ref24,
+            Channel32 = Ref32,
+            None = Off,
+            ReferenceElectrodeInput0 = 5,
+            ReferenceElectrodeInput1 = 6,
+            ReferenceElectrodeInput2 = 7,
+            ReferenceElectrodeInput3 = 8,
+            SwitchTo32 = 9,
+            SwitchTo64 = 10,
+            SwitchTo96 = 11,
+            SwitchTo128 = 12,
         }
 
         /// <summary>
@@ -474,7 +533,38 @@ namespace Branelor.CardioFileIO
             /// <summary>
             /// None
             /// </summary>
-            None = 1000
+            None = 1000,
+            // connectors under the names the device code uses
+            Unknown = 100,
+            BRANELOR256_512 = 101,
+            Connector2 = 102,
+            Connector3 = 103,
+            Connector_2x2Square_Zif26 = 104,
+            Connector_HeadstageBranelorNotAvailable = 105,
+            Connector_Hs158_4Shanks = 106,
+            Connector_Hs32 = 107,
+            Connector_MEAME21002x0SqrMEAEMed32Ch = 108,
+            Connector_MEAME21002x0SqrMEAR8Ch = 109,
+            Connector_NotConnected = 110,
+            DualConnector = 111,
+            LNA = 112,
+            LedDriver = 113,
+            MCSPCI_MEA256 = 114,
+            MCSPCI_MEA6 = 115,
+            MCSPCI_MEA60 = 116,
+            MCSPCI_MEA64 = 117,
+            MEA120 = 118,
+            MEA120MLR = 119,
+            MEA2100_120 = 120,
+            MEA2100_256_A = 121,
+            MEA2100_256_B = 122,
+            MEA2100_32 = 123,
+            MEA2100_Mini = 124,
+            MEA256_Me2100_Hs32 = 125,
+            MEA60 = 126,
+            MEA60_1024Mini = 127,
+            NoConnector = 128,
+            Unused = 129,
         }
 
         /// <summary>

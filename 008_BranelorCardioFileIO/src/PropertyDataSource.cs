@@ -219,7 +219,7 @@ namespace Branelor.CardioFileIO
             }
         }
 
-        public IReadOnlyDictionary<int, ValueTuple<int, bool, bool>> AuxAnalogChannelsEnabled
+        public IReadOnlyDictionary<int, (int index, bool availability, bool state)> AuxAnalogChannelsEnabled
         {
             get { return _AuxAnalogChannelsEnabled; }
         }
@@ -458,7 +458,7 @@ namespace Branelor.CardioFileIO
 
         public string RangeAS
         {
-            get { return "+-" + MCCardRange.ToString() + "mV"; }
+            get { return "± " + MCCardRange.ToString() + " mV"; }
             set { Range = CaldaNor.Convert.Voltage(value, -9); }
         }
 

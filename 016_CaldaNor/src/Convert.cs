@@ -120,7 +120,7 @@ namespace CaldaNor {
       text = text.Trim();
       foreach (string prefix in new[] { "\u00B1", "+-", "+" }) {
         if (text.StartsWith(prefix)) {
-          text = text.Substring(prefix.Length);
+          text = text.Substring(prefix.Length).TrimStart();
           factor = 2;
           break;
         }

@@ -8,6 +8,30 @@ namespace Branelor.UsbUpdateNetDll
 {
     public class BranelorUsbUpdateTools
     {
+        private static readonly System.Collections.Generic.Dictionary<string, string> toolTips = new System.Collections.Generic.Dictionary<string, string>
+        {
+            { "UpdateHS", "Update the firmware of the selected headstage" },
+        };
+
+        private static readonly System.Collections.Generic.Dictionary<string, string> messages = new System.Collections.Generic.Dictionary<string, string>
+        {
+            { "HeadStageCaption", "Headstage " },
+            { "ErrorCaption", "Error" },
+            { "NoUSBHSConnected", "No headstage is connected." },
+            { "USBHSNotAvailable", "The headstage is not available (status " },
+            { "NoHeadStageAvailable", "No headstage available" },
+            { "NotCompatible2", " - not compatible -" },
+        };
+
+        public static string GetToolTipString(string key) => toolTips.TryGetValue(key, out string text) ? text : key;
+
+        public static string GetMessageString(string key) => messages.TryGetValue(key, out string text) ? text : key;
+
+        /// <summary>
+        /// The name of the running program, which names its firmware list.
+        /// </summary>
+        public static string GetExeName() => System.IO.Path.GetFileNameWithoutExtension(Application.ExecutablePath);
+
         public static void SetToolTipParameters(ToolTip tool)
         {
             tool.AutoPopDelay = 20000;
@@ -179,7 +203,7 @@ namespace Branelor.UsbUpdateNetDll
                     update.OverwriteFirmwareEntryEvent += new OverwriteFirmwareEntry(update_OverwriteFirmwareEntryEvent);
 
                     update.SetFirmwarePath(firmwarePath);
-                    update.GetNewFirmwareFromIniFile(@"\mcscheck\Status\Firmware.txt");
+                    update.GetNewFirmwareFromIniFile(GetExeName());
                     update.UpdateDictionary();
 
                     FirmwareCodeListDictionary dict = update.GetFirmwareListDictionary();

@@ -345,7 +345,7 @@ public class W2100HSFirmwareUpdatePrepDlg : Form
             bool insertCurrent = true;
 
             foreach (HeadStageIDType head in headstages)
-                if ((object)head == (object)selectedHeadstage.IdType)
+                if (head.ID == selectedHeadstage.IdType.ID)
                     insertCurrent = false;
 
             if (insertCurrent && selectedHeadstage.IdType.ID != 0xffff)

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using CaldaNor;
 using Branelor.WebUpdate;
@@ -17,7 +18,18 @@ class UpdateWebClient : WebClient, IWebClient
 	}
 	Task< string > IWebClient.DownloadStringTaskAsync ( string uri )
 	{
-		return DownloadStringTaskAsync( uri );
+		// The completion is posted to the calling thread's context: on a pool thread that got a
+		// Windows Forms context from the proxy dialog nothing would pump it, so none is used.
+		SynchronizationContext context = SynchronizationContext.Current;
+		SynchronizationContext.SetSynchronizationContext( null );
+		try
+		{
+			return DownloadStringTaskAsync( uri );
+		}
+		finally
+		{
+			SynchronizationContext.SetSynchronizationContext( context );
+		}
 	}
 
 }

@@ -42,6 +42,61 @@ namespace Branelor.StimulationTool
             while (reader.Read() && !(reader.NodeType == XmlNodeType.EndElement && reader.Name == ElementName)) { }
         }
     }
+    /// <summary>
+    /// A point of a stimulus pattern: how long (µs) a value holds.
+    /// </summary>
+    public class DataPoint
+    {
+        public DataPoint(long time, int value)
+        {
+            Time = time;
+            Value = value;
+        }
+
+        public long Time { get; set; }
+
+        public int Value { get; set; }
+    }
+
+    /// <summary>
+    /// Settings of a stimulator of the stimulation tool.
+    /// </summary>
+    public class SettingsStimulator
+    {
+        public enum enArtefactSuppression
+        {
+            Blanking_ElectrodeDisconnect,
+            Blanking_ElectrodeKeepConnected,
+            VoltageBlanking_ElectrodeDisconnect,
+            OpenFuseSwitch,
+            OpenFuseSwitchAndList1,
+            Buffer
+        }
+    }
+
+    /// <summary>
+    /// The stimulation tool of the program: the view where the user picks stimulation sites. The stand-in has no
+    /// stimulator to offer and shows so.
+    /// </summary>
+    public class StimulationToolApp
+    {
+        private readonly System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> sites = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>>();
+
+        public System.Windows.Forms.Control SelectionView { get; } = new System.Windows.Forms.Label
+        {
+            Text = "No stimulator of the stimulation tool is available.",
+            Dock = System.Windows.Forms.DockStyle.Fill,
+            TextAlign = System.Drawing.ContentAlignment.MiddleCenter
+        };
+
+        /// <summary>
+        /// Drops the stimulation sites chosen on an MEA.
+        /// </summary>
+        public void RemoveSites(int meaID)
+        {
+            sites.Remove(meaID);
+        }
+    }
 }
 
 namespace Branelor

@@ -34,7 +34,7 @@ namespace Branelor.WebUpdate
 	
 		static SoftwareName ()
 		{
-			_Names = new Tools.BiDirectionalDictionary< enSoftwareName, string >();
+			_Names = new CaldaNor.BiDirectionalDictionary< enSoftwareName, string >();
 			_Names.Add( enSoftwareName.Test, "Test" );
 			_Names.Add( enSoftwareName.BetaScreenAnalyzer, "Beta-Screen - Analyzer" );
 			_Names.Add( enSoftwareName.BetaScreenExperimenter, "Beta-Screen - Experimenter" );

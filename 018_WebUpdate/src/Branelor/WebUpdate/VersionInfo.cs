@@ -119,10 +119,10 @@ namespace Branelor.WebUpdate
 			XCData cdata = element.FirstNode as XCData;
 			if ( cdata != null )
 			{
-				return cdata.Value;
+				return cdata.Value.Replace( "<br>", "\r\n" );
 			}
 
-			return null;
+			return element.Value;
 		}
 
 		public int CompareTo ( object obj )

@@ -18,6 +18,7 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 
 using Branelor.WebUpdate.Dialog;
+using CaldaNor;
 
 #endregion //Using Directives
 

@@ -33,6 +33,14 @@ namespace WpfTools.Binding
 		public T False { get; set; }
 
 		/// <summary>  
+		/// True for a true boolean, False otherwise  
+		/// </summary>  
+		public virtual object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			return value is bool && (bool)value ? True : False;
+		}
+
+		/// <summary>  
 		/// check incoming value type is of type T, if so compare it with TrueValue specified in constructor  
 		/// </summary>  
 		/// <param name="value">Value will be type of T</param>  

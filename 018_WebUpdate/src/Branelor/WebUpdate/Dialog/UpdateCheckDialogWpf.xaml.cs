@@ -102,7 +102,7 @@ namespace Branelor.WebUpdate.Dialog
             VersionReleaseNotesWpf view = new VersionReleaseNotesWpf();
             view.Initialize(
               info.Version, info.ReleaseNotes, this.viewList.Count == 0,
-              info.UpdateLevel != VersionInfo.UpdateLevelEnum.None);
+              info.UpdateLevel != VersionInfo.enUpdateLevel.Regular);
             DockPanel.SetDock(view, Dock.Top);
             this.ReleaseNotesPanel.Children.Add(view);
             this.viewList.Add(view);

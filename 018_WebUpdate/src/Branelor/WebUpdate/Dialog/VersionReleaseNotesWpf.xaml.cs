@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Branelor.WpfTools.Update;
+using CaldaNor;
 
 namespace Branelor.WebUpdate.Dialog
 {

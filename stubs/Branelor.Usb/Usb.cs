@@ -1,0 +1,811 @@
+// Stand-in for the vendor's USB device driver library (namespace Branelor.Usb), which can't be had: only the types
+// and members the program calls. No device is attached: device lists are empty, connecting fails with the driver's
+// failure code and data acquisition refuses to start.
+using System;
+using System.Collections.Generic;
+
+namespace Branelor.Usb
+{
+    public delegate void OnDeviceArrivalRemoval(CBranelorUsbListEntryNet entry);
+
+    public delegate void OnChannelData(CBranelorUsbDacqNet device, int queueHandle, int numSamples);
+
+    public delegate void OnError(string msg, int info);
+
+    public delegate void OnStgPollStatus(uint status, StgStatusNet s, int[] indexList);
+
+    public delegate void OnUpdateFirmwareStatusChange(string status);
+
+    public delegate void OnUpdateFirmwareProgress(int percent);
+
+    public enum enBranelorUsbErrorCodes : uint { BRANELOR_USB_ERROR_CODE_SUCCESS = 0, BRANELOR_USB_ERROR_CODE_NO_DEVICE = 0x80000001 }
+
+    public enum DeviceEnumNet { BRANELOR_ALL_DEVICES, BRANELOR_USB_MEA, E94AndE154USBdeviceClass }
+
+    public enum BranelorBusTypeEnumNet { BRANELOR_USB_BUS, BRANELOR_USB_DEVICE, BRANELOR_USB3_DEVICE }
+
+    public enum VendorIdEnumNet { USB_VENDER_ID_UNDEFINED = 0, BRANELOR = 0x029A, USB_VENDER_ID_BRANELOR = BRANELOR, BIOCAM = 0x1F0B }
+
+    public enum ProductIdEnumNet
+    {
+        USB_PID_UNDEFINED = 0, MEA2100_60 = 0xC501, MEA2100_120, MEA2100_32, MEA2100_256, ME2100_120, MEA2100_120B, BIOCAM_X,
+        USB_ME128_FAMILY_BS, USB_ME64_DMA, USB_ME64_BI, USB_ME64_BI_MDF, USB_ME64_BI_TUTOR, USB_PID_MEA2100_4XSTG,
+        USB_PID_ME2100, USB_PID_MEA2100_HS32, USB_PID_MEA2100_256, USB_PID_ME2100_HS256
+    }
+
+    public enum AdapterTypeEnumNet
+    {
+        AdapterTypeNotSetNet, AdapterTypeE60Net, AdapterTypeE120Net, AdapterTypeHS120Net, PRODUCT_ID_MEABRIDGE_60CHANNEL,
+        PRODUCT_ID_MEABRIDGE_120CHANNEL, PRODUCT_ID_MEABRIDGE_256CHANNEL, PRODUCT_ID_MEA2100256MEABRIDGE_256CHANNEL_A,
+        PRODUCT_ID_MEA2100256MEABRIDGE_256CHANNEL_B
+    }
+
+    /// <summary>
+    /// Firmware destinations of a device; values below 128 are analog headstages, 64 stands for none.
+    /// </summary>
+    public enum CFirmwareDestinationNet
+    {
+        FIRMWARE_FOR_AMP_A = 0, FIRMWARE_FOR_AMP_B = 1, CFIRM_DEST_NONE = 64, CFIRM_DEST_FPGA_MEA2100HS = 128,
+        CFIRM_DEST_FPGA_MEA2100HS_32, CFIRM_DEST_FPGA_MEA2100HS_HACKATON, CFIRM_DEST_FPGA_MEA2100HS_LARGE3D,
+        CFIRM_DEST_PIC_LP2F_32STHS, CFIRM_DEST_PIC_LP2F_64STHS, CFIRM_DEST_PIC_LP2F_LARGE3D, CFIRM_DEST_PIC_LP2F_MEA1K
+    }
+
+    public enum DacqGroupChannelEnumNet { BRANELOR_USB_DACQ_GROUP_ELECTRODE, BRANELOR_USB_DACQ_GROUP_ANALOG }
+
+    public enum DataModeEnumNet { BRANELOR_MULTI_DATA_MODE_0, BRANELOR_MULTI_DATA_MODE_4_INT32 }
+
+    public enum SampleSizeNet { BRANELOR_SAMPLE_SIZE_UINT16, BRANELOR_SAMPLE_SIZE_INT32 }
+
+    public enum SampleDstSizeNet { BRANELOR_DST_SAMPLE_SIZE_INT32 }
+
+    public enum FilterTypeEnumNet { BRANELOR_USB_DACQ_FILTER_TYPE_IIR }
+
+    public enum FilterBandEnumNet { BRANELOR_USB_DACQ_FILTER_BAND_HIGH_PASS, BRANELOR_USB_DACQ_FILTER_BAND_LOW_PASS }
+
+    public enum DigitalTargetEnumNet { BRANELOR_USB_DACQ_DIGITAL_SIDEBAND, BRANELOR_USB_DACQ_DIGITAL_PERIF }
+
+    public enum DigitalSourceEnumNet
+    {
+        BRANELOR_DIGITAL_SOURCE_UNUSED, BRANELOR_DIGITAL_STIMULUS_UNAVAILABLE, BRANELOR_DIGITAL_STIMULUS_TRIGGER,
+        BRANELOR_DIGITAL_STIMULUS_STIMULATOR0_OUT2, BRANELOR_DIGITAL_STIMULUS_STIMULATOR0_OUT4, BRANELOR_DIGITAL_STIMULUS_STIMULATOR0_OUT6,
+        BRANELOR_DIGITAL_STIMULUS_STIMULATOR1_OUT4, BRANELOR_DIGITAL_STIMULUS_STIMULATOR1_OUT6, BRANELOR_DIGITAL_STIMULUS_STIMULATOR1_OUT8
+    }
+
+    public enum SCUDigitalSourceEnumNet
+    {
+        SCU_DIGITAL_SOURCE_UNUSED, SCU_DS_NONE, SCU_DS_ON_DACQ_SYNC_HIGH_OUT1, SCU_DS_ON_DACQ_SYNC_HIGH_OUT3,
+        SCU_HS0_DIGITAL_STIMULUS_STIMULATOR0_OUT2, SCU_HS0_DIGITAL_STIMULUS_STIMULATOR0_OUT4, SCU_HS0_DIGITAL_STIMULUS_STIMULATOR1_OUT4, SCU_HS0_DIGITAL_STIMULUS_STIMULATOR1_OUT6,
+        SCU_HS1_DIGITAL_STIMULUS_STIMULATOR0_OUT2, SCU_HS1_DIGITAL_STIMULUS_STIMULATOR0_OUT4, SCU_HS1_DIGITAL_STIMULUS_STIMULATOR1_OUT4, SCU_HS1_DIGITAL_STIMULUS_STIMULATOR1_OUT6,
+        SCU_HS2_DIGITAL_STIMULUS_STIMULATOR0_OUT2, SCU_HS2_DIGITAL_STIMULUS_STIMULATOR0_OUT4, SCU_HS2_DIGITAL_STIMULUS_STIMULATOR1_OUT4, SCU_HS2_DIGITAL_STIMULUS_STIMULATOR1_OUT6,
+        SCU_HS3_DIGITAL_STIMULUS_STIMULATOR0_OUT2, SCU_HS3_DIGITAL_STIMULUS_STIMULATOR0_OUT4, SCU_HS3_DIGITAL_STIMULUS_STIMULATOR1_OUT4, SCU_HS3_DIGITAL_STIMULUS_STIMULATOR1_OUT6,
+        SCU_DS_BNC_DIGIN_0 = 32, SCU_DS_BNC_DIGIN_1, SCU_DS_BNC_DIGIN_2, SCU_DS_BNC_DIGIN_3, SCU_DS_BNC_DIGIN_4, SCU_DS_BNC_DIGIN_5, SCU_DS_BNC_DIGIN_6, SCU_DS_BNC_DIGIN_7, SCU_DS_BNC_DIGIN_8, SCU_DS_BNC_DIGIN_9, SCU_DS_BNC_DIGIN_10, SCU_DS_BNC_DIGIN_11, SCU_DS_BNC_DIGIN_12, SCU_DS_BNC_DIGIN_13, SCU_DS_BNC_DIGIN_14, SCU_DS_BNC_DIGIN_15, SCU_DS_BNC_DIGIN_16, SCU_DS_BNC_DIGIN_17, SCU_DS_BNC_DIGIN_18, SCU_DS_BNC_DIGIN_19, SCU_DS_BNC_DIGIN_20, SCU_DS_BNC_DIGIN_21, SCU_DS_BNC_DIGIN_22, SCU_DS_BNC_DIGIN_23, SCU_DS_BNC_DIGIN_24, SCU_DS_BNC_DIGIN_25, SCU_DS_BNC_DIGIN_26, SCU_DS_BNC_DIGIN_27, SCU_DS_BNC_DIGIN_28, SCU_DS_BNC_DIGIN_29, SCU_DS_BNC_DIGIN_30, SCU_DS_BNC_DIGIN_31
+    }
+
+    public enum MEA2100_256DigitalSourceEnumNet
+    {
+        MEA2100256_DIGITAL_SOURCE_UNUSED, MEA2100256_DIGITAL_STIMULUS_STIMULATOR0_OUT2, MEA2100256_DIGITAL_STIMULUS_STIMULATOR0_OUT4,
+        MEA2100256_DIGITAL_STIMULUS_STIMULATOR1_OUT4, MEA2100256_DIGITAL_STIMULUS_STIMULATOR1_OUT6, MEA2100_256_DS_NONE,
+        MEA2100_256_DS_ON_DACQ_SYNC_HIGH, MEA2100_256_DS_EXT_DIGIN_0 = 32, MEA2100_256_DS_EXT_DIGIN_1, MEA2100_256_DS_EXT_DIGIN_2, MEA2100_256_DS_EXT_DIGIN_3, MEA2100_256_DS_EXT_DIGIN_4, MEA2100_256_DS_EXT_DIGIN_5, MEA2100_256_DS_EXT_DIGIN_6, MEA2100_256_DS_EXT_DIGIN_7, MEA2100_256_DS_EXT_DIGIN_8, MEA2100_256_DS_EXT_DIGIN_9, MEA2100_256_DS_EXT_DIGIN_10, MEA2100_256_DS_EXT_DIGIN_11, MEA2100_256_DS_EXT_DIGIN_12, MEA2100_256_DS_EXT_DIGIN_13, MEA2100_256_DS_EXT_DIGIN_14, MEA2100_256_DS_EXT_DIGIN_15, MEA2100_256_DS_EXT_DIGIN_16, MEA2100_256_DS_EXT_DIGIN_17, MEA2100_256_DS_EXT_DIGIN_18, MEA2100_256_DS_EXT_DIGIN_19, MEA2100_256_DS_EXT_DIGIN_20, MEA2100_256_DS_EXT_DIGIN_21, MEA2100_256_DS_EXT_DIGIN_22, MEA2100_256_DS_EXT_DIGIN_23, MEA2100_256_DS_EXT_DIGIN_24, MEA2100_256_DS_EXT_DIGIN_25, MEA2100_256_DS_EXT_DIGIN_26, MEA2100_256_DS_EXT_DIGIN_27, MEA2100_256_DS_EXT_DIGIN_28, MEA2100_256_DS_EXT_DIGIN_29, MEA2100_256_DS_EXT_DIGIN_30, MEA2100_256_DS_EXT_DIGIN_31
+    }
+
+    public enum SCU_HeadstageIdEnumNet
+    {
+        MeaHeadstage60Channels, MeaHeadstage120Channels, MeaHeadstage256ChannelsHs32, MeaHeadstage256ChannelsMini,
+        MeaHeadstage1024ChannelsMini, SCU_PRODUCT_ID_MEAHS32_BGA_256CHANNEL, SCU_PRODUCT_ID_MEAHS32_BGA_256CHANNELALT
+    }
+
+    public enum ReferenceElectrodeSwitchPositionEnumNet
+    {
+        SCU_REFERENCE_ELECTRODE_SWITCH_CLOSED, SCU_REFERENCE_ELECTRODE_SWITCH_RE0, SCU_REFERENCE_ELECTRODE_SWITCH_RE1,
+        SCU_REFERENCE_ELECTRODE_SWITCH_RE2, SCU_REFERENCE_ELECTRODE_SWITCH_RE3
+    }
+
+    public enum ReferenceElectrodeModeEnumNet { SCU_REFERENCE_ELECTRODE_MEA_SWITCHED, SCU_REFERENCE_ELECTRODE_FIXED_BIT }
+
+    public enum TriggerSourceEnumNet
+    {
+        TS_NONE, TS_SOFTWARE, TS_ON_DACQ_SYNC_HIGH, SCU_TS_ON_DACQ_SYNC, TseSoftware, TseInternal1, TseInternal3,
+        TsePerformOn0 = 64, TsePerformOn1, TsePerformOn2, TsePerformOn3, TsePerformOn4, TsePerformOn5, TsePerformOn6, TsePerformOn7, TsePerformOn8, TsePerformOn9, TsePerformOn10, TsePerformOn11, TsePerformOn12, TsePerformOn13, TsePerformOn14, TsePerformOn15, TsePerformOn16, TsePerformOn17, TsePerformOn18, TsePerformOn19, TsePerformOn20, TsePerformOn21, TsePerformOn22, TsePerformOn23, TsePerformOn24, TsePerformOn25, TsePerformOn26, TsePerformOn27, TsePerformOn28, TsePerformOn29, TsePerformOn30, TsePerformOn31, TsePerformOn32,
+        TS_DIGIN_0_HIGH = 128, TS_DIGIN_1_HIGH, TS_DIGIN_2_HIGH, TS_DIGIN_3_HIGH, TS_DIGIN_4_HIGH, TS_DIGIN_5_HIGH, TS_DIGIN_6_HIGH, TS_DIGIN_7_HIGH, TS_DIGIN_8_HIGH, TS_DIGIN_9_HIGH, TS_DIGIN_10_HIGH, TS_DIGIN_11_HIGH, TS_DIGIN_12_HIGH, TS_DIGIN_13_HIGH, TS_DIGIN_14_HIGH, TS_DIGIN_15_HIGH, TS_DIGIN_16_HIGH, TS_DIGIN_17_HIGH, TS_DIGIN_18_HIGH, TS_DIGIN_19_HIGH, TS_DIGIN_20_HIGH, TS_DIGIN_21_HIGH, TS_DIGIN_22_HIGH, TS_DIGIN_23_HIGH, TS_DIGIN_24_HIGH, TS_DIGIN_25_HIGH, TS_DIGIN_26_HIGH, TS_DIGIN_27_HIGH, TS_DIGIN_28_HIGH, TS_DIGIN_29_HIGH, TS_DIGIN_30_HIGH, TS_DIGIN_31_HIGH
+    }
+
+    public enum RetriggerActionEnumNet { RA_IGNORE, RA_RESTART, RA_STOP, RA_GATE, ReaTriggerScan, ReaRefreshPattern, ReaStopTrigger, ReaGate }
+
+    public enum STG_DestinationEnumNet
+    {
+        STG_DEST_CHANNEL, STG_DEST_DOUT, STG_DEST_CHANNEL_DIG, STG_DestinationCurrentNet, STG_DestinationVoltageNet, STG_DestinationSyncNet
+    }
+
+    public enum ElectrodeModeEnumNet { ELM_CONNECT, ELM_CONNECT_TO_UNITY_GAIN, ElectrodeModeRecordingBufferedNet, ElectrodeModeStimulateShortingNet }
+
+    public enum ElectrodeDacMuxEnumNet { ELD_DAC_NONE, ELD_DAC_1, ELD_DAC_2, ELD_DAC_3 }
+
+    public enum StimulationLayoutConfigurationEnumNet { STG_SL_SCU_64X2 }
+
+    public enum Stg200xTriggerStatusEnumNet { TRIG_STATUS_STG_RUN, Stg200xTriggerStateIdleNet, Stg200xTriggerStateStimulatingNet }
+
+    public enum HEADSTAGE_ID_TYPE_FLAG : uint
+    {
+        BOARDTYPE_32ST_PTY_HS_REV0 = 0x0100, BOARDTYPE_16ST_MEA2100_HS_REV0 = 0x0200, BOARDTYPE_16ST_MEA2100_HS_PTY_REV0 = 0x1200,
+        BOARDTYPE_32ST_MEA2100_HS_REV4 = 0x0304, BOARDTYPE_64ST_MEA2100_HS_REV0 = 0x0400, BOARDTYPE_64ST_MEA2100_HS_REV1 = 0x0401
+    }
+
+    public class DeviceIdNet
+    {
+        public VendorIdEnumNet IdVendor { get; set; }
+
+        public ProductIdEnumNet IdProduct { get; set; }
+
+        public BranelorBusTypeEnumNet BusType { get; set; }
+
+        public int BcdDevice { get; set; }
+    }
+
+    public class CBranelorUsbListEntryNet
+    {
+        public DeviceIdNet DeviceId { get; set; } = new DeviceIdNet();
+
+        public string DeviceName { get; set; } = "";
+
+        public string SerialNumber { get; set; } = "";
+
+        public string Manufacturer { get; set; } = "";
+
+        public string Product { get; set; } = "";
+
+        public string HwVersion { get; set; } = "";
+    }
+
+    /// <summary>
+    /// The list of attached devices: empty, because no device is attached.
+    /// </summary>
+    public class CBranelorUsbListNet
+    {
+        private readonly List<CBranelorUsbListEntryNet> entries = new List<CBranelorUsbListEntryNet>();
+
+        public event OnDeviceArrivalRemoval DeviceArrival;
+
+        public event OnDeviceArrivalRemoval DeviceRemoval;
+
+        public CBranelorUsbListNet()
+        {
+        }
+
+        public CBranelorUsbListNet(DeviceEnumNet devices)
+        {
+            Initialize(devices);
+        }
+
+        public void Initialize(DeviceEnumNet devices)
+        {
+            entries.Clear();
+        }
+
+        public uint GetNumberOfDevices() => (uint)entries.Count;
+
+        public CBranelorUsbListEntryNet GetUsbListEntry(uint index) => entries[(int)index];
+
+        public CBranelorUsbListEntryNet[] GetUsbListEntries() => entries.ToArray();
+
+        internal void Raise(CBranelorUsbListEntryNet entry, bool arrival) => (arrival ? DeviceArrival : DeviceRemoval)?.Invoke(entry);
+    }
+
+    public class CUsbExceptionNet : Exception
+    {
+        public CUsbExceptionNet(string message, uint status) : base(message)
+        {
+            Status = status;
+        }
+
+        public uint Status { get; private set; }
+    }
+
+    /// <summary>
+    /// Firmware versions of a device.
+    /// </summary>
+    public class CVersionNet
+    {
+        private readonly Dictionary<CFirmwareDestinationNet, uint> versions;
+
+        internal CVersionNet(Dictionary<CFirmwareDestinationNet, uint> versions)
+        {
+            this.versions = versions;
+        }
+
+        public uint GetVersionInt(CFirmwareDestinationNet destination) => versions.TryGetValue(destination, out uint v) ? v : 0;
+
+        public uint GetNumEntries() => (uint)versions.Count;
+
+        public string GetDestinationName(uint index) => new List<CFirmwareDestinationNet>(versions.Keys)[(int)index].ToString();
+
+        public string GetVersionString(uint index) => DriverVersionNet.FormatVersion(new List<uint>(versions.Values)[(int)index]);
+    }
+
+    public static class DriverVersionNet
+    {
+        public static string FormatVersion(uint version) => (version >> 24) + "." + ((version >> 16) & 0xFF) + "." + (version & 0xFFFF);
+    }
+
+    /// <summary>
+    /// A USB device of the driver. Without an attached device every connect fails.
+    /// </summary>
+    public class CBranelorUsbNet
+    {
+        public const uint Status_DeviceRemoved = 0x80000002;
+
+        protected CBranelorUsbListEntryNet entry;
+
+        public CBranelorUsbNet()
+        {
+        }
+
+        public CBranelorUsbNet(BranelorBusTypeEnumNet bus)
+        {
+        }
+
+        public string SerialNumber => entry?.SerialNumber ?? "";
+
+        public virtual uint Connect(CBranelorUsbListEntryNet listEntry)
+        {
+            return (uint)enBranelorUsbErrorCodes.BRANELOR_USB_ERROR_CODE_NO_DEVICE;
+        }
+
+        public void Disconnect()
+        {
+            entry = null;
+        }
+
+        public bool IsConnected() => entry != null;
+
+        public uint GetStatus(ref uint status)
+        {
+            status = entry == null ? Status_DeviceRemoved : 0;
+            return status;
+        }
+
+        public DeviceIdNet GetDeviceId() => entry?.DeviceId;
+
+        public CBranelorUsbListEntryNet GetUsbListEntry() => entry;
+
+        public uint GetFirmwareVersion(CFirmwareDestinationNet destination) => GetVersion()?.GetVersionInt(destination) ?? 0;
+
+        public CVersionNet GetVersion() => entry == null ? null : new CVersionNet(new Dictionary<CFirmwareDestinationNet, uint>());
+    }
+
+    public class CBranelorUsbDacqNet : CBranelorUsbNet
+    {
+        public CBranelorUsbDacqNet()
+        {
+        }
+
+        public CBranelorUsbDacqNet(BranelorBusTypeEnumNet bus) : base(bus)
+        {
+        }
+    }
+
+    public class CFilterPropertyNet
+    {
+        public FilterTypeEnumNet FilterType { get; set; }
+
+        public FilterBandEnumNet FilterBand { get; set; }
+
+        public string FilterFamily { get; set; } = "";
+
+        public uint Order { get; set; }
+
+        public uint CornerFrequencymHz { get; set; }
+    }
+
+    public class DigitalSource<T>
+    {
+        public DigitalSource(T source)
+        {
+            Source = source;
+        }
+
+        public T Source { get; private set; }
+    }
+
+    /// <summary>
+    /// Hardware facts of a data acquisition device.
+    /// </summary>
+    public class CHWInfoNet
+    {
+        public void GetNumberOfHWADCChannels(out int channels)
+        {
+            channels = 0;
+        }
+
+        public void GetNumberOfHWDigitalChannels(ref int channels)
+        {
+            channels = 0;
+        }
+
+        public bool IsDigitalChannelDedicated() => false;
+    }
+
+    /// <summary>
+    /// An MEA data acquisition device. Without an attached device it keeps its settings and refuses to start.
+    /// </summary>
+    public class CMeaDeviceNet : CBranelorUsbDacqNet
+    {
+        private int sampleRate;
+        private int voltageRange;
+        private readonly Dictionary<int, DataModeEnumNet> dataModes = new Dictionary<int, DataModeEnumNet>();
+
+        public CMeaDeviceNet()
+        {
+        }
+
+        public CMeaDeviceNet(BranelorBusTypeEnumNet bus) : base(bus)
+        {
+        }
+
+        public AdapterTypeEnumNet GetAdapterType() => AdapterTypeEnumNet.AdapterTypeNotSetNet;
+
+        public CHWInfoNet HWInfo() => new CHWInfoNet();
+
+        public string GetHardwareRevision() => "";
+
+        public string GetDeviceRootHubVendorName() => "";
+
+        public void SetNumberOfAnalogChannels(uint electrode, uint digital, uint analog, uint checksum, uint timestamp)
+        {
+        }
+
+        public void SetNumberOfChannels(int channels)
+        {
+        }
+
+        public void SetVoltageRangeInMicroVolt(int microVolt, int group)
+        {
+            voltageRange = microVolt;
+        }
+
+        public int GetVoltageRangeInMilliVolt() => voltageRange / 1000;
+
+        public int GetGain() => 1000;
+
+        public int GetAnalogGain() => 1000;
+
+        public int GetAdcDataFormat(int group) => 16;
+
+        public void GetHardwareMinRange(int index, DacqGroupChannelEnumNet group, ref int value, ref int exponent)
+        {
+            value = 0;
+            exponent = 0;
+        }
+
+        public void GetHardwareMaxRange(int index, DacqGroupChannelEnumNet group, ref int value, ref int exponent)
+        {
+            value = 0;
+            exponent = 0;
+        }
+
+        public void SetDataMode(DataModeEnumNet mode, int group)
+        {
+            dataModes[group] = mode;
+        }
+
+        public DataModeEnumNet GetDataMode(int group) => dataModes.TryGetValue(group, out DataModeEnumNet m) ? m : DataModeEnumNet.BRANELOR_MULTI_DATA_MODE_0;
+
+        public CFilterPropertyNet[] GetFilterProperties(DacqGroupChannelEnumNet group) => new CFilterPropertyNet[0];
+
+        public void SetSamplerate(int rate, int oversample, int group)
+        {
+            sampleRate = rate;
+        }
+
+        public void EnableChecksum(bool enable, int group)
+        {
+        }
+
+        public void EnableTimestamp(bool enable, int group)
+        {
+        }
+
+        public void EnableDigitalIn(bool enable, int group)
+        {
+        }
+
+        public void SetTriggerMaskValue(int mask, int value, int group)
+        {
+        }
+
+        public void SetDigitalSource<T>(DigitalTargetEnumNet target, int channel, DigitalSource<T> source, int group)
+        {
+        }
+
+        public void SetDigitalSource(DigitalTargetEnumNet target, int channel, DigitalSourceEnumNet source, int group)
+        {
+        }
+
+        public void SetDigitalSource(DigitalTargetEnumNet target, int channel, SCUDigitalSourceEnumNet source, int group)
+        {
+        }
+
+        public void SetDigitalSource(DigitalTargetEnumNet target, int channel, MEA2100_256DigitalSourceEnumNet source, int group)
+        {
+        }
+
+        public void GetChannelLayout(ref int analog, ref int digital, ref int checksum, ref int timestamp, ref int channelsInBlock, int group)
+        {
+            analog = digital = checksum = timestamp = channelsInBlock = 0;
+        }
+
+        public void SetSelectedChannelsQueue(bool[] selected, int queueSize, int threshold, SampleSizeNet size, SampleDstSizeNet dstSize, int channelsInBlock)
+        {
+        }
+
+        public void SetSelectedChannelsQueue(bool[] selected, int queueSize, int threshold, SampleSizeNet size, int channelsInBlock)
+        {
+        }
+
+        public void AddSelectedChannelsQueue(int offset, int channels, bool[] selected, int queueSize, int threshold, SampleSizeNet size)
+        {
+        }
+
+        public void ChannelBlock_SetCommonThreshold(int threshold)
+        {
+        }
+
+        public Dictionary<int, ushort[]> ChannelBlock_ReadFramesDictUI16(int handle, int frames, ref int framesRead)
+        {
+            framesRead = 0;
+            return new Dictionary<int, ushort[]>();
+        }
+
+        public Dictionary<int, int[]> ChannelBlock_ReadFramesDictI32(int handle, int frames, ref int framesRead)
+        {
+            framesRead = 0;
+            return new Dictionary<int, int[]>();
+        }
+
+        public void StartDacq()
+        {
+            if (!IsConnected())
+                throw new CUsbExceptionNet("No device connected.", Status_DeviceRemoved);
+        }
+
+        public void StopDacq()
+        {
+        }
+    }
+
+    public class CMC_CardDeviceNet : CMeaDeviceNet
+    {
+        public CMC_CardDeviceNet()
+        {
+        }
+
+        public CMC_CardDeviceNet(OnChannelData onChannelData, OnError onError)
+        {
+        }
+    }
+
+    public class CMeaUSBDeviceNet : CMeaDeviceNet
+    {
+        public CMeaUSBDeviceNet()
+        {
+        }
+
+        public CMeaUSBDeviceNet(OnChannelData onChannelData, OnError onError)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Headstage functions of the MEA2100 signal collector unit.
+    /// </summary>
+    public class CSCUFunctionNet
+    {
+        private readonly CBranelorUsbNet device;
+
+        public CSCUFunctionNet(CBranelorUsbNet device)
+        {
+            this.device = device;
+        }
+
+        public uint GetMaxNumberOfHeadstages() => device.IsConnected() ? 1u : 0u;
+
+        public bool IsHeadstageAvailable(uint headstage) => false;
+
+        public SCU_HeadstageIdEnumNet GetHeadstageID(uint headstage) => SCU_HeadstageIdEnumNet.MeaHeadstage60Channels;
+
+        public uint GetHeadstageNumberOfAnalogChannels(uint headstage) => 0;
+
+        public int GetHeadstageAdcRangeInMicroVolt(uint headstage) => 0;
+
+        public int GetHeadstageGainInPermille(uint headstage) => 1000;
+
+        public int GetHeadstageDacCurrentRangeInMicroAmpere(uint headstage) => 0;
+
+        public int GetHeadstageDacVoltageRangeInMilliVolt(uint headstage) => 0;
+
+        public int GetHeadstageDacVoltageResolutionInMicroVolt(uint headstage) => 0;
+
+        public void SetReferenceElectrodeSwitchState(uint headstage, ReferenceElectrodeSwitchPositionEnumNet state)
+        {
+        }
+
+        public void SetReferenceElectrodeMode(uint headstage, ReferenceElectrodeModeEnumNet mode)
+        {
+        }
+    }
+
+    public class CMEA2100x256FunctionNet
+    {
+        public CMEA2100x256FunctionNet(CStg200xDownloadNet device)
+        {
+        }
+
+        public void SetLayoutConfiguration(StimulationLayoutConfigurationEnumNet configuration)
+        {
+        }
+    }
+
+    public class StgStatusNet
+    {
+        public Stg200xTriggerStatusEnumNet[] TiggerStatus { get; set; } = new Stg200xTriggerStatusEnumNet[0];
+    }
+
+    /// <summary>
+    /// Stimulus helpers of the stimulator: sideband (blanking and sync) and unrolled stimulus data.
+    /// </summary>
+    public class CStimulusFunctionNet
+    {
+        public class SidebandData
+        {
+            public int[] Sideband { get; set; } = new int[0];
+
+            public ulong[] Duration { get; set; } = new ulong[0];
+        }
+
+        public class StimulusDeviceDataAndUnrolledData
+        {
+            public int[] UnrolledAmplitude { get; set; } = new int[0];
+
+            public ulong[] UnrolledDuration { get; set; } = new ulong[0];
+        }
+
+        /// <summary>
+        /// Joins blanking and sync segments into one sideband: bit0 while blanking, bit3 while sync.
+        /// </summary>
+        public SidebandData CreateSideband(int[] blank, int[] sync, ulong[] duration, uint bit0, uint bit3, uint bit4)
+        {
+            var result = new SidebandData { Sideband = new int[duration.Length], Duration = (ulong[])duration.Clone() };
+            for (int i = 0; i < duration.Length; i++)
+            {
+                int value = 0;
+                if (i < blank.Length && blank[i] != 0) value |= (int)bit0;
+                if (i < sync.Length && sync[i] != 0) value |= (int)bit3;
+                result.Sideband[i] = value;
+            }
+            return result;
+        }
+
+        public StimulusDeviceDataAndUnrolledData PrepareData(int channel, int[] amplitude, ulong[] duration, STG_DestinationEnumNet destination)
+        {
+            return new StimulusDeviceDataAndUnrolledData { UnrolledAmplitude = (int[])amplitude.Clone(), UnrolledDuration = (ulong[])duration.Clone() };
+        }
+    }
+
+    /// <summary>
+    /// A stimulus generator. Without an attached device it keeps the stimulus data it is given and reports no hardware.
+    /// </summary>
+    public class CStg200xDownloadNet : CBranelorUsbNet, IDisposable
+    {
+        public event OnStgPollStatus Stg200xPollStatusEvent;
+
+        public CStg200xDownloadNet()
+        {
+        }
+
+        public CStg200xDownloadNet(OnStgPollStatus onPollStatus)
+        {
+            Stg200xPollStatusEvent += onPollStatus;
+        }
+
+        public CStimulusFunctionNet Stimulus { get; } = new CStimulusFunctionNet();
+
+        public void SendStart(uint mask)
+        {
+        }
+
+        public void SendStop(uint mask)
+        {
+        }
+
+        public void GetStgVersionInfo(ref string firmware, ref string hardware)
+        {
+            firmware = "";
+            hardware = "";
+        }
+
+        public void SetupTrigger(uint first, uint[] channelMap, uint[] syncMap, uint[] repeat)
+        {
+        }
+
+        public void SetTriggerSource(uint trigger, TriggerSourceEnumNet source)
+        {
+        }
+
+        public void SetupRetriggerMode(sbyte trigger, RetriggerActionEnumNet whileRunning, RetriggerActionEnumNet whenDone)
+        {
+        }
+
+        public void SetCurrentMode()
+        {
+        }
+
+        public void SetVoltageMode()
+        {
+        }
+
+        public void SetVoltageMode(uint channel)
+        {
+        }
+
+        public void PrepareAndSendData(uint channel, int[] amplitude, ulong[] duration, STG_DestinationEnumNet destination)
+        {
+        }
+
+        public void SendChannelData(uint channel, ushort[] data, ulong[] duration)
+        {
+        }
+
+        public void SendSyncData(uint channel, ushort[] data, ulong[] duration)
+        {
+        }
+
+        public void ClearChannelData(uint channel)
+        {
+        }
+
+        public void ClearSyncData(uint channel)
+        {
+        }
+
+        public int GetCurrentRangeInNanoAmp(uint channel) => 0;
+
+        public int GetCurrentResolutionInNanoAmp(uint channel) => 0;
+
+        public int GetVoltageRangeInMicroVolt(uint channel) => 0;
+
+        public int GetVoltageResolutionInMicroVolt(uint channel) => 0;
+
+        public long GetTotalMemory() => 0;
+
+        public long GetMemory() => 0;
+
+        public int GetNumberOfAnalogChannels() => 0;
+
+        public int GetOutputRate() => 0;
+
+        public void GetAnalogRanges(int channel, ref int current, ref int voltage)
+        {
+            current = voltage = 0;
+        }
+
+        public void GetAnalogResolution(int channel, ref int current, ref int voltage)
+        {
+            current = voltage = 0;
+        }
+
+        public int GetDACResolution() => 0;
+
+        public uint GetNumberOfTriggerInputs() => 0;
+
+        public void SetBlankingEnable(uint channel, bool enable)
+        {
+        }
+
+        public void SetBlankingEnable(uint headstage, bool[] enable)
+        {
+        }
+
+        public void SetElectrodeMode(uint channel, ElectrodeModeEnumNet mode)
+        {
+        }
+
+        public void SetElectrodeMode(uint headstage, ElectrodeModeEnumNet[] mode)
+        {
+        }
+
+        public void SetElectrodeDacMux(uint headstage, uint stimulator, uint[] mux)
+        {
+        }
+
+        public void SetElectrodeDacMux(uint headstage, uint stimulator, ElectrodeDacMuxEnumNet[] mux)
+        {
+        }
+
+        public void SetElectrodeEnable(uint headstage, uint stimulator, bool[] enable)
+        {
+        }
+
+        public void SetEnableAmplifierProtectionSwitch(uint channel, bool enable)
+        {
+        }
+
+        public void SetEnableAmplifierProtectionSwitch(uint headstage, bool[] enable)
+        {
+        }
+
+        public void SetExternalElectrodeEnable(uint headstage, uint stimulator, bool enable)
+        {
+        }
+
+        public void SetExternalElectrodeEnable(uint headstage, uint stimulator, bool[] enable)
+        {
+        }
+
+        public void Dispose()
+        {
+            Disconnect();
+        }
+    }
+
+    /// <summary>
+    /// Writes firmware into a device. Without an attached device it fails at once.
+    /// </summary>
+    public class CBranelorUsbFactoryNet
+    {
+        public uint UpdateFirmware(string file, CBranelorUsbListEntryNet entry, CFirmwareDestinationNet destination,
+            OnUpdateFirmwareStatusChange statusChange, OnUpdateFirmwareProgress progress, bool verify)
+        {
+            statusChange?.Invoke("No device connected.");
+            return (uint)enBranelorUsbErrorCodes.BRANELOR_USB_ERROR_CODE_NO_DEVICE;
+        }
+    }
+
+    public class HeadStageIDType : IComparable<HeadStageIDType>, IComparable
+    {
+        public uint ID { get; set; }
+
+        public uint TypeValue { get; set; }
+
+        public int CompareTo(HeadStageIDType other) => ID.CompareTo(other.ID);
+
+        public int CompareTo(object other) => CompareTo((HeadStageIDType)other);
+    }
+
+    public class HeadStageIDTypeState
+    {
+        public HeadStageIDType IdType { get; set; } = new HeadStageIDType();
+
+        public bool ControlState { get; set; }
+    }
+
+    /// <summary>
+    /// Wireless headstage functions; no headstage is in reach.
+    /// </summary>
+    public class CW2100_FunctionNet
+    {
+        public CW2100_FunctionNet(CBranelorUsbNet device)
+        {
+        }
+
+        public HeadStageIDTypeState GetSelectedHeadstageState(int slot) => new HeadStageIDTypeState();
+
+        public uint GetPicFirmwareType(int slot) => 0;
+
+        public uint GetFPGAFirmwareType(int slot) => 0;
+
+        public HeadStageIDType[] GetAvailableHeadstages(int timeout) => new HeadStageIDType[0];
+
+        public void SelectHeadstage(uint id, int slot)
+        {
+        }
+    }
+}
+
+namespace Branelor.Usb.CMOSMEA2DLowLevel
+{
+    /// <summary>
+    /// Low-level access to CMOS MEAs; the program only imports the namespace.
+    /// </summary>
+    internal static class CmosMea2D
+    {
+    }
+}
