@@ -13,6 +13,8 @@ using IocompPlot = Iocomp.Instrumentation.Plotting.Plot;
 
 namespace Cardio2D.Tests
 {
+    using Control = System.Windows.Forms.Control;
+
     /// <summary>
     /// The plot panels of 006 on the Iocomp stand-in (need a display: xvfb-run).
     /// </summary>

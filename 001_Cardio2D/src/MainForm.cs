@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
@@ -243,7 +244,7 @@ namespace Cardio2D
             menuExperimentItems = new Dictionary<enExperiment, ToolStripMenuItem>();
             // Each item's Name and Text are the enum member's ToString, which
             // MenuExperimentItemClicked parses back into the value.
-            foreach (enExperiment x in (enExperiment[])(Enum.GetValues(typeof(enExperiment))))
+            foreach (enExperiment x in ((enExperiment[])(Enum.GetValues(typeof(enExperiment)))).Distinct())
             {
                 menuExperimentItems[x] = new ToolStripMenuItem();
                 menuExperimentItems[x].Name = x.ToString();

@@ -1,0 +1,152 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Branelor.CardioFileIO;
+using Branelor.DataStream;
+using Branelor.RawDataFileIO;
+using Cardio2D;
+using Xunit;
+using Configuration = Branelor.CardioFileIO.Configuration;
+using Control = Cardio2D.Control;
+
+namespace Cardio2D.Tests
+{
+    /// <summary>
+    /// The main program as it starts: MainForm builds Control, the panels and the data dock (need a display:
+    /// xvfb-run). Each test has its own data folder (XDG_CONFIG_HOME).
+    /// </summary>
+    [Collection("MainProgram")]
+    public class MainProgramTests : IDisposable
+    {
+        private readonly string home = Path.Combine(Path.GetTempPath(), "cardio2d-home-" + Guid.NewGuid().ToString("N"));
+        private MainForm form;
+
+        public MainProgramTests()
+        {
+            Directory.CreateDirectory(home);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+        }
+
+        public void Dispose()
+        {
+            if (form != null)
+            {
+                Control control = ControlOf(form);
+                if (control.IsTaskRunning(enTask.Viability) || control.IsTaskRunning(enTask.Experiment))
+                    control.DataSource.SyncStop();
+                form.Dispose();
+            }
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+        }
+
+        private static Control ControlOf(MainForm mainForm)
+        {
+            return (Control)typeof(MainForm).GetField("control", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mainForm);
+        }
+
+        private ToolStripMenuItem Menu(string name)
+        {
+            return Items(form.MainMenuStrip.Items).Single(item => item.Name == name);
+        }
+
+        private static System.Collections.Generic.IEnumerable<ToolStripMenuItem> Items(ToolStripItemCollection items)
+        {
+            foreach (ToolStripMenuItem item in items.OfType<ToolStripMenuItem>())
+            {
+                yield return item;
+                foreach (ToolStripMenuItem child in Items(item.DropDownItems))
+                    yield return child;
+            }
+        }
+
+        /// <summary>
+        /// A raw data file of the program's own format: one recording of 60 channels, 2 s of a flat signal.
+        /// </summary>
+        private string WriteReplayFile()
+        {
+            string file = Path.Combine(home, "replay" + RawDataFile.Extension);
+            var writer = new Writer { Magic = RawDataFile.Magic };
+            writer.Open(file);
+            writer.WriteFileHdr(new FileHeader { MeaName = "MEA_8x8_200_30", ProgramName = "Cardio2D", ProgramVersion = "1.0.0", Guid = Guid.NewGuid(), Comment = "", CheckSum = -1 });
+            Guid stream = Guid.NewGuid();
+            var hdr = new RecordingHeader { RecordingID = 0, RecordingType = "Test", Label = "" };
+            hdr.AddAnalogStream(stream, Guid.Empty, enAnalogSubType.RawData, "Electrode Raw Data");
+            for (int id = 0; id < 60; id++)
+                hdr.AddAnalogStreamChannel(stream, new InfoChannel { ID = id, Label = "E" + id, ConversionFactor = 1, Tick = 100, RawDataType = enRawDataType.MultiDataInt32 });
+            writer.WriteRecordingHdr(hdr);
+            for (int block = 0; block < 20; block++)
+                for (int id = 0; id < 60; id++)
+                    writer.WriteAnalog(stream, id, block * 100000L, new int[1000], 4);
+            writer.FinishRecording(2000000);
+            writer.Close();
+            return file;
+        }
+
+        [Fact]
+        public void SavedDefaultsAreRestored()
+        {
+            form = new MainForm(new string[0]);
+            Control control = ControlOf(form);
+            control.Settings.GlobalLabBook.Operator = "first";
+            Menu("menuFileSaveDefaults").PerformClick();
+            control.Settings.GlobalLabBook.Operator = "second";
+
+            Menu("menuFileRestoreDefaults").PerformClick();
+
+            Assert.True(File.Exists(control.DefaultTemplateFile));
+            Assert.Equal("first", control.Settings.GlobalLabBook.Operator);
+            Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.DataAcquisitionSetup));
+        }
+
+        [Fact]
+        public void ExperimentMenuSetsTheExperiment()
+        {
+            form = new MainForm(new string[0]);
+
+            Menu(enExperiment.Compound.ToString()).PerformClick();
+
+            Assert.Equal(enExperiment.Compound, ControlOf(form).Settings.Experiment.Experiment);
+            Assert.True(Menu(enExperiment.Compound.ToString()).Checked);
+        }
+
+        [Fact]
+        public void WithoutADeviceOnlyTheAcquisitionSetupIsOffered()
+        {
+            form = new MainForm(new[] { "-PowerUser" });
+            Control control = ControlOf(form);
+
+            Assert.Equal(enTaskState.Disabled, control.GetTaskState(enTask.Experiment));
+            Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.DataAcquisitionSetup));
+            Assert.True(Menu("menuSettingsConfiguration").Available);
+            Assert.True(File.Exists(Path.Combine(home, "Cardio2D", "Configuration.xml")));
+            Assert.True(Directory.Exists(control.ApplicationSettings.FileLocations.LogPath));
+        }
+
+        [Fact]
+        public void AcquisitionSetupIsRefusedWhileAnExperimentRuns()
+        {
+            Directory.CreateDirectory(Path.Combine(home, "Cardio2D"));
+            new Configuration { FileName = Path.Combine(home, "Cardio2D", "Configuration.xml"), Simulate = true, SimulateFile = WriteReplayFile() }.Write();
+            form = new MainForm(new string[0]);
+            Control control = ControlOf(form);
+            control.Settings.MEAs.SetMEA(0, "MEA A", enLayout.MEA_8x8_200_30, control.Settings);
+            Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.Experiment));
+
+            control.Command(enTask.Experiment, enCommand.Start);
+            control.Command(enTask.DataAcquisitionSetup, enCommand.Start);
+
+            Assert.True(control.IsTaskRunning(enTask.Experiment));
+            Assert.Equal(enTaskState.Disabled, control.GetTaskState(enTask.DataAcquisitionSetup));
+            Assert.Equal(enTaskState.Disabled, control.GetTaskState(enTask.Viability));
+
+            control.Command(enTask.Experiment, enCommand.Stop);
+            for (int i = 0; i < 100 && control.GetTaskState(enTask.Experiment) != enTaskState.Enabled; i++)
+                Thread.Sleep(50);
+            Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.Experiment));
+            Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.DataAcquisitionSetup));
+        }
+    }
+}
