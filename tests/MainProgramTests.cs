@@ -148,5 +148,34 @@ namespace Cardio2D.Tests
             Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.Experiment));
             Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.DataAcquisitionSetup));
         }
+    
+        [Fact]
+        public void ViabilityRunsOnTheSimulatedDevice()
+        {
+            Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", "MEA2100");
+            try
+            {
+                form = new MainForm(new string[0]);
+                Control control = ControlOf(form);
+                control.Command(enTask.DataAcquisitionSetup, enCommand.Start);
+                control.SetDevice(control.DataSource.DeviceList.Single());
+                control.DataSource.ChannelRouting = enChannelRouting.Standard;
+                control.Settings.MEAs.SetMEA(1, "MEA A", enLayout.MEA_8x8_200_30, control.Settings);
+                control.Command(enTask.DataAcquisitionSetup, enCommand.Stop);
+                int packets = 0;
+                control.GetAllMEAs()[1].EvtRawData += e => packets++;
+
+                control.Command(enTask.Viability, enCommand.Start);
+                for (int i = 0; i < 100 && packets < 3; i++)
+                    Thread.Sleep(50);
+                control.Command(enTask.Viability, enCommand.Stop);
+
+                Assert.True(packets >= 3);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", null);
+            }
+        }
     }
 }

@@ -85,6 +85,7 @@ namespace Cardio2D
         private readonly Dictionary<int, ControlMEA> ctrlMEAs = new Dictionary<int, ControlMEA>();
         private readonly object stateLock = new object();
         private string applicationSettingsFile;
+        private bool sourceReady;
         #endregion
 
         #region Properties
@@ -131,10 +132,9 @@ namespace Cardio2D
             Directory.CreateDirectory(TemplatesPath);
 
             Configuration = new Configuration { FileName = Path.Combine(DataFolder, "Configuration.xml"), SimulateFile = "" };
-            if (File.Exists(Configuration.FileName))
-                Configuration.Read();
-            else
-                Configuration.Write();
+            if (!File.Exists(Configuration.FileName))
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configuration.xml"), Configuration.FileName);
+            Configuration.Read();
 
             ReadApplicationSettings();
             ActivityLog = new ActivityLog(ApplicationSettings.FileLocations.LogPath, AssemblyProduct + " " + AssemblyVersion);
@@ -217,6 +217,7 @@ namespace Cardio2D
                     AddControlMEA(meaID);
             }
 
+            sourceReady = initialized;
             enTaskState acquisition = initialized ? enTaskState.Enabled : enTaskState.Disabled;
             SwitchState(enTask.Viability, acquisition);
             SwitchState(enTask.Experiment, acquisition);
@@ -275,6 +276,12 @@ namespace Cardio2D
                     {
                         SwitchState(enTask.DataAcquisitionSetup, enTaskState.Finished);
                         SwitchState(enTask.DataAcquisitionSetup, enTaskState.Enabled);
+                        // the setup may have chosen a device or a replay file
+                        if (Settings.DataSource.DeviceBus != enDeviceBus.FileReader)
+                            sourceReady = DataSource.Initialized;
+                        enTaskState acquisition = sourceReady ? enTaskState.Enabled : enTaskState.Disabled;
+                        SwitchState(enTask.Viability, acquisition);
+                        SwitchState(enTask.Experiment, acquisition);
                     }
                     break;
             }

@@ -1,8 +1,11 @@
 // Stand-in for the vendor's USB device driver library (namespace Branelor.Usb), which can't be had: only the types
-// and members the program calls. No device is attached: device lists are empty, connecting fails with the driver's
-// failure code and data acquisition refuses to start.
+// and members the program calls. By default no device is attached: device lists are empty, connecting fails with the
+// driver's failure code and data acquisition refuses to start. With the environment variable BRANELOR_USB_SIMULATE
+// set to "MEA2100" one simulated MEA2100 (60 channels, integrated stimulator) is attached (SimulatedDevice).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Threading;
 
 namespace Branelor.Usb
 {
@@ -179,6 +182,8 @@ namespace Branelor.Usb
         public void Initialize(DeviceEnumNet devices)
         {
             entries.Clear();
+            if (SimulatedDevice.Instance != null)
+                entries.Add(SimulatedDevice.Instance.Entry);
         }
 
         public uint GetNumberOfDevices() => (uint)entries.Count;
@@ -247,7 +252,10 @@ namespace Branelor.Usb
 
         public virtual uint Connect(CBranelorUsbListEntryNet listEntry)
         {
-            return (uint)enBranelorUsbErrorCodes.BRANELOR_USB_ERROR_CODE_NO_DEVICE;
+            if (SimulatedDevice.Instance == null || listEntry == null || listEntry.SerialNumber != SimulatedDevice.Instance.Entry.SerialNumber)
+                return (uint)enBranelorUsbErrorCodes.BRANELOR_USB_ERROR_CODE_NO_DEVICE;
+            entry = listEntry;
+            return (uint)enBranelorUsbErrorCodes.BRANELOR_USB_ERROR_CODE_SUCCESS;
         }
 
         public void Disconnect()
@@ -269,7 +277,7 @@ namespace Branelor.Usb
 
         public uint GetFirmwareVersion(CFirmwareDestinationNet destination) => GetVersion()?.GetVersionInt(destination) ?? 0;
 
-        public CVersionNet GetVersion() => entry == null ? null : new CVersionNet(new Dictionary<CFirmwareDestinationNet, uint>());
+        public CVersionNet GetVersion() => entry == null ? null : new CVersionNet(new Dictionary<CFirmwareDestinationNet, uint>(SimulatedDevice.Instance.Firmware));
     }
 
     public class CBranelorUsbDacqNet : CBranelorUsbNet
@@ -311,17 +319,24 @@ namespace Branelor.Usb
     /// </summary>
     public class CHWInfoNet
     {
+        private readonly bool connected;
+
+        internal CHWInfoNet(bool connected)
+        {
+            this.connected = connected;
+        }
+
         public void GetNumberOfHWADCChannels(out int channels)
         {
-            channels = 0;
+            channels = connected ? SimulatedDevice.Channels : 0;
         }
 
         public void GetNumberOfHWDigitalChannels(ref int channels)
         {
-            channels = 0;
+            channels = connected ? 1 : 0;
         }
 
-        public bool IsDigitalChannelDedicated() => false;
+        public bool IsDigitalChannelDedicated() => connected;
     }
 
     /// <summary>
@@ -329,7 +344,11 @@ namespace Branelor.Usb
     /// </summary>
     public class CMeaDeviceNet : CBranelorUsbDacqNet
     {
+        private readonly OnChannelData onChannelData;
+        private Timer acquisition;
+        private int framesPerBlock;
         private int sampleRate;
+        private bool[] selectedChannels = new bool[0];
         private int voltageRange;
         private readonly Dictionary<int, DataModeEnumNet> dataModes = new Dictionary<int, DataModeEnumNet>();
 
@@ -341,9 +360,14 @@ namespace Branelor.Usb
         {
         }
 
-        public AdapterTypeEnumNet GetAdapterType() => AdapterTypeEnumNet.AdapterTypeNotSetNet;
+        protected CMeaDeviceNet(OnChannelData onChannelData)
+        {
+            this.onChannelData = onChannelData;
+        }
 
-        public CHWInfoNet HWInfo() => new CHWInfoNet();
+        public AdapterTypeEnumNet GetAdapterType() => IsConnected() ? AdapterTypeEnumNet.PRODUCT_ID_MEABRIDGE_60CHANNEL : AdapterTypeEnumNet.AdapterTypeNotSetNet;
+
+        public CHWInfoNet HWInfo() => new CHWInfoNet(IsConnected());
 
         public string GetHardwareRevision() => "";
 
@@ -435,10 +459,13 @@ namespace Branelor.Usb
 
         public void SetSelectedChannelsQueue(bool[] selected, int queueSize, int threshold, SampleSizeNet size, SampleDstSizeNet dstSize, int channelsInBlock)
         {
+            SetSelectedChannelsQueue(selected, queueSize, threshold, size, channelsInBlock);
         }
 
         public void SetSelectedChannelsQueue(bool[] selected, int queueSize, int threshold, SampleSizeNet size, int channelsInBlock)
         {
+            selectedChannels = (bool[])selected.Clone();
+            framesPerBlock = threshold;
         }
 
         public void AddSelectedChannelsQueue(int offset, int channels, bool[] selected, int queueSize, int threshold, SampleSizeNet size)
@@ -449,26 +476,63 @@ namespace Branelor.Usb
         {
         }
 
+        /// <summary>
+        /// A block of the flat signal: the AD zero (32768) for every selected channel, or one channel on queue 1.
+        /// </summary>
         public Dictionary<int, ushort[]> ChannelBlock_ReadFramesDictUI16(int handle, int frames, ref int framesRead)
         {
-            framesRead = 0;
-            return new Dictionary<int, ushort[]>();
+            var data = new Dictionary<int, ushort[]>();
+            foreach (int channel in ReadChannels(handle))
+            {
+                data[channel] = new ushort[frames];
+                for (int i = 0; i < frames; i++) data[channel][i] = 32768;
+            }
+            framesRead = IsConnected() ? frames : 0;
+            return data;
         }
 
+        /// <summary>
+        /// A block of the flat signal: 0 for every selected channel, or one channel on queue 1.
+        /// </summary>
         public Dictionary<int, int[]> ChannelBlock_ReadFramesDictI32(int handle, int frames, ref int framesRead)
         {
-            framesRead = 0;
-            return new Dictionary<int, int[]>();
+            var data = new Dictionary<int, int[]>();
+            foreach (int channel in ReadChannels(handle))
+                data[channel] = new int[frames];
+            framesRead = IsConnected() ? frames : 0;
+            return data;
         }
 
+        private IEnumerable<int> ReadChannels(int handle)
+        {
+            if (!IsConnected())
+                yield break;
+            if (handle == 1)
+            {
+                yield return 0;
+                yield break;
+            }
+            for (int i = 0; i < selectedChannels.Length; i++)
+                if (selectedChannels[i])
+                    yield return i;
+        }
+
+        /// <summary>
+        /// Calls the channel data callback with a block of frames as often as the sample rate fills one.
+        /// </summary>
         public void StartDacq()
         {
             if (!IsConnected())
                 throw new CUsbExceptionNet("No device connected.", Status_DeviceRemoved);
+            int frames = framesPerBlock > 0 ? framesPerBlock : Math.Max(1, sampleRate / 10);
+            int period = Math.Max(1, (int)(1000L * frames / Math.Max(1, sampleRate)));
+            acquisition = new Timer(state => onChannelData?.Invoke(this, 0, frames), null, period, period);
         }
 
         public void StopDacq()
         {
+            acquisition?.Dispose();
+            acquisition = null;
         }
     }
 
@@ -478,7 +542,7 @@ namespace Branelor.Usb
         {
         }
 
-        public CMC_CardDeviceNet(OnChannelData onChannelData, OnError onError)
+        public CMC_CardDeviceNet(OnChannelData onChannelData, OnError onError) : base(onChannelData)
         {
         }
     }
@@ -489,7 +553,7 @@ namespace Branelor.Usb
         {
         }
 
-        public CMeaUSBDeviceNet(OnChannelData onChannelData, OnError onError)
+        public CMeaUSBDeviceNet(OnChannelData onChannelData, OnError onError) : base(onChannelData)
         {
         }
     }
@@ -747,16 +811,64 @@ namespace Branelor.Usb
     }
 
     /// <summary>
-    /// Writes firmware into a device. Without an attached device it fails at once.
+    /// Writes firmware into a device. Without an attached device it fails at once. The simulated device takes the
+    /// version that the first line of the firmware file names (major.minor.build).
     /// </summary>
     public class CBranelorUsbFactoryNet
     {
         public uint UpdateFirmware(string file, CBranelorUsbListEntryNet entry, CFirmwareDestinationNet destination,
             OnUpdateFirmwareStatusChange statusChange, OnUpdateFirmwareProgress progress, bool verify)
         {
-            statusChange?.Invoke("No device connected.");
-            return (uint)enBranelorUsbErrorCodes.BRANELOR_USB_ERROR_CODE_NO_DEVICE;
+            SimulatedDevice device = SimulatedDevice.Instance;
+            if (device == null || entry == null || entry.SerialNumber != device.Entry.SerialNumber || !File.Exists(file))
+            {
+                statusChange?.Invoke("No device connected.");
+                return (uint)enBranelorUsbErrorCodes.BRANELOR_USB_ERROR_CODE_NO_DEVICE;
+            }
+            statusChange?.Invoke("Writing " + Path.GetFileName(file));
+            string[] version = File.ReadAllLines(file)[0].Trim().Split('.');
+            for (int percent = 0; percent <= 100; percent += 20)
+                progress?.Invoke(percent);
+            device.Firmware[destination] = (uint.Parse(version[0]) << 24) | (uint.Parse(version[1]) << 16) | uint.Parse(version[2]);
+            statusChange?.Invoke("Done");
+            return (uint)enBranelorUsbErrorCodes.BRANELOR_USB_ERROR_CODE_SUCCESS;
         }
+    }
+
+    /// <summary>
+    /// The device the stand-in simulates when the environment variable BRANELOR_USB_SIMULATE is "MEA2100": an MEA2100
+    /// with 60 channels and an integrated stimulator, firmware 1.0.0 in its amplifier and its FPGA.
+    /// </summary>
+    public class SimulatedDevice
+    {
+        internal const int Channels = 60;
+        private static SimulatedDevice instance;
+
+        public static SimulatedDevice Instance
+        {
+            get
+            {
+                if (Environment.GetEnvironmentVariable("BRANELOR_USB_SIMULATE") != "MEA2100")
+                    return null;
+                return instance ?? (instance = new SimulatedDevice());
+            }
+        }
+
+        public CBranelorUsbListEntryNet Entry { get; } = new CBranelorUsbListEntryNet
+        {
+            DeviceId = new DeviceIdNet { IdVendor = VendorIdEnumNet.BRANELOR, IdProduct = ProductIdEnumNet.MEA2100_60, BusType = BranelorBusTypeEnumNet.BRANELOR_USB_DEVICE, BcdDevice = 0x300 },
+            DeviceName = "MEA2100-60-System (simulated)",
+            SerialNumber = "SIM00001-A",
+            Manufacturer = "Branelor",
+            Product = "MEA2100",
+            HwVersion = "1"
+        };
+
+        public Dictionary<CFirmwareDestinationNet, uint> Firmware { get; } = new Dictionary<CFirmwareDestinationNet, uint>
+        {
+            { CFirmwareDestinationNet.FIRMWARE_FOR_AMP_A, 0x01000000 },
+            { CFirmwareDestinationNet.CFIRM_DEST_FPGA_MEA2100HS, 0x01000000 }
+        };
     }
 
     public class HeadStageIDType : IComparable<HeadStageIDType>, IComparable
