@@ -338,7 +338,7 @@ namespace Cardio2D
             ControlMEA ctrlMEA;
             if (!ctrlMEAs.TryGetValue(e.MEAID, out ctrlMEA))
                 return;
-            bool record = IsRecording() && Settings.DataSource.RawDataType != Branelor.DataStream.enRawDataType.MultiDataInt16;
+            bool record = IsRecording() && !RecordsUShort();
             ctrlMEA.DispatchRawData(e.ElectrodeData, record);
             if (record)
                 ctrlMEA.RecordRawData(e.ElectrodeData, e.DigitalData, e.AnalogData);
@@ -347,8 +347,16 @@ namespace Cardio2D
         private void OnDataSourceEvtMeaDataUS(DataSource.MeaDataUSEventArgs e)
         {
             ControlMEA ctrlMEA;
-            if (ctrlMEAs.TryGetValue(e.MEAID, out ctrlMEA) && IsRecording() && Settings.DataSource.RawDataType == Branelor.DataStream.enRawDataType.MultiDataInt16)
+            if (ctrlMEAs.TryGetValue(e.MEAID, out ctrlMEA) && IsRecording() && RecordsUShort())
                 ctrlMEA.RecordRawData(e.ElectrodeData, e.DigitalData, e.AnalogData);
+        }
+
+        /// <summary>
+        /// 16-bit devices deliver their samples to be recorded as ushort; a replayed file delivers int only.
+        /// </summary>
+        private bool RecordsUShort()
+        {
+            return Settings.DataSource.RawDataType == Branelor.DataStream.enRawDataType.MultiDataInt16 && Settings.DataSource.DeviceBus != enDeviceBus.FileReader;
         }
 
         /// <summary>
