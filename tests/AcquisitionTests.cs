@@ -150,5 +150,40 @@ namespace Cardio2D.Tests
             Assert.Equal(Enumerable.Range(0, chunk.Data.Length).Select(i => Sample(9, i, 0)), chunk.Data);
             reader.FileClose();
         }
+    
+        [Fact]
+        public void OffsetCorrectionRemovesAConstantOffset()
+        {
+            StartOnReplay(500);
+            var means = new List<double>();
+            control.GetAllMEAs()[0].EvtRawData += e =>
+            {
+                lock (means) means.Add(e.RawDataPacket.Data[9].Data.Average());
+            };
+            control.DataSource.CorrectOffset = true;
+
+            control.Command(enTask.Viability, enCommand.Start);
+            WaitFor(() => { lock (means) return means.Count >= 5; });
+            control.Command(enTask.Viability, enCommand.Stop);
+            WaitFor(() => control.GetTaskState(enTask.Viability) == enTaskState.Enabled);
+
+            lock (means)
+                Assert.All(means.Skip(2), mean => Assert.InRange(mean, -20, 20));
+        }
+
+        [Fact]
+        public void TimerSwitchesTheRecordingsAndStopsAfterTheCount()
+        {
+            StartOnReplay(0);
+            control.Settings.Experiment.SwitchRecordingTrigger = enSwitchRecordingTrigger.ManualOrTimer;
+            control.Settings.Experiment.TimerDurationAS = "1 s";
+            control.Settings.Experiment.SetRecordingCount = true;
+            control.Settings.Experiment.RecordingCount = 2;
+
+            control.Command(enTask.Experiment, enCommand.Start);
+            WaitFor(() => control.GetTaskState(enTask.Experiment) == enTaskState.Enabled);
+
+            Assert.Equal(new[] { 0, 1 }, control.Settings.Experiment.InfoRecordings.Select(r => r.RecordingID));
+        }
     }
 }

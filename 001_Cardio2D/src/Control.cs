@@ -86,6 +86,7 @@ namespace Cardio2D
         private readonly object stateLock = new object();
         private string applicationSettingsFile;
         private bool sourceReady;
+        private System.Threading.Timer recordingTimer;
         #endregion
 
         #region Properties
@@ -321,10 +322,28 @@ namespace Cardio2D
             SwitchState(task, task == enTask.Experiment ? enTaskState.StandBy : enTaskState.Running);
             EvtNewRecording?.Invoke(new NewRecordingEventArgs(CurrentRecordingID, Settings.Experiment.GetRecordingType(CurrentRecordingID), 0, ""));
             DataSource.Start();
+            if (task == enTask.Experiment && Settings.Experiment.SwitchRecordingTrigger == enSwitchRecordingTrigger.Timer && Settings.Experiment.TimerDuration > 0)
+            {
+                long period = Math.Max(1, Settings.Experiment.TimerDuration / 1000);
+                recordingTimer = new System.Threading.Timer(OnRecordingTimer, null, period, period);
+            }
+        }
+
+        /// <summary>
+        /// Switches to the next recording after each timer duration, and stops after the set recording count.
+        /// </summary>
+        private void OnRecordingTimer(object state)
+        {
+            if (Settings.Experiment.SetRecordingCount && CurrentRecordingID + 1 >= Settings.Experiment.RecordingCount)
+                Command(enTask.Experiment, enCommand.Stop);
+            else
+                DataSource.SyncNextRecording();
         }
 
         private void StopAcquisition(enTask task)
         {
+            recordingTimer?.Dispose();
+            recordingTimer = null;
             SwitchState(task, enTaskState.Stopping);
             DataSource.SyncStop();
         }

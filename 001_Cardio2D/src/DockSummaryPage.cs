@@ -268,11 +268,10 @@ namespace Cardio2D
                 if (this.control.Settings.SummaryPage.Running)
                 {
                     int meaID = ((Analyzer)sender).MEAID;
-                    // The first key of the array's HBCluster picks the group; its list of MEA IDs
-                    // is passed to Create along with the latencies.
-                    int numHB = this.control.Settings.MEAs[meaID].MEA.HBCluster.Keys.First();
-                    List<int> meaIDs = this.control.Settings.MEAs[meaID].MEA.HBCluster[numHB];
-                    this.mapCreators[meaID].Create(e.NaPeak2D.TimeStamp, meaIDs, e.NaPeak2D.Latencies, e.NaPeak2D.InterpolatedLatencies);
+                    // The peak's cluster picks the group; its list of channels is passed to Create
+                    // along with the latencies.
+                    if (this.control.Settings.MEAs[meaID].MEA.HBCluster.TryGetValue(e.NaPeak2D.ClusterID, out List<int> meaIDs))
+                        this.mapCreators[meaID].Create(e.NaPeak2D.TimeStamp, meaIDs, e.NaPeak2D.Latencies, e.NaPeak2D.InterpolatedLatencies);
                 }
             }
         }

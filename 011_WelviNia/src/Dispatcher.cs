@@ -256,6 +256,16 @@ namespace WelviNia
         /// <param name="rois">The regions of interest to replay.</param>
         override public void Replay(int recording, List<(Guid StreamID, List<int> ChannelIDs)> streams, List<RegionOfInterest> rois)
 		{
+            // The timer of a previous replay must not fire again and read along with the new one.
+            if (this.ThdTm != null)
+            {
+                using (ManualResetEvent disposed = new ManualResetEvent(false))
+                {
+                    if (this.ThdTm.Dispose(disposed))
+                        disposed.WaitOne();
+                }
+                this.ThdTm = null;
+            }
             LastTimestampPosition = new Dictionary<Guid, long>();
             ExternalTimestampOffset = new Dictionary<Guid, long>();
             foreach ((Guid StreamID, List<int> ChannelIDs) m in streams)
