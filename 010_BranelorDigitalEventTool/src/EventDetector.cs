@@ -15,7 +15,7 @@ using System.Linq;
 
 namespace Branelor.DigitalEventTool
 {
-    public class EventDetector : Instrument<uint>
+    public class EventDetector : Instrument<int>
     {
         /// <summary>
         /// Guards the derived tables against DoWork reading them while BuildDictionary rebuilds
@@ -41,7 +41,7 @@ namespace Branelor.DigitalEventTool
         /// <summary>
         /// Last word of the previous block; it is only used once _T0Init is true.
         /// </summary>
-        private uint _T0Value = 0;
+        private int _T0Value = 0;
         private bool _T0Init = false;
 
         public event Action<DetectEventArgs> EvtDetect;
@@ -52,12 +52,12 @@ namespace Branelor.DigitalEventTool
             /// The state is wrapped in a one-element array, and callers always pass a duration of
             /// 0.
             /// </summary>
-            public DetectEventArgs(int eventID, long timeStamp, long duration, uint state)
+            public DetectEventArgs(int eventID, long timeStamp, long duration, int state)
             {
-                uint[] s = new uint[1] { state };
-                DataEvent = new DataEvent<uint>(eventID, timeStamp, duration, false, s);
+                int[] s = new int[1] { state };
+                DataEvent = new DataEvent<int>(eventID, timeStamp, duration, false, s);
             }
-            public DataEvent<uint> DataEvent { get; private set; }
+            public DataEvent<int> DataEvent { get; private set; }
         }
         public bool HasDefinitions()
         {
@@ -172,7 +172,7 @@ namespace Branelor.DigitalEventTool
 
         #endregion
 
-        public override void DoWork(Dictionary<int, RawDataPacket<uint>> packet)
+        public override void DoWork(Dictionary<int, RawDataPacket<int>> packet)
         {
             // iterate over all incoming blocks of input data
             foreach (int key in packet.Keys)
@@ -182,7 +182,7 @@ namespace Branelor.DigitalEventTool
 
                 // The block is looked up by DigitalChannelID. With the default of -1, every block
                 // is skipped unless it holds that key.
-                uint[] data = packet[key].Data[DigitalChannelID].Data;
+                int[] data = packet[key].Data[DigitalChannelID].Data;
                 long from = packet[key].From;
 
                 lock (_DefinitionLock)
@@ -244,7 +244,7 @@ namespace Branelor.DigitalEventTool
         /// <param name="from">time stamp</param>
         /// <param name="val_old">previous value</param>
         /// <param name="val_new">current value</param>        
-        private void CheckEvent(int id, long from, uint val_old, uint val_new)
+        private void CheckEvent(int id, long from, int val_old, int val_new)
         {
             //check if rising edge is part of definition
             foreach (int bit in _RisingEdges[id])
@@ -275,7 +275,7 @@ namespace Branelor.DigitalEventTool
         /// For example, with rising {0} and falling {2}, the word 0b001 fires, a repeat of 0b001
         /// stays silent, and 0b101 rearms.
         /// </summary>
-        private void CheckEvent(int id, long from, uint val)
+        private void CheckEvent(int id, long from, int val)
         {
             int counter = 0;
 

@@ -410,6 +410,13 @@ namespace Branelor.DigitalEventTool
                             this.InputStreamDigital.Entities.Add( infoChannel );
                         }
                     }
+                    else if( "outputStream" == reader.Name )
+                    {
+                        // The output stream's own element holds its ID and label; its entities follow the definitions.
+                        reader.ReadToDescendant( "InfoStreamEvent" );
+                        this.OutputStreamEvent.Stream = Guid.Parse( reader.GetAttribute( "Stream" ) );
+                        this.OutputStreamEvent.Label = reader.GetAttribute( "Label" );
+                    }
                     else if( "eventDefinitions" == reader.Name )
                     {
                         int numberOfDefinitions = Int32.Parse( reader.GetAttribute( "size" ) );

@@ -53,19 +53,19 @@ namespace Branelor.DigitalEventTool
       set
       {
         this.xSelection = value;
-        long num1 = Convert.Time(this.xSelection);
+        long num1 = CaldaNor.Convert.Time(this.xSelection);
         long num2 = 0;
         this.PlotAxisXMin = num2;
         long num3 = num1;
         this.PlotAxisXSpan = num3;
         if (this.xSelection.Contains("ms"))
           this.PlotAxisXUnitFactor = 1.0 / 1000.0;
-        else if (this.xSelection.Contains("us"))
-          this.PlotAxisXUnitFactor = 1.0 / 1000000.0;
+        else if (this.xSelection.Contains("µs"))
+          this.PlotAxisXUnitFactor = 1.0;
         else if (this.xSelection.Contains("ns"))
           this.PlotAxisXUnitFactor = 1.0 / 60000000.0;
         else if (this.xSelection.Contains("s"))
-          this.PlotAxisXUnitFactor = 1.0 / 3600000000.0;
+          this.PlotAxisXUnitFactor = 1.0 / 1000000.0;
       }
     }
 

@@ -78,7 +78,7 @@ namespace Branelor.DigitalEventTool
         {
             this.lblBitID = new Label();
             this.picState = new PictureBox();
-            this.picState.BeginInit();
+            ((ISupportInitialize)this.picState).BeginInit();
             this.SuspendLayout();
             this.lblBitID.Location = new Point(2, 0x24);
             this.lblBitID.Name = b.fp(0x2149);
@@ -103,7 +103,7 @@ namespace Branelor.DigitalEventTool
             base.Controls.Add(this.picState);
             base.Name = b.fp(0x216A);
             base.Size = new Size(30, 0x36);
-            this.picState.EndInit();
+            ((ISupportInitialize)this.picState).EndInit();
             this.ResumeLayout(false);
         }
 
