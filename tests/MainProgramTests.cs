@@ -177,5 +177,33 @@ namespace Cardio2D.Tests
                 Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", null);
             }
         }
+    
+        [Fact]
+        public void StimulationOnTheSimulatedDeviceIsDownloadedStartedAndStopped()
+        {
+            Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", "MEA2100");
+            try
+            {
+                form = new MainForm(new string[0]);
+                Control control = ControlOf(form);
+                Stimulator2100 stimulator = control.Stimulator2100;
+                var pulse = new System.Collections.Generic.List<Branelor.StimulationTool.DataPoint> { new Branelor.StimulationTool.DataPoint(1000, 100), new Branelor.StimulationTool.DataPoint(1000, -100), new Branelor.StimulationTool.DataPoint(98000, 0) };
+
+                control.Command(enTask.DataAcquisitionSetup, enCommand.Start);
+                control.SetDevice(control.DataSource.DeviceList.Single());
+                control.Command(enTask.DataAcquisitionSetup, enCommand.Stop);
+                stimulator.SetStimulus(1, pulse, pulse, pulse, true);
+                Assert.True(stimulator.DownloadStimulus(1));
+                stimulator.Start(new System.Collections.Generic.List<int> { 1 });
+                Assert.True(control.Settings.Stimulate2100.Stimulate);
+                control.StopStimulation();
+
+                Assert.False(control.Settings.Stimulate2100.Stimulate);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", null);
+            }
+        }
     }
 }

@@ -145,6 +145,9 @@ namespace Cardio2D
             Settings = new Settings(DefaultTemplateFile, layoutPath, Configuration);
             DataSource = new DataSource(Settings.DataSource);
             Stimulator2100 = new Stimulator2100();
+            // one stimulation setting: the stimulator reports into the settings the program saves and reads
+            Stimulator2100.Settings.DeepCopy(Settings.Stimulate2100, false);
+            Settings.Stimulate2100 = Stimulator2100.Settings;
             StimulatorExtSTG = new StimulatorExtSTG(Settings.StimulateExtStg);
             StimulationTool = new Branelor.StimulationTool.StimulationToolApp();
 
@@ -219,6 +222,7 @@ namespace Cardio2D
             }
 
             sourceReady = initialized;
+            ConnectStimulator();
             enTaskState acquisition = initialized ? enTaskState.Enabled : enTaskState.Disabled;
             SwitchState(enTask.Viability, acquisition);
             SwitchState(enTask.Experiment, acquisition);
@@ -280,6 +284,7 @@ namespace Cardio2D
                         // the setup may have chosen a device or a replay file
                         if (Settings.DataSource.DeviceBus != enDeviceBus.FileReader)
                             sourceReady = DataSource.Initialized;
+                        ConnectStimulator();
                         enTaskState acquisition = sourceReady ? enTaskState.Enabled : enTaskState.Disabled;
                         SwitchState(enTask.Viability, acquisition);
                         SwitchState(enTask.Experiment, acquisition);
@@ -534,6 +539,22 @@ namespace Cardio2D
         {
             DataSource.CurrentDevice = device;
             Log(ActivityLog.Event.enEvent.DacqSelection, device == null ? "" : device.DeviceName + " " + device.SerialNumber);
+        }
+
+        /// <summary>
+        /// Connects the stimulator integrated in the data acquisition device, with the device's MEA connectors.
+        /// </summary>
+        private void ConnectStimulator()
+        {
+            if (!DeviceHelper.IsStg2100(Settings.DataSource) || Settings.DataSource.DeviceBus == enDeviceBus.FileReader)
+                return;
+            if (Stimulator2100.SetDevice((Branelor.Usb.ProductIdEnumNet)Settings.DataSource.ProductID, Settings.DataSource.SerialNumber))
+            {
+                var connectors = new SortedDictionary<int, enMEAConnector>();
+                for (int i = 0; i < Settings.DataSource.MEAConnectors.Count; i++)
+                    connectors[i] = Settings.DataSource.MEAConnectors[i];
+                Stimulator2100.SetHeadstageConfiguration(Settings.DataSource.SerialNumber, connectors);
+            }
         }
 
         public void RemoveStimulationToolSites(int meaID)

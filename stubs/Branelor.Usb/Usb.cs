@@ -27,13 +27,18 @@ namespace Branelor.Usb
 
     public enum BranelorBusTypeEnumNet { BRANELOR_USB_BUS, BRANELOR_USB_DEVICE, BRANELOR_USB3_DEVICE }
 
-    public enum VendorIdEnumNet { USB_VENDER_ID_UNDEFINED = 0, BRANELOR = 0x029A, USB_VENDER_ID_BRANELOR = BRANELOR, BIOCAM = 0x1F0B }
+    // the vendor ID the settings know (PropertyDataSource.DataAcquisitionSystem)
+    public enum VendorIdEnumNet { USB_VENDER_ID_UNDEFINED = 0, BRANELOR = 0x1E26, USB_VENDER_ID_BRANELOR = BRANELOR, BIOCAM = 0x1F0B }
 
     public enum ProductIdEnumNet
     {
-        USB_PID_UNDEFINED = 0, MEA2100_60 = 0xC501, MEA2100_120, MEA2100_32, MEA2100_256, ME2100_120, MEA2100_120B, BIOCAM_X,
-        USB_ME128_FAMILY_BS, USB_ME64_DMA, USB_ME64_BI, USB_ME64_BI_MDF, USB_ME64_BI_TUTOR, USB_PID_MEA2100_4XSTG,
-        USB_PID_ME2100, USB_PID_MEA2100_HS32, USB_PID_MEA2100_256, USB_PID_ME2100_HS256
+        // the MEA2100 family answers on the product IDs the settings know (enDataAcquisitionSystem)
+        USB_PID_UNDEFINED = 0, MEA2100_60 = 0xC541, MEA2100_120 = 0xC543, MEA2100_256 = 0xC545, ME2100_120 = 0xC546,
+        MEA2100_120B = 0xC548, MEA2100_32 = 0xC600, BIOCAM_X,
+        USB_ME128_FAMILY_BS, USB_ME64_DMA, USB_ME64_BI, USB_ME64_BI_MDF, USB_ME64_BI_TUTOR,
+        USB_PID_ME2100, USB_PID_MEA2100_HS32, USB_PID_MEA2100_256, USB_PID_ME2100_HS256,
+        // the MEA2100's integrated stimulators answer on the MEA2100's own product ID
+        USB_PID_MEA2100_4XSTG = MEA2100_60
     }
 
     public enum AdapterTypeEnumNet
@@ -670,20 +675,42 @@ namespace Branelor.Usb
             Stg200xPollStatusEvent += onPollStatus;
         }
 
+        private readonly Dictionary<uint, int[]> channelData = new Dictionary<uint, int[]>();
+        private uint running;
+
         public CStimulusFunctionNet Stimulus { get; } = new CStimulusFunctionNet();
 
+        /// <summary>
+        /// Starts the stimulators of the mask; the status poll reports them running.
+        /// </summary>
         public void SendStart(uint mask)
         {
+            if (!IsConnected())
+                return;
+            running |= mask;
+            PollStatus();
         }
 
         public void SendStop(uint mask)
         {
+            if (!IsConnected())
+                return;
+            running &= ~mask;
+            PollStatus();
+        }
+
+        private void PollStatus()
+        {
+            var status = new StgStatusNet { TiggerStatus = new Stg200xTriggerStatusEnumNet[8] };
+            for (int i = 0; i < 8; i++)
+                status.TiggerStatus[i] = (running & (1u << i)) != 0 ? Stg200xTriggerStatusEnumNet.TRIG_STATUS_STG_RUN : Stg200xTriggerStatusEnumNet.Stg200xTriggerStateIdleNet;
+            Stg200xPollStatusEvent?.Invoke(0, status, new int[0]);
         }
 
         public void GetStgVersionInfo(ref string firmware, ref string hardware)
         {
-            firmware = "";
-            hardware = "";
+            firmware = IsConnected() ? DriverVersionNet.FormatVersion(GetFirmwareVersion(CFirmwareDestinationNet.FIRMWARE_FOR_AMP_A)) : "";
+            hardware = IsConnected() ? entry.HwVersion : "";
         }
 
         public void SetupTrigger(uint first, uint[] channelMap, uint[] syncMap, uint[] repeat)
@@ -710,8 +737,13 @@ namespace Branelor.Usb
         {
         }
 
+        /// <summary>
+        /// Keeps the stimulus of a stimulator as the device would.
+        /// </summary>
         public void PrepareAndSendData(uint channel, int[] amplitude, ulong[] duration, STG_DestinationEnumNet destination)
         {
+            if (IsConnected())
+                channelData[channel] = (int[])amplitude.Clone();
         }
 
         public void SendChannelData(uint channel, ushort[] data, ulong[] duration)
@@ -724,6 +756,7 @@ namespace Branelor.Usb
 
         public void ClearChannelData(uint channel)
         {
+            channelData.Remove(channel);
         }
 
         public void ClearSyncData(uint channel)
@@ -738,7 +771,7 @@ namespace Branelor.Usb
 
         public int GetVoltageResolutionInMicroVolt(uint channel) => 0;
 
-        public long GetTotalMemory() => 0;
+        public long GetTotalMemory() => IsConnected() ? 6L * 1024 * 1024 : 0;
 
         public long GetMemory() => 0;
 
