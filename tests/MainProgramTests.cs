@@ -12,6 +12,9 @@ using Xunit;
 using Configuration = Branelor.CardioFileIO.Configuration;
 using Control = Cardio2D.Control;
 
+// Windows Forms under Mono takes one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Cardio2D.Tests
 {
     /// <summary>

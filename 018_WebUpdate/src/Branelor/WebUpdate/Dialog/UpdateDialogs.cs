@@ -12,6 +12,7 @@ using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using CaldaNor;
@@ -249,8 +250,9 @@ namespace Branelor.WebUpdate.Dialog
                 form.Controls.Add(progress);
                 form.Controls.Add(cancel);
                 cancel.Click += (s, e) => client.CancelAsync();
-                client.DownloadProgressChanged += (s, e) => progress.Value = e.ProgressPercentage;
-                client.DownloadFileCompleted += (s, e) =>
+                // The client reports on a pool thread; the dialog takes the reports on its own thread.
+                client.DownloadProgressChanged += (s, e) => form.BeginInvoke((Action)(() => progress.Value = e.ProgressPercentage));
+                client.DownloadFileCompleted += (s, e) => form.BeginInvoke((Action)(() =>
                 {
                     if (e.Cancelled)
                         form.DialogResult = DialogResult.Cancel;
@@ -261,8 +263,14 @@ namespace Branelor.WebUpdate.Dialog
                         DownloadFileFinished?.Invoke(this, new FileDownloadFinishedEventArgs(target));
                         form.DialogResult = DialogResult.OK;
                     }
+                }));
+                form.Shown += (s, e) =>
+                {
+                    SynchronizationContext context = SynchronizationContext.Current;
+                    SynchronizationContext.SetSynchronizationContext(null);
+                    client.DownloadFileAsync(file, target);
+                    SynchronizationContext.SetSynchronizationContext(context);
                 };
-                form.Shown += (s, e) => client.DownloadFileAsync(file, target);
                 return form.ShowDialog(owner);
             }
         }
