@@ -208,5 +208,24 @@ namespace Cardio2D.Tests
                 Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", null);
             }
         }
+    
+        [Fact]
+        public void LabBookValuesReachTheSavedTemplate()
+        {
+            form = new MainForm(new string[0]);
+            Control control = ControlOf(form);
+            using (var dialog = new DlgLabbook(control))
+            {
+                ((TextBox)typeof(DlgLabbook).GetField("textBoxOperator", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = "operator of the lab book";
+                typeof(DlgLabbook).GetMethod("OnButtonCloseClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { null, EventArgs.Empty });
+            }
+            string template = Path.Combine(home, "template.xml");
+            control.Settings.WriteTemplate(template);
+            control.Settings.GlobalLabBook.Operator = "";
+
+            Assert.True(control.LoadFromTemplate(template, false));
+
+            Assert.Equal("operator of the lab book", control.Settings.GlobalLabBook.Operator);
+        }
     }
 }

@@ -300,6 +300,8 @@ namespace Cardio2D
 
         private void StartAcquisition(enTask task)
         {
+            if (task == enTask.Experiment && Configuration.Record && !ResolveFileNameConflicts())
+                return;
             enTask other = task == enTask.Viability ? enTask.Experiment : enTask.Viability;
             SwitchState(other, enTaskState.Disabled);
             SwitchState(enTask.DataAcquisitionSetup, enTaskState.Disabled);
@@ -343,6 +345,38 @@ namespace Cardio2D
                 Command(enTask.Experiment, enCommand.Stop);
             else
                 DataSource.SyncNextRecording();
+        }
+
+        /// <summary>
+        /// Offers another file name (or overwriting) for each MEA whose raw data file exists already; false when the
+        /// user cancels.
+        /// </summary>
+        private bool ResolveFileNameConflicts()
+        {
+            string path = ApplicationSettings.FileLocations.RawDataPath;
+            string appliedToAll = null;
+            foreach (ControlMEA ctrlMEA in GetActiveMEAs().Values)
+            {
+                PropertyLabBook labBook = ctrlMEA.Settings.LabBook;
+                if (!File.Exists(Path.Combine(path, labBook.FileName + "_" + ctrlMEA.MEAName + RawDataFile.Extension)))
+                    continue;
+                if (appliedToAll == null)
+                {
+                    using (DlgFileNameConflict dialog = new DlgFileNameConflict(path, labBook.FileName, DlgFileNameConflict.enArrayDenomination.MEA))
+                    {
+                        if (dialog.ShowDialog(MainForm) != DialogResult.OK)
+                            return false;
+                        labBook.FileName = dialog.FileName;
+                        if (dialog.ApplyToAll)
+                            appliedToAll = dialog.FileName;
+                    }
+                }
+                else
+                {
+                    labBook.FileName = appliedToAll;
+                }
+            }
+            return true;
         }
 
         private void StopAcquisition(enTask task)
