@@ -185,5 +185,37 @@ namespace Cardio2D.Tests
 
             Assert.Equal(new[] { 0, 1 }, control.Settings.Experiment.InfoRecordings.Select(r => r.RecordingID));
         }
+    
+        [Fact]
+        public void MapPanelRecordsAMovieOfThePropagationMaps()
+        {
+            StartOnReplay(0);
+            control.Settings.GlobalLabBook.FileName = "movie";
+            CardioPlots.MEA.PanelColorMap panel = All(form).OfType<CardioPlots.MEA.PanelColorMap>().Single();
+            var record = (System.Windows.Forms.ToolStripButton)typeof(CardioPlots.MEA.PanelColorMap).GetField("buttonMovieRecord", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+            int maps = 0;
+            control.GetAllMEAs()[0].MapCreator.EvtNewMap += (s, e) => Interlocked.Increment(ref maps);
+
+            control.Command(enTask.Viability, enCommand.Start);
+            record.PerformClick();
+            WaitFor(() => maps >= 4);
+            record.PerformClick();
+            control.Command(enTask.Viability, enCommand.Stop);
+            WaitFor(() => control.GetTaskState(enTask.Viability) == enTaskState.Enabled);
+
+            string movie = Path.Combine(control.ApplicationSettings.FileLocations.ResultsPath, "movie_MEA A_propagation.avi");
+            WaitFor(() => File.Exists(movie) && new FileInfo(movie).Length > 0);
+            Assert.True(new FileInfo(movie).Length > 0);
+        }
+
+        private static IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control parent)
+        {
+            foreach (System.Windows.Forms.Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (System.Windows.Forms.Control grandChild in All(child))
+                    yield return grandChild;
+            }
+        }
     }
 }

@@ -160,6 +160,7 @@ namespace Cardio2D
                 Tab.Controls.Add(split);
                 Tab.Controls.Add(toolStrip);
 
+                colorMap.EvtControl += (s, e) => OnColorMapControl(control, e.Command);
                 ctrlMEA.EvtRawData += OnRawData;
                 ctrlMEA.EvtModifySignal += OnModifySignal;
                 ctrlMEA.Analyzer.EvtHBDetected += OnHBDetected;
@@ -173,6 +174,27 @@ namespace Cardio2D
                     ? (Form)new DlgStimulusMEA2100(control.StimulationTool.SelectionView)
                     : new DlgStimulusExtSTG(control);
                 dialog.Show();
+            }
+
+            /// <summary>
+            /// The movie button of the map panel records the propagation maps into the results folder.
+            /// </summary>
+            private void OnColorMapControl(Control control, PanelColorMap.enCommand command)
+            {
+                if (command == PanelColorMap.enCommand.RecordOn)
+                {
+                    string file = System.IO.Path.Combine(control.ApplicationSettings.FileLocations.ResultsPath,
+                        ctrlMEA.Settings.LabBook.FileName + "_" + ctrlMEA.MEAName + "_propagation.avi");
+                    Size size = colorMap.InteractivePictureBox.Size;
+                    ctrlMEA.MovieRecorder.Start(file, Math.Max(size.Width, 16), Math.Max(size.Height, 16), true);
+                    colorMap.MovieRecordingOn = true;
+                }
+                else if (command == PanelColorMap.enCommand.RecordOff)
+                {
+                    ctrlMEA.MovieRecorder.Stop();
+                    colorMap.MovieRecordingOn = false;
+                    colorMap.MovieFinished();
+                }
             }
 
             private void OnUi(Action action)

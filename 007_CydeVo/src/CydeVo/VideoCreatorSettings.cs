@@ -26,7 +26,7 @@ namespace CydeVo
             Mp4,
             Mov,
             MpegTs, //MPEG-TS -> for UDP stream with: ffplay udp://127.0.0.1:55555
-            Auto //format from the file name's extension
+            Auto = Avi //the format of the program's movies
         }
 
 
