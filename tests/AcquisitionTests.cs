@@ -53,11 +53,11 @@ namespace Cardio2D.Tests
         }
 
         /// <summary>
-        /// Writes a replay file of 60 channels (IDs of the 8x8 layout) and starts the program on it with one MEA.
+        /// Writes a replay file of 60 channels (IDs of the 8x8 layout), 3 s of beats in a folder.
         /// </summary>
-        private void StartOnReplay(int offset)
+        internal static string WriteReplayFile(string folder, int offset)
         {
-            string file = Path.Combine(home, "beats" + RawDataFile.Extension);
+            string file = Path.Combine(folder, "beats" + RawDataFile.Extension);
             var writer = new Writer { Magic = RawDataFile.Magic };
             writer.Open(file);
             writer.WriteFileHdr(new FileHeader { MeaName = "MEA_8x8_200_30", ProgramName = "Cardio2D", ProgramVersion = "1.0.0", Guid = Guid.NewGuid(), Comment = "", CheckSum = -1 });
@@ -72,8 +72,15 @@ namespace Cardio2D.Tests
                     writer.WriteAnalog(stream, id, block * BlockSamples * Tick, Enumerable.Range(block * BlockSamples, BlockSamples).Select(i => Sample(id, i, offset)).ToArray(), 4);
             writer.FinishRecording(Blocks * BlockSamples * Tick);
             writer.Close();
+            return file;
+        }
 
-            new Configuration { FileName = Path.Combine(home, "Cardio2D", "Configuration.xml"), Record = true, Simulate = true, SimulateFile = file }.Write();
+        /// <summary>
+        /// Starts the program on a replay file with one MEA.
+        /// </summary>
+        private void StartOnReplay(int offset)
+        {
+            new Configuration { FileName = Path.Combine(home, "Cardio2D", "Configuration.xml"), Record = true, Simulate = true, SimulateFile = WriteReplayFile(home, offset) }.Write();
             form = new MainForm(new string[0]);
             control = (Control)typeof(MainForm).GetField("control", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
             control.Settings.DataSource.Resolution = 16;

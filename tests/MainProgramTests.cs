@@ -65,29 +65,6 @@ namespace Cardio2D.Tests
             }
         }
 
-        /// <summary>
-        /// A raw data file of the program's own format: one recording of 60 channels, 2 s of a flat signal.
-        /// </summary>
-        private string WriteReplayFile()
-        {
-            string file = Path.Combine(home, "replay" + RawDataFile.Extension);
-            var writer = new Writer { Magic = RawDataFile.Magic };
-            writer.Open(file);
-            writer.WriteFileHdr(new FileHeader { MeaName = "MEA_8x8_200_30", ProgramName = "Cardio2D", ProgramVersion = "1.0.0", Guid = Guid.NewGuid(), Comment = "", CheckSum = -1 });
-            Guid stream = Guid.NewGuid();
-            var hdr = new RecordingHeader { RecordingID = 0, RecordingType = "Test", Label = "" };
-            hdr.AddAnalogStream(stream, Guid.Empty, enAnalogSubType.RawData, "Electrode Raw Data");
-            for (int id = 0; id < 60; id++)
-                hdr.AddAnalogStreamChannel(stream, new InfoChannel { ID = id, Label = "E" + id, ConversionFactor = 1, Tick = 100, RawDataType = enRawDataType.MultiDataInt32 });
-            writer.WriteRecordingHdr(hdr);
-            for (int block = 0; block < 20; block++)
-                for (int id = 0; id < 60; id++)
-                    writer.WriteAnalog(stream, id, block * 100000L, new int[1000], 4);
-            writer.FinishRecording(2000000);
-            writer.Close();
-            return file;
-        }
-
         [Fact]
         public void SavedDefaultsAreRestored()
         {
@@ -132,7 +109,7 @@ namespace Cardio2D.Tests
         public void AcquisitionSetupIsRefusedWhileAnExperimentRuns()
         {
             Directory.CreateDirectory(Path.Combine(home, "Cardio2D"));
-            new Configuration { FileName = Path.Combine(home, "Cardio2D", "Configuration.xml"), Simulate = true, SimulateFile = WriteReplayFile() }.Write();
+            new Configuration { FileName = Path.Combine(home, "Cardio2D", "Configuration.xml"), Simulate = true, SimulateFile = AcquisitionTests.WriteReplayFile(home, 0) }.Write();
             form = new MainForm(new string[0]);
             Control control = ControlOf(form);
             control.Settings.MEAs.SetMEA(0, "MEA A", enLayout.MEA_8x8_200_30, control.Settings);
