@@ -204,5 +204,28 @@ namespace Cardio2D.Tests
 
             Assert.Equal("operator of the lab book", control.Settings.GlobalLabBook.Operator);
         }
+    
+        [Fact]
+        public void EveryDialogOfTheMenusAndThePanelOpens()
+        {
+            form = new MainForm(new[] { "-PowerUser" });
+            Control control = ControlOf(form);
+            control.Settings.MEAs.SetMEA(0, "MEA A", enLayout.MEA_8x8_200_30, control.Settings);
+            var dialogs = new Form[]
+            {
+                new DlgConfiguration(control), new DlgDataAcquisitionSettings(control), new DlgLocationSettings(control),
+                new DlgAbout(control), new DlgOffsetCorrection(control), new DlgBasicSettings(control), new DlgCompoundSettings(control),
+                new DlgAnalyzerSettings(control), new DlgAnalyzerSettings(control.GetAllMEAs()[0]), new DlgLabbook(control),
+                new DlgLabbook(control.GetAllMEAs()[0]), new DlgStimulusExtSTG(control), new DlgStimulusMEA2100(control.StimulationTool.SelectionView),
+            };
+
+            foreach (Form dialog in dialogs)
+            {
+                dialog.Show();
+                Application.DoEvents();
+                Assert.True(dialog.Visible, dialog.GetType().Name);
+                dialog.Dispose();
+            }
+        }
     }
 }

@@ -131,6 +131,8 @@ namespace Cardio2D
             TemplatesPath = Path.Combine(DataFolder, "Templates");
             DefaultTemplateFile = Path.Combine(TemplatesPath, "Default.xml");
             Directory.CreateDirectory(TemplatesPath);
+            if (!File.Exists(DefaultTemplateFile))
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates", "Default.xml"), DefaultTemplateFile);
 
             Configuration = new Configuration { FileName = Path.Combine(DataFolder, "Configuration.xml"), SimulateFile = "" };
             if (!File.Exists(Configuration.FileName))
