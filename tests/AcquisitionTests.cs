@@ -156,6 +156,19 @@ namespace Cardio2D.Tests
             DataChunk<int> chunk = reader.ReadNextAnalog<int>(stream, 9, 4);
             Assert.Equal(Enumerable.Range(0, chunk.Data.Length).Select(i => Sample(9, i, 0)), chunk.Data);
             reader.FileClose();
+
+            // the recording replays, with the MEA of its settings file
+            form.Dispose();
+            new Configuration { FileName = Path.Combine(home, "Cardio2D", "Configuration.xml"), Simulate = true, SimulateFile = file }.Write();
+            form = new MainForm(new string[0]);
+            control = (Control)typeof(MainForm).GetField("control", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+            int replayed = 0;
+            control.GetAllMEAs().Values.Single().EvtRawData += e => Interlocked.Increment(ref replayed);
+            control.Command(enTask.Viability, enCommand.Start);
+            WaitFor(() => replayed >= 2);
+            control.Command(enTask.Viability, enCommand.Stop);
+            WaitFor(() => control.GetTaskState(enTask.Viability) == enTaskState.Enabled);
+            Assert.True(replayed >= 2);
         }
     
         [Fact]

@@ -1640,11 +1640,11 @@ namespace Cardio2D
             simulator.EvtRawDataInt16 += OnSimulatorEvtRawDataInt16;
 
             propDataSource.DeviceBus = enDeviceBus.FileReader;
-            Guid id = simulator.RecordingHeader[0].AnalogStreams.Keys.First();
-            propDataSource.HWChannels = simulator.RecordingHeader[0].AnalogStreams[id].Entities.Count;
+            Guid id = simulator.RecordingHeader.Values.First().AnalogStreams.Keys.First();
+            propDataSource.HWChannels = simulator.RecordingHeader.Values.First().AnalogStreams[id].Entities.Count;
 
             offsets.Clear();
-            foreach (int ch in simulator.RecordingHeader[0].AnalogStreams[id].Entities.GetIDs())
+            foreach (int ch in simulator.RecordingHeader.Values.First().AnalogStreams[id].Entities.GetIDs())
             {
                 offsets.Add(ch, 0);
             }
@@ -1708,9 +1708,9 @@ namespace Cardio2D
             if (propDataSource.DeviceBus == enDeviceBus.FileReader)
             {
                 propDataSource.ClearDeviceMeaMap();
-                Guid id = simulator.RecordingHeader[0].AnalogStreams.Keys.First();
+                Guid id = simulator.RecordingHeader.Values.First().AnalogStreams.Keys.First();
                 int meaID = meaIDchID[0, 0];
-                foreach (int channel in simulator.RecordingHeader[0].AnalogStreams[id].Entities.GetIDs())
+                foreach (int channel in simulator.RecordingHeader.Values.First().AnalogStreams[id].Entities.GetIDs())
                 {
                     propDataSource.SetDeviceMeaChannel(channel, meaID, channel);
                 }
@@ -2483,9 +2483,11 @@ namespace Cardio2D
                 {
                     recording = simulator.Recordings - 1;
                 }
+                // the index of the recording to replay names it by its ID in the file
+                recording = simulator.RecordingHeader.Keys.OrderBy(key => key).ElementAt(recording);
                 List<(Guid, List<int>)> streams = new List<(Guid, List<int>)>();
-                Guid id = simulator.RecordingHeader[0].AnalogStreams.Keys.First();
-                List<int> channels = simulator.RecordingHeader[0].AnalogStreams[id].Entities.GetIDs();
+                Guid id = simulator.RecordingHeader.Values.First().AnalogStreams.Keys.First();
+                List<int> channels = simulator.RecordingHeader.Values.First().AnalogStreams[id].Entities.GetIDs();
                 streams.Add((id, channels));
                 simulator.Replay(recording, streams);
             }
