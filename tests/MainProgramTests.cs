@@ -159,6 +159,55 @@ namespace Cardio2D.Tests
         }
     
         [Fact]
+        public void ExternalTriggerBitsSwitchAnExperimentOnTheSimulatedDevice()
+        {
+            Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", "MEA2100");
+            try
+            {
+                form = new MainForm(new string[0]);
+                Control control = ControlOf(form);
+                control.Command(enTask.DataAcquisitionSetup, enCommand.Start);
+                control.SetDevice(control.DataSource.DeviceList.Single());
+                control.DataSource.ChannelRouting = enChannelRouting.Standard;
+                control.Settings.MEAs.SetMEA(1, "MEA A", enLayout.MEA_8x8_200_30, control.Settings);
+                control.Command(enTask.DataAcquisitionSetup, enCommand.Stop);
+                control.Configuration.Record = false;
+                PropertyExternalTriggerConfig config = control.Settings.Experiment.ExternalTriggerConfig;
+                control.Settings.Experiment.SwitchRecordingTrigger = enSwitchRecordingTrigger.ExternalTrigger;
+                config.AssignTriggerToProperty(config.StartExperiment, "Bit 0");
+                config.AssignTriggerToProperty(config.StartMeasurementPhase, "Bit 2");
+                config.AssignTriggerToProperty(config.EndExperiment, "Bit 3");
+                config.EndExperiment.Edge = PropertyDigitalTrigger.enEdge.Falling;
+                Branelor.Usb.SimulatedDevice device = Branelor.Usb.SimulatedDevice.Instance;
+                device.DigitalIn = 8;
+
+                control.Command(enTask.Experiment, enCommand.Start);
+                Thread.Sleep(500);
+                Assert.Equal(enTaskState.StandBy, control.GetTaskState(enTask.Experiment));
+                device.DigitalIn = 8 | 4;       // the measurement bit counts only after the start bit
+                Thread.Sleep(500);
+                Assert.Equal(enTaskState.StandBy, control.GetTaskState(enTask.Experiment));
+                device.DigitalIn = 8 | 1;
+                for (int i = 0; i < 100 && control.CurrentRecordingID < 0; i++)
+                    Thread.Sleep(50);
+                device.DigitalIn = 8 | 4;
+                for (int i = 0; i < 100 && control.CurrentRecordingID < 1; i++)
+                    Thread.Sleep(50);
+                device.DigitalIn = 0;
+                for (int i = 0; i < 100 && control.GetTaskState(enTask.Experiment) != enTaskState.Enabled; i++)
+                    Thread.Sleep(50);
+
+                Assert.Equal(new[] { 0, 1 }, control.Settings.Experiment.InfoRecordings.Select(r => r.RecordingID));
+                Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.Experiment));
+            }
+            finally
+            {
+                Branelor.Usb.SimulatedDevice.Instance.DigitalIn = 0;
+                Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", null);
+            }
+        }
+    
+        [Fact]
         public void StimulationOnTheSimulatedDeviceIsDownloadedStartedAndStopped()
         {
             Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", "MEA2100");

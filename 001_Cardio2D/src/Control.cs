@@ -87,6 +87,7 @@ namespace Cardio2D
         private string applicationSettingsFile;
         private bool sourceReady;
         private System.Threading.Timer recordingTimer;
+        private readonly Dictionary<int, int> lastDigitalWords = new Dictionary<int, int>();
         #endregion
 
         #region Properties
@@ -213,6 +214,7 @@ namespace Cardio2D
 
             DataSource.EvtMeaDataI += OnDataSourceEvtMeaDataI;
             DataSource.EvtMeaDataUS += OnDataSourceEvtMeaDataUS;
+            DataSource.EvtDigitalDataI += OnDataSourceEvtDigitalDataI;
             DataSource.EvtStartNewRecording += OnDataSourceEvtStartNewRecording;
             DataSource.EvtStopped += OnDataSourceEvtStopped;
             DataSource.EvtDeviceError += e => Log(ActivityLog.Event.enEvent.DeviceError, e.Message);
@@ -308,6 +310,7 @@ namespace Cardio2D
             SwitchState(other, enTaskState.Disabled);
             SwitchState(enTask.DataAcquisitionSetup, enTaskState.Disabled);
             CurrentRecordingID = Define.MonitoringRecordingID;
+            lastDigitalWords.Clear();
             if (task == enTask.Experiment)
             {
                 DateTicksStartExperiment = DateTime.Now.Ticks;
@@ -409,6 +412,56 @@ namespace Cardio2D
             ControlMEA ctrlMEA;
             if (ctrlMEAs.TryGetValue(e.MEAID, out ctrlMEA) && IsRecording() && RecordsUShort())
                 ctrlMEA.RecordRawData(e.ElectrodeData, e.DigitalData, e.AnalogData);
+        }
+
+        /// <summary>
+        /// Switches an experiment whose recordings switch on the external trigger at the edges of the digital input bits
+        /// its trigger configuration assigns: the start bit opens the first recording, the apply and measurement phase
+        /// bits open the next recording of their type, the end bit stops.
+        /// </summary>
+        private void OnDataSourceEvtDigitalDataI(DataSource.DigitalDataEventArgs e)
+        {
+            if (!IsTaskRunning(enTask.Experiment) || Settings.Experiment.SwitchRecordingTrigger != enSwitchRecordingTrigger.ExternalTrigger)
+                return;
+            PropertyExternalTriggerConfig config = Settings.Experiment.ExternalTriggerConfig;
+            foreach (Branelor.DataStream.DataChunk<int> chunk in e.DigData.Data.Values)
+            {
+                foreach (int word in chunk.Data)
+                {
+                    int last;
+                    if (!lastDigitalWords.TryGetValue(chunk.ID, out last))
+                        last = word;
+                    lastDigitalWords[chunk.ID] = word;
+                    enTaskState state = GetTaskState(enTask.Experiment);
+                    if (state == enTaskState.Stopping)
+                        return;
+                    if (IsTriggered(config.EndExperiment, last, word))
+                    {
+                        Log(ActivityLog.Event.enEvent.DigitalEvent, config.GetTriggerBitDisplayLabel(config.EndExperiment));
+                        Command(enTask.Experiment, enCommand.Stop);
+                        return;
+                    }
+                    PropertyDigitalTrigger next;
+                    if (state == enTaskState.StandBy)
+                        next = config.StartExperiment;
+                    else
+                        next = Settings.Experiment.GetRecordingType(CurrentRecordingID + 1) == enRecordingType.Apply ? config.StartApplyPhase : config.StartMeasurementPhase;
+                    if (IsTriggered(next, last, word))
+                    {
+                        Log(ActivityLog.Event.enEvent.DigitalEvent, config.GetTriggerBitDisplayLabel(next));
+                        DataSource.SyncNextRecording();
+                    }
+                }
+            }
+        }
+
+        private static bool IsTriggered(PropertyDigitalTrigger trigger, int last, int word)
+        {
+            if (trigger.Bit < 0)
+                return false;
+            bool wasHigh = (last & (1 << trigger.Bit)) != 0;
+            bool isHigh = (word & (1 << trigger.Bit)) != 0;
+            return trigger.Edge == PropertyDigitalTrigger.enEdge.Rising ? !wasHigh && isHigh : wasHigh && !isHigh;
         }
 
         /// <summary>

@@ -482,7 +482,8 @@ namespace Branelor.Usb
         }
 
         /// <summary>
-        /// A block of the flat signal: the AD zero (32768) for every selected channel, or one channel on queue 1.
+        /// A block of the flat signal: the AD zero (32768) for every selected channel, or the word of the digital
+        /// inputs on queue 1.
         /// </summary>
         public Dictionary<int, ushort[]> ChannelBlock_ReadFramesDictUI16(int handle, int frames, ref int framesRead)
         {
@@ -490,7 +491,7 @@ namespace Branelor.Usb
             foreach (int channel in ReadChannels(handle))
             {
                 data[channel] = new ushort[frames];
-                for (int i = 0; i < frames; i++) data[channel][i] = 32768;
+                for (int i = 0; i < frames; i++) data[channel][i] = handle == 1 ? SimulatedDevice.Instance.DigitalIn : (ushort)32768;
             }
             framesRead = IsConnected() ? frames : 0;
             return data;
@@ -896,6 +897,11 @@ namespace Branelor.Usb
             Product = "MEA2100",
             HwVersion = "1"
         };
+
+        /// <summary>
+        /// The levels of the digital inputs, bit 0 = input 0; nothing is wired to them, so they stay low unless set.
+        /// </summary>
+        public ushort DigitalIn { get; set; }
 
         public Dictionary<CFirmwareDestinationNet, uint> Firmware { get; } = new Dictionary<CFirmwareDestinationNet, uint>
         {
