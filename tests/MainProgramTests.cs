@@ -129,10 +129,12 @@ namespace Cardio2D.Tests
             Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.DataAcquisitionSetup));
         }
     
-        [Fact]
-        public void ViabilityRunsOnTheSimulatedDevice()
+        [Theory]
+        [InlineData("MEA2100", 1)]
+        [InlineData("MEA2100-2x60", 2)]     // two amplifiers, two data queues
+        public void ViabilityRunsOnTheSimulatedDevice(string device, int meas)
         {
-            Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", "MEA2100");
+            Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", device);
             try
             {
                 form = new MainForm(new string[0]);
@@ -140,17 +142,25 @@ namespace Cardio2D.Tests
                 control.Command(enTask.DataAcquisitionSetup, enCommand.Start);
                 control.SetDevice(control.DataSource.DeviceList.Single());
                 control.DataSource.ChannelRouting = enChannelRouting.Standard;
-                control.Settings.MEAs.SetMEA(1, "MEA A", enLayout.MEA_8x8_200_30, control.Settings);
+                int[] packets = new int[meas + 1];
+                for (int id = 1; id <= meas; id++)
+                    control.Settings.MEAs.SetMEA(id, "MEA " + id, enLayout.MEA_8x8_200_30, control.Settings);
                 control.Command(enTask.DataAcquisitionSetup, enCommand.Stop);
-                int packets = 0;
-                control.GetAllMEAs()[1].EvtRawData += e => packets++;
+                for (int id = 1; id <= meas; id++)
+                {
+                    int meaID = id;
+                    control.GetAllMEAs()[meaID].EvtRawData += e => Interlocked.Increment(ref packets[meaID]);
+                }
 
                 control.Command(enTask.Viability, enCommand.Start);
-                for (int i = 0; i < 100 && packets < 3; i++)
+                for (int i = 0; i < 100 && packets.Skip(1).Min() < 3; i++)
                     Thread.Sleep(50);
                 control.Command(enTask.Viability, enCommand.Stop);
+                for (int i = 0; i < 100 && control.GetTaskState(enTask.Viability) != enTaskState.Enabled; i++)
+                    Thread.Sleep(50);
 
-                Assert.True(packets >= 3);
+                Assert.True(packets.Skip(1).Min() >= 3);
+                Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.Viability));
             }
             finally
             {

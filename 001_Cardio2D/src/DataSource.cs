@@ -71,6 +71,8 @@ namespace Cardio2D
 
         readonly object dataQueueSyncLock = new object();
         static Barrier barrier = new Barrier(0);
+        // the queues that delivered their block in the barrier's current phase; the last one dispatches
+        int arrivedDataQueues;
 
         Dictionary<int, int> mea2100StimulatorIDtoSyncOutChID = new Dictionary<int, int>();
 
@@ -874,8 +876,9 @@ namespace Cardio2D
                     elapsedTimeB = elapsedTime;
                 }
 
-                if (barrier.ParticipantsRemaining == 1)
+                if (++arrivedDataQueues == barrier.ParticipantCount)
                 {
+                    arrivedDataQueues = 0;
                     elapsedTimeA = 0;
                     elapsedTimeB = 0;
                     long lastTimeStampRecording = timeStampRecording;
@@ -1031,8 +1034,9 @@ namespace Cardio2D
                     measureOffsetOn = false;
                 }
 
-                if (barrier.ParticipantsRemaining == 1)
+                if (++arrivedDataQueues == barrier.ParticipantCount)
                 {
+                    arrivedDataQueues = 0;
                     //// CHECK DEVICE TIMESTAMP
                     long elapsedTime = propDataSource.Tick * e.ElectrodeData.Values.First().Length;
                     long lastTimeStampRecording = timeStampRecording;
@@ -1738,6 +1742,7 @@ namespace Cardio2D
             timeStampRecording = 0;
             syncNextRecording = false;
             syncStop = false;
+            arrivedDataQueues = 0;
 
             if (RawDataType == enRawDataType.MultiDataInt16 && propDataSource.DeviceBus != enDeviceBus.FileReader)
             {

@@ -1,10 +1,12 @@
 // Stand-in for the vendor's USB device driver library (namespace Branelor.Usb), which can't be had: only the types
 // and members the program calls. By default no device is attached: device lists are empty, connecting fails with the
 // driver's failure code and data acquisition refuses to start. With the environment variable BRANELOR_USB_SIMULATE
-// set to "MEA2100" one simulated MEA2100 (60 channels, integrated stimulator) is attached (SimulatedDevice).
+// set to "MEA2100" one simulated MEA2100 (60 channels, integrated stimulator) is attached, set to "MEA2100-2x60" one with
+// two amplifiers (serial numbers -A and -B) for two MEAs (SimulatedDevice).
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 
 namespace Branelor.Usb
@@ -188,7 +190,7 @@ namespace Branelor.Usb
         {
             entries.Clear();
             if (SimulatedDevice.Instance != null)
-                entries.Add(SimulatedDevice.Instance.Entry);
+                entries.AddRange(SimulatedDevice.Instance.Entries);
         }
 
         public uint GetNumberOfDevices() => (uint)entries.Count;
@@ -257,7 +259,7 @@ namespace Branelor.Usb
 
         public virtual uint Connect(CBranelorUsbListEntryNet listEntry)
         {
-            if (SimulatedDevice.Instance == null || listEntry == null || listEntry.SerialNumber != SimulatedDevice.Instance.Entry.SerialNumber)
+            if (SimulatedDevice.Instance == null || listEntry == null || !SimulatedDevice.Instance.Entries.Exists(e => e.SerialNumber == listEntry.SerialNumber))
                 return (uint)enBranelorUsbErrorCodes.BRANELOR_USB_ERROR_CODE_NO_DEVICE;
             entry = listEntry;
             return (uint)enBranelorUsbErrorCodes.BRANELOR_USB_ERROR_CODE_SUCCESS;
@@ -854,7 +856,7 @@ namespace Branelor.Usb
             OnUpdateFirmwareStatusChange statusChange, OnUpdateFirmwareProgress progress, bool verify)
         {
             SimulatedDevice device = SimulatedDevice.Instance;
-            if (device == null || entry == null || entry.SerialNumber != device.Entry.SerialNumber || !File.Exists(file))
+            if (device == null || entry == null || !device.Entries.Exists(e => e.SerialNumber == entry.SerialNumber) || !File.Exists(file))
             {
                 statusChange?.Invoke("No device connected.");
                 return (uint)enBranelorUsbErrorCodes.BRANELOR_USB_ERROR_CODE_NO_DEVICE;
@@ -871,7 +873,8 @@ namespace Branelor.Usb
 
     /// <summary>
     /// The device the stand-in simulates when the environment variable BRANELOR_USB_SIMULATE is "MEA2100": an MEA2100
-    /// with 60 channels and an integrated stimulator, firmware 1.0.0 in its amplifier and its FPGA.
+    /// with 60 channels and an integrated stimulator, firmware 1.0.0 in its amplifier and its FPGA; "MEA2100-2x60": the
+    /// same with a second amplifier, which the driver lists as a second device (serial number -B).
     /// </summary>
     public class SimulatedDevice
     {
@@ -882,21 +885,40 @@ namespace Branelor.Usb
         {
             get
             {
-                if (Environment.GetEnvironmentVariable("BRANELOR_USB_SIMULATE") != "MEA2100")
+                string simulate = Environment.GetEnvironmentVariable("BRANELOR_USB_SIMULATE");
+                if (simulate != "MEA2100" && simulate != "MEA2100-2x60")
                     return null;
-                return instance ?? (instance = new SimulatedDevice());
+                int amplifiers = simulate == "MEA2100" ? 1 : 2;
+                if (instance == null || instance.Entries.Count != amplifiers)
+                    instance = new SimulatedDevice(amplifiers);
+                return instance;
             }
         }
 
-        public CBranelorUsbListEntryNet Entry { get; } = new CBranelorUsbListEntryNet
+        private SimulatedDevice(int amplifiers)
         {
-            DeviceId = new DeviceIdNet { IdVendor = VendorIdEnumNet.BRANELOR, IdProduct = ProductIdEnumNet.MEA2100_60, BusType = BranelorBusTypeEnumNet.BRANELOR_USB_DEVICE, BcdDevice = 0x300 },
-            DeviceName = "MEA2100-60-System (simulated)",
-            SerialNumber = "SIM00001-A",
-            Manufacturer = "Branelor",
-            Product = "MEA2100",
-            HwVersion = "1"
-        };
+            foreach (string amplifier in new[] { "A", "B" }.Take(amplifiers))
+            {
+                Entries.Add(new CBranelorUsbListEntryNet
+                {
+                    DeviceId = new DeviceIdNet { IdVendor = VendorIdEnumNet.BRANELOR, IdProduct = ProductIdEnumNet.MEA2100_60, BusType = BranelorBusTypeEnumNet.BRANELOR_USB_DEVICE, BcdDevice = 0x300 },
+                    DeviceName = (amplifiers == 1 ? "MEA2100-60-System" : "MEA2100-2x60-System") + " (simulated)",
+                    SerialNumber = "SIM00001-" + amplifier,
+                    Manufacturer = "Branelor",
+                    Product = "MEA2100",
+                    HwVersion = "1"
+                });
+            }
+            if (amplifiers == 2)
+                Firmware[CFirmwareDestinationNet.FIRMWARE_FOR_AMP_B] = Firmware[CFirmwareDestinationNet.FIRMWARE_FOR_AMP_A];
+        }
+
+        /// <summary>
+        /// The entries of the amplifiers in the device list.
+        /// </summary>
+        public List<CBranelorUsbListEntryNet> Entries { get; } = new List<CBranelorUsbListEntryNet>();
+
+        public CBranelorUsbListEntryNet Entry => Entries[0];
 
         /// <summary>
         /// The levels of the digital inputs, bit 0 = input 0; nothing is wired to them, so they stay low unless set.
