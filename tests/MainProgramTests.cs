@@ -265,6 +265,43 @@ namespace Cardio2D.Tests
         }
     
         [Fact]
+        public void CompoundSettingsTakeADoseSeriesAndRefuseAMalformedOne()
+        {
+            form = new MainForm(new string[0]);
+            Control control = ControlOf(form);
+            var dialog = new DlgCompoundSettings(control);
+            TextBox series = (TextBox)typeof(DlgCompoundSettings).GetField("textBoxSeries", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+            dialog.Show();
+            series.Text = "0 pM, 1 nM, 3 µM";
+            dialog.Close();
+            Assert.Equal(new long[] { 0, 1000, 3000000 }, control.Settings.Experiment.Series);
+
+            dialog = new DlgCompoundSettings(control);
+            series = (TextBox)typeof(DlgCompoundSettings).GetField("textBoxSeries", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+            dialog.Show();
+            series.Text = "1 nM, 3 parsecs";
+            int messages = 0;
+            // the message box is modal: close it from a timer inside its loop
+            var closer = new System.Windows.Forms.Timer { Interval = 100 };
+            closer.Tick += (sender, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != form && f != dialog).ToList())
+                {
+                    messages++;
+                    open.Close();
+                }
+            };
+            closer.Start();
+            dialog.Close();
+            closer.Dispose();
+
+            Assert.Equal(1, messages);
+            Assert.True(dialog.Visible);
+            Assert.Equal(new long[] { 0, 1000, 3000000 }, control.Settings.Experiment.Series);
+            dialog.Dispose();
+        }
+
+        [Fact]
         public void EveryDialogOfTheMenusAndThePanelOpens()
         {
             form = new MainForm(new[] { "-PowerUser" });
