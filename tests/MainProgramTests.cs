@@ -43,6 +43,24 @@ namespace Cardio2D.Tests
                 form.Dispose();
             }
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", null);
+        }
+
+        /// <summary>
+        /// Starts the program on the simulated device of the device stand-in, chosen with one 8x8 MEA per amplifier.
+        /// </summary>
+        private Control StartOnSimulatedDevice(string device, int meas)
+        {
+            Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", device);
+            form = new MainForm(new string[0]);
+            Control control = ControlOf(form);
+            control.Command(enTask.DataAcquisitionSetup, enCommand.Start);
+            control.SetDevice(control.DataSource.DeviceList.Single());
+            control.DataSource.ChannelRouting = enChannelRouting.Standard;
+            for (int id = 1; id <= meas; id++)
+                control.Settings.MEAs.SetMEA(id, "MEA " + id, enLayout.MEA_8x8_200_30, control.Settings);
+            control.Command(enTask.DataAcquisitionSetup, enCommand.Stop);
+            return control;
         }
 
         private static Control ControlOf(MainForm mainForm)
@@ -134,115 +152,73 @@ namespace Cardio2D.Tests
         [InlineData("MEA2100-2x60", 2)]     // two amplifiers, two data queues
         public void ViabilityRunsOnTheSimulatedDevice(string device, int meas)
         {
-            Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", device);
-            try
+            Control control = StartOnSimulatedDevice(device, meas);
+            int[] packets = new int[meas + 1];
+            for (int id = 1; id <= meas; id++)
             {
-                form = new MainForm(new string[0]);
-                Control control = ControlOf(form);
-                control.Command(enTask.DataAcquisitionSetup, enCommand.Start);
-                control.SetDevice(control.DataSource.DeviceList.Single());
-                control.DataSource.ChannelRouting = enChannelRouting.Standard;
-                int[] packets = new int[meas + 1];
-                for (int id = 1; id <= meas; id++)
-                    control.Settings.MEAs.SetMEA(id, "MEA " + id, enLayout.MEA_8x8_200_30, control.Settings);
-                control.Command(enTask.DataAcquisitionSetup, enCommand.Stop);
-                for (int id = 1; id <= meas; id++)
-                {
-                    int meaID = id;
-                    control.GetAllMEAs()[meaID].EvtRawData += e => Interlocked.Increment(ref packets[meaID]);
-                }
-
-                control.Command(enTask.Viability, enCommand.Start);
-                for (int i = 0; i < 100 && packets.Skip(1).Min() < 3; i++)
-                    Thread.Sleep(50);
-                control.Command(enTask.Viability, enCommand.Stop);
-                for (int i = 0; i < 100 && control.GetTaskState(enTask.Viability) != enTaskState.Enabled; i++)
-                    Thread.Sleep(50);
-
-                Assert.True(packets.Skip(1).Min() >= 3);
-                Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.Viability));
+                int meaID = id;
+                control.GetAllMEAs()[meaID].EvtRawData += e => Interlocked.Increment(ref packets[meaID]);
             }
-            finally
-            {
-                Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", null);
-            }
+
+            control.Command(enTask.Viability, enCommand.Start);
+            for (int i = 0; i < 100 && packets.Skip(1).Min() < 3; i++)
+                Thread.Sleep(50);
+            control.Command(enTask.Viability, enCommand.Stop);
+            for (int i = 0; i < 100 && control.GetTaskState(enTask.Viability) != enTaskState.Enabled; i++)
+                Thread.Sleep(50);
+
+            Assert.True(packets.Skip(1).Min() >= 3);
+            Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.Viability));
         }
     
         [Fact]
         public void ExternalTriggerBitsSwitchAnExperimentOnTheSimulatedDevice()
         {
-            Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", "MEA2100");
-            try
-            {
-                form = new MainForm(new string[0]);
-                Control control = ControlOf(form);
-                control.Command(enTask.DataAcquisitionSetup, enCommand.Start);
-                control.SetDevice(control.DataSource.DeviceList.Single());
-                control.DataSource.ChannelRouting = enChannelRouting.Standard;
-                control.Settings.MEAs.SetMEA(1, "MEA A", enLayout.MEA_8x8_200_30, control.Settings);
-                control.Command(enTask.DataAcquisitionSetup, enCommand.Stop);
-                control.Configuration.Record = false;
-                PropertyExternalTriggerConfig config = control.Settings.Experiment.ExternalTriggerConfig;
-                control.Settings.Experiment.SwitchRecordingTrigger = enSwitchRecordingTrigger.ExternalTrigger;
-                config.AssignTriggerToProperty(config.StartExperiment, "Bit 0");
-                config.AssignTriggerToProperty(config.StartMeasurementPhase, "Bit 2");
-                config.AssignTriggerToProperty(config.EndExperiment, "Bit 3");
-                config.EndExperiment.Edge = PropertyDigitalTrigger.enEdge.Falling;
-                Branelor.Usb.SimulatedDevice device = Branelor.Usb.SimulatedDevice.Instance;
-                device.DigitalIn = 8;
+            Control control = StartOnSimulatedDevice("MEA2100", 1);
+            control.Configuration.Record = false;
+            PropertyExternalTriggerConfig config = control.Settings.Experiment.ExternalTriggerConfig;
+            control.Settings.Experiment.SwitchRecordingTrigger = enSwitchRecordingTrigger.ExternalTrigger;
+            config.AssignTriggerToProperty(config.StartExperiment, "Bit 0");
+            config.AssignTriggerToProperty(config.StartMeasurementPhase, "Bit 2");
+            config.AssignTriggerToProperty(config.EndExperiment, "Bit 3");
+            config.EndExperiment.Edge = PropertyDigitalTrigger.enEdge.Falling;
+            Branelor.Usb.SimulatedDevice device = Branelor.Usb.SimulatedDevice.Instance;
+            device.DigitalIn = 8;
 
-                control.Command(enTask.Experiment, enCommand.Start);
-                Thread.Sleep(500);
-                Assert.Equal(enTaskState.StandBy, control.GetTaskState(enTask.Experiment));
-                device.DigitalIn = 8 | 4;       // the measurement bit counts only after the start bit
-                Thread.Sleep(500);
-                Assert.Equal(enTaskState.StandBy, control.GetTaskState(enTask.Experiment));
-                device.DigitalIn = 8 | 1;
-                for (int i = 0; i < 100 && control.CurrentRecordingID < 0; i++)
-                    Thread.Sleep(50);
-                device.DigitalIn = 8 | 4;
-                for (int i = 0; i < 100 && control.CurrentRecordingID < 1; i++)
-                    Thread.Sleep(50);
-                device.DigitalIn = 0;
-                for (int i = 0; i < 100 && control.GetTaskState(enTask.Experiment) != enTaskState.Enabled; i++)
-                    Thread.Sleep(50);
+            control.Command(enTask.Experiment, enCommand.Start);
+            Thread.Sleep(500);
+            Assert.Equal(enTaskState.StandBy, control.GetTaskState(enTask.Experiment));
+            device.DigitalIn = 8 | 4;       // the measurement bit counts only after the start bit
+            Thread.Sleep(500);
+            Assert.Equal(enTaskState.StandBy, control.GetTaskState(enTask.Experiment));
+            device.DigitalIn = 8 | 1;
+            for (int i = 0; i < 100 && control.CurrentRecordingID < 0; i++)
+                Thread.Sleep(50);
+            device.DigitalIn = 8 | 4;
+            for (int i = 0; i < 100 && control.CurrentRecordingID < 1; i++)
+                Thread.Sleep(50);
+            device.DigitalIn = 0;           // the end bit falls
+            for (int i = 0; i < 100 && control.GetTaskState(enTask.Experiment) != enTaskState.Enabled; i++)
+                Thread.Sleep(50);
 
-                Assert.Equal(new[] { 0, 1 }, control.Settings.Experiment.InfoRecordings.Select(r => r.RecordingID));
-                Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.Experiment));
-            }
-            finally
-            {
-                Branelor.Usb.SimulatedDevice.Instance.DigitalIn = 0;
-                Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", null);
-            }
+            Assert.Equal(new[] { 0, 1 }, control.Settings.Experiment.InfoRecordings.Select(r => r.RecordingID));
+            Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.Experiment));
         }
     
         [Fact]
         public void StimulationOnTheSimulatedDeviceIsDownloadedStartedAndStopped()
         {
-            Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", "MEA2100");
-            try
-            {
-                form = new MainForm(new string[0]);
-                Control control = ControlOf(form);
-                Stimulator2100 stimulator = control.Stimulator2100;
-                var pulse = new System.Collections.Generic.List<Branelor.StimulationTool.DataPoint> { new Branelor.StimulationTool.DataPoint(1000, 100), new Branelor.StimulationTool.DataPoint(1000, -100), new Branelor.StimulationTool.DataPoint(98000, 0) };
+            Control control = StartOnSimulatedDevice("MEA2100", 1);
+            Stimulator2100 stimulator = control.Stimulator2100;
+            var pulse = new System.Collections.Generic.List<Branelor.StimulationTool.DataPoint> { new Branelor.StimulationTool.DataPoint(1000, 100), new Branelor.StimulationTool.DataPoint(1000, -100), new Branelor.StimulationTool.DataPoint(98000, 0) };
 
-                control.Command(enTask.DataAcquisitionSetup, enCommand.Start);
-                control.SetDevice(control.DataSource.DeviceList.Single());
-                control.Command(enTask.DataAcquisitionSetup, enCommand.Stop);
-                stimulator.SetStimulus(1, pulse, pulse, pulse, true);
-                Assert.True(stimulator.DownloadStimulus(1));
-                stimulator.Start(new System.Collections.Generic.List<int> { 1 });
-                Assert.True(control.Settings.Stimulate2100.Stimulate);
-                control.StopStimulation();
+            stimulator.SetStimulus(1, pulse, pulse, pulse, true);
+            Assert.True(stimulator.DownloadStimulus(1));
+            stimulator.Start(new System.Collections.Generic.List<int> { 1 });
+            Assert.True(control.Settings.Stimulate2100.Stimulate);
+            control.StopStimulation();
 
-                Assert.False(control.Settings.Stimulate2100.Stimulate);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("BRANELOR_USB_SIMULATE", null);
-            }
+            Assert.False(control.Settings.Stimulate2100.Stimulate);
         }
     
         [Fact]

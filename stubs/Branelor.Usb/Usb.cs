@@ -918,8 +918,6 @@ namespace Branelor.Usb
         /// </summary>
         public List<CBranelorUsbListEntryNet> Entries { get; } = new List<CBranelorUsbListEntryNet>();
 
-        public CBranelorUsbListEntryNet Entry => Entries[0];
-
         /// <summary>
         /// The levels of the digital inputs, bit 0 = input 0; nothing is wired to them, so they stay low unless set.
         /// </summary>
