@@ -86,7 +86,14 @@ namespace Cardio2D.Tests
             control.Settings.DataSource.Resolution = 16;
             control.Settings.DataSource.Gain = 1;
             control.Settings.DataSource.Range = 65536;     // conversion factor 1
+
+            // no settings file beside the replay file: no MEA, nothing to start until the setup adds one
+            Assert.Equal(enTaskState.Disabled, control.GetTaskState(enTask.Viability));
+            control.Command(enTask.Viability, enCommand.Start);
+            Assert.False(control.IsTaskRunning(enTask.Viability));
+            control.Command(enTask.DataAcquisitionSetup, enCommand.Start);
             control.Settings.MEAs.SetMEA(0, "MEA A", enLayout.MEA_8x8_200_30, control.Settings);
+            control.Command(enTask.DataAcquisitionSetup, enCommand.Stop);
             PropertyAnalyzeRecording analysis = control.Settings.MEAs[0].Analyze.GetRecording(Define.MonitoringRecordingID);
             analysis.HBDetectMode = enHBDetectMode.FixedAmplitude;
             analysis.HBMinMaxMode = enHBMinMaxMode.TwentyPercent;
@@ -152,9 +159,8 @@ namespace Cardio2D.Tests
             reader.FileOpen(file);
             Assert.Equal(new List<int> { 0, 1 }, reader.Recordings);
             Guid stream = reader.RecordingHdr[0].AnalogStreams.Keys.First();
-            Assert.True(reader.SetReaderPosition(0, stream, 9, 0));
-            DataChunk<int> chunk = reader.ReadNextAnalog<int>(stream, 9, 4);
-            Assert.Equal(Enumerable.Range(0, chunk.Data.Length).Select(i => Sample(9, i, 0)), chunk.Data);
+            int[] samples = reader.GetChannelData<int>(0, stream, 9).Values.First();   // as the header declares
+            Assert.Equal(Enumerable.Range(0, samples.Length).Select(i => Sample(9, i, 0)), samples);
             reader.FileClose();
 
             // the recording replays, with the MEA of its settings file

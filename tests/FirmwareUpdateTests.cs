@@ -25,6 +25,7 @@ namespace Cardio2D.Tests
             {
                 "FIRMWARE_FOR_AMP_A;Amplifier;amplifier.fw;1.1.0",
                 "CFIRM_DEST_FPGA_MEA2100HS;Headstage FPGA;fpga.fw;1.0.0",
+                "FIRMWARE_FOR_AMP_B;Amplifier B;amplifier.fw;1.1",       // a version that can't be read: passed over
             });
             File.WriteAllText(Path.Combine(firmware, "amplifier.fw"), "1.1.0\n");
             File.WriteAllText(Path.Combine(firmware, "fpga.fw"), "1.0.0\n");
@@ -62,6 +63,7 @@ namespace Cardio2D.Tests
             FirmwareCodeEntry amplifier = check.GetFirmwareListDictionary()[CFirmwareDestinationNet.FIRMWARE_FOR_AMP_A];
             Assert.True(amplifier.updateneeded);
             Assert.False(check.GetFirmwareListDictionary()[CFirmwareDestinationNet.CFIRM_DEST_FPGA_MEA2100HS].updateneeded);
+            Assert.False(check.GetFirmwareListDictionary().ContainsKey(CFirmwareDestinationNet.FIRMWARE_FOR_AMP_B));
 
             using (var dialog = new UpdateDialog(check))
             {

@@ -73,6 +73,16 @@ namespace Cardio2D.Tests
             return Items(form.MainMenuStrip.Items).Single(item => item.Name == name);
         }
 
+        private static System.Collections.Generic.IEnumerable<System.Windows.Forms.Control> Descendants(System.Windows.Forms.Control parent)
+        {
+            foreach (System.Windows.Forms.Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (System.Windows.Forms.Control grandChild in Descendants(child))
+                    yield return grandChild;
+            }
+        }
+
         private static System.Collections.Generic.IEnumerable<ToolStripMenuItem> Items(ToolStripItemCollection items)
         {
             foreach (ToolStripMenuItem item in items.OfType<ToolStripMenuItem>())
@@ -89,14 +99,20 @@ namespace Cardio2D.Tests
             form = new MainForm(new string[0]);
             Control control = ControlOf(form);
             control.Settings.GlobalLabBook.Operator = "first";
+            Menu(enExperiment.Compound.ToString()).PerformClick();
             Menu("menuFileSaveDefaults").PerformClick();
             control.Settings.GlobalLabBook.Operator = "second";
+            Menu(enExperiment.Basic.ToString()).PerformClick();
 
             Menu("menuFileRestoreDefaults").PerformClick();
 
             Assert.True(File.Exists(control.DefaultTemplateFile));
             Assert.Equal("first", control.Settings.GlobalLabBook.Operator);
             Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.DataAcquisitionSetup));
+            // the control panel offers the restored experiment
+            PanelControl panel = Descendants(form).OfType<PanelControl>().Single();
+            Assert.Contains(panel.Controls.OfType<PanelControlItem>(), item => item.GUIItem == PanelControl.enGUIItem.Compound);
+            Assert.DoesNotContain(panel.Controls.OfType<PanelControlItem>(), item => item.GUIItem == PanelControl.enGUIItem.Basic);
         }
 
         [Fact]
@@ -130,7 +146,9 @@ namespace Cardio2D.Tests
             new Configuration { FileName = Path.Combine(home, "Cardio2D", "Configuration.xml"), Simulate = true, SimulateFile = AcquisitionTests.WriteReplayFile(home, 0) }.Write();
             form = new MainForm(new string[0]);
             Control control = ControlOf(form);
+            control.Command(enTask.DataAcquisitionSetup, enCommand.Start);
             control.Settings.MEAs.SetMEA(0, "MEA A", enLayout.MEA_8x8_200_30, control.Settings);
+            control.Command(enTask.DataAcquisitionSetup, enCommand.Stop);
             Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.Experiment));
 
             control.Command(enTask.Experiment, enCommand.Start);
@@ -154,10 +172,16 @@ namespace Cardio2D.Tests
         {
             Control control = StartOnSimulatedDevice(device, meas);
             int[] packets = new int[meas + 1];
+            var electrodes = new System.Collections.Generic.HashSet<int>[meas + 1];
             for (int id = 1; id <= meas; id++)
             {
                 int meaID = id;
-                control.GetAllMEAs()[meaID].EvtRawData += e => Interlocked.Increment(ref packets[meaID]);
+                electrodes[meaID] = new System.Collections.Generic.HashSet<int>();
+                control.GetAllMEAs()[meaID].EvtRawData += e =>
+                {
+                    lock (electrodes) electrodes[meaID].UnionWith(e.RawDataPacket.Data.Keys);
+                    Interlocked.Increment(ref packets[meaID]);
+                };
             }
 
             control.Command(enTask.Viability, enCommand.Start);
@@ -169,6 +193,8 @@ namespace Cardio2D.Tests
 
             Assert.True(packets.Skip(1).Min() >= 3);
             Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.Viability));
+            for (int id = 1; id <= meas; id++)      // every electrode of the layout delivers
+                Assert.Equal(control.Settings.MEAs[id].MEA.ChIDs.OrderBy(ch => ch), electrodes[id].OrderBy(ch => ch));
         }
     
         [Fact]

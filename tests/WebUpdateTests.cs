@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -55,7 +56,9 @@ namespace Cardio2D.Tests
         [Fact]
         public async Task CheckFindsTheNewerVersionAndItsSetupFile()
         {
-            UpdateInfo info = await Update("1.0.0").CheckForUpdate();
+            // the program's product version, as Help > Check for Updates takes it (Application.ProductVersion)
+            string productVersion = typeof(MainForm).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
+            UpdateInfo info = await Update(productVersion).CheckForUpdate();
 
             Assert.True(info.HasNewerVersion());
             Assert.Equal("1.1.0.0", info.NewestVersion.Version.ToString());

@@ -200,6 +200,11 @@ namespace Cardio2D
                 if (settingsFile != Configuration.SimulateFile && File.Exists(settingsFile))
                     Settings.ReadSettingsSimulatorMode(settingsFile);
             }
+            else if (Settings.DataSource.DeviceBus == enDeviceBus.FileReader)
+            {
+                // a template saved while replaying keeps the file reader: without replay the bus is USB again
+                Settings.DataSource.DeviceBus = enDeviceBus.USB;
+            }
 
             bool initialized = false;
             try
@@ -227,9 +232,7 @@ namespace Cardio2D
 
             sourceReady = initialized;
             ConnectStimulator();
-            enTaskState acquisition = initialized ? enTaskState.Enabled : enTaskState.Disabled;
-            SwitchState(enTask.Viability, acquisition);
-            SwitchState(enTask.Experiment, acquisition);
+            EnableAcquisition();
             SwitchState(enTask.DataAcquisitionSetup, enTaskState.Enabled);
             return initialized;
         }
@@ -289,12 +292,20 @@ namespace Cardio2D
                         if (Settings.DataSource.DeviceBus != enDeviceBus.FileReader)
                             sourceReady = DataSource.Initialized;
                         ConnectStimulator();
-                        enTaskState acquisition = sourceReady ? enTaskState.Enabled : enTaskState.Disabled;
-                        SwitchState(enTask.Viability, acquisition);
-                        SwitchState(enTask.Experiment, acquisition);
+                        EnableAcquisition();
                     }
                     break;
             }
+        }
+
+        /// <summary>
+        /// Viability and Experiment can start while the data source is ready and an MEA is active.
+        /// </summary>
+        private void EnableAcquisition()
+        {
+            enTaskState acquisition = sourceReady && GetActiveMEAs().Count > 0 ? enTaskState.Enabled : enTaskState.Disabled;
+            SwitchState(enTask.Viability, acquisition);
+            SwitchState(enTask.Experiment, acquisition);
         }
 
         private bool IsAnyTaskRunning()
@@ -317,7 +328,7 @@ namespace Cardio2D
                 Settings.Experiment.InfoRecordings.Clear();
             }
             SwitchState(task, enTaskState.Starting);
-            Log(task == enTask.Viability ? ActivityLog.Event.enEvent.ViabilityStart : ActivityLog.Event.enEvent.ExperimentStandby, "");
+            Log(task == enTask.Viability ? ActivityLog.Event.enEvent.ViabilityStart : ActivityLog.Event.enEvent.ExperimentStandby, task == enTask.Viability ? "Viability started" : "Experiment in standby");
 
             List<int[]> channels = new List<int[]>();
             foreach (ControlMEA ctrlMEA in GetActiveMEAs().Values)
@@ -499,7 +510,7 @@ namespace Cardio2D
             if (GetTaskState(enTask.Experiment) == enTaskState.StandBy)
             {
                 SwitchState(enTask.Experiment, enTaskState.Running);
-                Log(ActivityLog.Event.enEvent.ExperimentStart, "");
+                Log(ActivityLog.Event.enEvent.ExperimentStart, "Experiment started");
             }
             EvtNewRecording?.Invoke(new NewRecordingEventArgs(CurrentRecordingID, type, e.TimeStampDataAcquisition, dose >= 0 ? CaldaNor.Convert.Dose(dose) : ""));
         }
@@ -526,7 +537,7 @@ namespace Cardio2D
                 ctrlMEA.Analyzer.Finish();
             CurrentRecordingID = Define.MonitoringRecordingID;
             SwitchState(task, enTaskState.Finished);
-            Log(task == enTask.Viability ? ActivityLog.Event.enEvent.ViabilityStop : ActivityLog.Event.enEvent.ExperimentStop, "");
+            Log(task == enTask.Viability ? ActivityLog.Event.enEvent.ViabilityStop : ActivityLog.Event.enEvent.ExperimentStop, task == enTask.Viability ? "Viability stopped" : "Experiment stopped");
             if (task == enTask.Experiment && Settings.MEAs.MEAIDs.Length > 0)
                 ActivityLog.WriteExperimentLog(ApplicationSettings.FileLocations.RawDataPath, Settings.MEAs[Settings.MEAs.MEAIDs[0]].LabBook.FileName);
             SwitchState(task, enTaskState.Enabled);
@@ -585,6 +596,8 @@ namespace Cardio2D
                 EvtAddMEA?.Invoke(new MEAEventArgs(ctrlMEA));
             else
                 EvtRemoveMEA?.Invoke(new MEAEventArgs(ctrlMEA));
+            if (!IsAnyTaskRunning())
+                EnableAcquisition();
         }
         #endregion
 

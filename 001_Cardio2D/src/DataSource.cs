@@ -1655,14 +1655,8 @@ namespace Cardio2D
 
             propDataSource.SerialNumber = simulatorSerialNumber;
             propDataSource.DeviceName = simulatorDeviceName;
-            if (propDataSource.Resolution == 24)
-            {
-                RawDataType = enRawDataType.MultiDataInt32;
-            }
-            else
-            {
-                RawDataType = enRawDataType.MultiDataInt16;
-            }
+            // the replay hands on its samples as int around zero (Dispatcher), whatever the file's resolution
+            RawDataType = enRawDataType.MultiDataInt32;
 
             if (barrier.ParticipantCount > 0)
             {

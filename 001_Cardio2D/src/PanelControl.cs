@@ -256,6 +256,8 @@ namespace Cardio2D
       control.EvtStateSwitch += OnEvtStateSwitch;
       control.EvtNewRecording += OnEvtNewRecording;
       control.Settings.Experiment.EvtExperiment += OnEvtExperiment;
+      // a template is read with the experiment's notifications off
+      control.Settings.EvtReset += sender => SetExperiment(control.Settings.Experiment.Experiment);
     }
 
     private void UpdateItemText(enGUIItem item, enGUIItemState itemState, string text, Color textColor)

@@ -283,7 +283,7 @@ namespace Branelor.CardioFileIO
         /// <summary>Get or set the detect search interval. (as string)</summary>
         public string DetectSearchIntervalAS
         {
-            get { return "±" + CaldaNor.Convert.Time(DetectSearchInterval/2); }
+            get { return "± " + CaldaNor.Convert.Time(DetectSearchInterval/2); }
             set { DetectSearchInterval = CaldaNor.Convert.Time(value); }
         }
 

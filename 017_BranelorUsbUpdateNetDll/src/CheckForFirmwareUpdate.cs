@@ -94,13 +94,16 @@ namespace Branelor.UsbUpdateNetDll
                 if (fields.Length < 4)
                     continue;
                 string[] version = fields[3].Trim().Split('.');
+                uint major, minor, build;
+                if (version.Length < 3 || !uint.TryParse(version[0], out major) || !uint.TryParse(version[1], out minor) || !uint.TryParse(version[2], out build))
+                    continue;
                 iniList[fields[0].Trim()] = new FirmwareIniEntry
                 {
                     destinationname = fields[0].Trim(),
                     nice_destinationname = fields[1].Trim(),
                     filename = fields[2].Trim(),
                     filevalid = File.Exists(Path.Combine(firmwarePath, fields[2].Trim())),
-                    fileversion = (uint.Parse(version[0]) << 24) | (uint.Parse(version[1]) << 16) | uint.Parse(version[2])
+                    fileversion = (major << 24) | (minor << 16) | build
                 };
             }
         }

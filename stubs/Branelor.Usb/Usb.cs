@@ -878,7 +878,8 @@ namespace Branelor.Usb
     /// </summary>
     public class SimulatedDevice
     {
-        internal const int Channels = 60;
+        // the AD converter of an amplifier: 60 electrodes and 4 analog inputs
+        internal const int Channels = 64;
         private static SimulatedDevice instance;
 
         public static SimulatedDevice Instance
