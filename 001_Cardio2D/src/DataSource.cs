@@ -1657,6 +1657,7 @@ namespace Cardio2D
             propDataSource.DeviceName = simulatorDeviceName;
             // the replay hands on its samples as int around zero (Dispatcher), whatever the file's resolution
             RawDataType = enRawDataType.MultiDataInt32;
+            propDataSource.Resolution = propDataSource.Resolution;  // the AD zero follows the data type: 0 for int
 
             if (barrier.ParticipantCount > 0)
             {
