@@ -139,6 +139,7 @@ namespace Cardio2D.Tests
                 new DoseResponseResult { RecordingID = 0, Dose = 0, MeanQT = 300000, StdDev = 10000, MinQT = 280000, MaxQT = 320000 },
                 new DoseResponseResult { RecordingID = 2, Dose = 1000, MeanQT = 350000, StdDev = 20000, MinQT = 310000, MaxQT = 390000 },
             });
+            panel.ZoomXAxis(new long[] { 0, 1000 });
             IocompPlot plot = Show(panel);
 
             PlotChannelTrace trace = panel.GetTrace(0);
@@ -147,6 +148,7 @@ namespace Cardio2D.Tests
             PlotAnnotationLine bar = plot.Annotations.OfType<PlotAnnotationLine>().Single(l => l.Visible && l.Point1X == trace.GetX(1));
             Assert.Equal(330000 * property.PlotAxisYUnitFactor, bar.Point1Y, 6);
             Assert.Equal(370000 * property.PlotAxisYUnitFactor, bar.Point2Y, 6);
+            Assert.InRange(trace.GetY(1), plot.YAxes[0].Min, plot.YAxes[0].Min + plot.YAxes[0].Span);   // QT in ms on the Y axis
         }
     }
 }

@@ -166,7 +166,7 @@ namespace CardioPlots.IOPlot
                 PlotAxisYMin = -(lngPlotYSpan / 2);  // -Span/2
                 PlotAxisYSpan = lngPlotYSpan;        // Span Factor
 
-                if (_ySelect.Contains("μV"))
+                if (_ySelect.Contains("µV"))
                 {
                     // Adjust Y-label to float of specified unit
                     PlotAxisYLabel = "Voltage [μV]";
