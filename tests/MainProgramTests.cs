@@ -304,6 +304,49 @@ namespace Cardio2D.Tests
         }
 
         [Fact]
+        public void ExternalStgDialogDownloadsStartsAndStopsThePulse()
+        {
+            Control control = StartOnSimulatedDevice("ME2100+STG", 0);
+            PanelControl panel = Descendants(form).OfType<PanelControl>().Single();
+            typeof(PanelControl).GetMethod("OnStimulateClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { null, null });
+            DlgStimulusExtSTG dialog = Application.OpenForms.OfType<DlgStimulusExtSTG>().Single();
+            TextBox Input(string name) => (TextBox)typeof(DlgStimulusExtSTG).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+            Button start = (Button)typeof(DlgStimulusExtSTG).GetField("buttonStart", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+            Input("textBoxFirstAmplitude").Text = "500 mV";
+            Input("textBoxFirstDuration").Text = "1 ms";
+            Input("textBoxSecondAmplitude").Text = "-500 mV";
+            Input("textBoxSecondDuration").Text = "1 ms";
+            Input("textBoxInterval").Text = "1 s";
+            Branelor.Usb.SimulatedDevice stg = Branelor.Usb.SimulatedDevice.Instance;
+
+            start.PerformClick();
+            Assert.Equal(1u, stg.StgRunning);                                                // channel 1 runs
+            Assert.Equal(new ushort[] { 500, 0x8000 | 500, 0 }, stg.StgChannelData[0].Data);  // mV steps, sign bit
+            Assert.Equal(new ulong[] { 1000, 1000, 1000000 }, stg.StgChannelData[0].Duration);
+            start.PerformClick();
+            Assert.Equal(0u, stg.StgRunning);
+
+            Input("textBoxFirstAmplitude").Text = "";
+            int messages = 0;
+            var closer = new System.Windows.Forms.Timer { Interval = 100 };
+            closer.Tick += (sender, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != form && f != dialog).ToList())
+                {
+                    messages++;
+                    open.Close();
+                }
+            };
+            closer.Start();
+            start.PerformClick();
+            closer.Dispose();
+            Assert.Equal(1, messages);
+            Assert.Equal(0u, stg.StgRunning);
+            Assert.Equal("Start", start.Text);
+            dialog.Dispose();
+        }
+
+        [Fact]
         public void EveryDialogOfTheMenusAndThePanelOpens()
         {
             form = new MainForm(new[] { "-PowerUser" });

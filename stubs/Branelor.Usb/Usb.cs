@@ -2,7 +2,8 @@
 // and members the program calls. By default no device is attached: device lists are empty, connecting fails with the
 // driver's failure code and data acquisition refuses to start. With the environment variable BRANELOR_USB_SIMULATE
 // set to "MEA2100" one simulated MEA2100 (60 channels, integrated stimulator) is attached, set to "MEA2100-2x60" one with
-// two amplifiers (serial numbers -A and -B) for two MEAs (SimulatedDevice).
+// two amplifiers (serial numbers -A and -B) for two MEAs, set to "ME2100+STG" an ME2100 with an HS32 headstage (no
+// integrated stimulator) and an external stimulus generator (SimulatedDevice).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,7 +41,9 @@ namespace Branelor.Usb
         USB_ME128_FAMILY_BS, USB_ME64_DMA, USB_ME64_BI, USB_ME64_BI_MDF, USB_ME64_BI_TUTOR,
         USB_PID_ME2100, USB_PID_MEA2100_HS32, USB_PID_MEA2100_256, USB_PID_ME2100_HS256,
         // the MEA2100's integrated stimulators answer on the MEA2100's own product ID
-        USB_PID_MEA2100_4XSTG = MEA2100_60
+        USB_PID_MEA2100_4XSTG = MEA2100_60,
+        // the external stimulus generator of the simulation
+        USB_PID_STG200X = 0xC700
     }
 
     public enum AdapterTypeEnumNet
@@ -580,11 +583,14 @@ namespace Branelor.Usb
 
         public uint GetMaxNumberOfHeadstages() => device.IsConnected() ? 1u : 0u;
 
-        public bool IsHeadstageAvailable(uint headstage) => false;
+        // the simulated ME2100 carries one HS32 headstage (32 analog channels); other devices report none
+        private bool HasHs32() => device.IsConnected() && device.GetDeviceId().IdProduct == ProductIdEnumNet.ME2100_120;
 
-        public SCU_HeadstageIdEnumNet GetHeadstageID(uint headstage) => SCU_HeadstageIdEnumNet.MeaHeadstage60Channels;
+        public bool IsHeadstageAvailable(uint headstage) => HasHs32() && headstage == 0;
 
-        public uint GetHeadstageNumberOfAnalogChannels(uint headstage) => 0;
+        public SCU_HeadstageIdEnumNet GetHeadstageID(uint headstage) => HasHs32() ? SCU_HeadstageIdEnumNet.MeaHeadstage256ChannelsHs32 : SCU_HeadstageIdEnumNet.MeaHeadstage60Channels;
+
+        public uint GetHeadstageNumberOfAnalogChannels(uint headstage) => HasHs32() ? 32u : 0u;
 
         public int GetHeadstageAdcRangeInMicroVolt(uint headstage) => 0;
 
@@ -681,6 +687,21 @@ namespace Branelor.Usb
         private readonly Dictionary<uint, int[]> channelData = new Dictionary<uint, int[]>();
         private uint running;
 
+        // connected to the external stimulus generator of the simulation, whose memory keeps what it is sent
+        private bool IsExternalStg => IsConnected() && entry.DeviceId.IdProduct == ProductIdEnumNet.USB_PID_STG200X;
+
+        private uint Running
+        {
+            get => IsExternalStg ? SimulatedDevice.Instance.StgRunning : running;
+            set
+            {
+                if (IsExternalStg)
+                    SimulatedDevice.Instance.StgRunning = value;
+                else
+                    running = value;
+            }
+        }
+
         public CStimulusFunctionNet Stimulus { get; } = new CStimulusFunctionNet();
 
         /// <summary>
@@ -690,7 +711,7 @@ namespace Branelor.Usb
         {
             if (!IsConnected())
                 return;
-            running |= mask;
+            Running |= mask;
             PollStatus();
         }
 
@@ -698,7 +719,7 @@ namespace Branelor.Usb
         {
             if (!IsConnected())
                 return;
-            running &= ~mask;
+            Running &= ~mask;
             PollStatus();
         }
 
@@ -706,7 +727,7 @@ namespace Branelor.Usb
         {
             var status = new StgStatusNet { TiggerStatus = new Stg200xTriggerStatusEnumNet[8] };
             for (int i = 0; i < 8; i++)
-                status.TiggerStatus[i] = (running & (1u << i)) != 0 ? Stg200xTriggerStatusEnumNet.TRIG_STATUS_STG_RUN : Stg200xTriggerStatusEnumNet.Stg200xTriggerStateIdleNet;
+                status.TiggerStatus[i] = (Running & (1u << i)) != 0 ? Stg200xTriggerStatusEnumNet.TRIG_STATUS_STG_RUN : Stg200xTriggerStatusEnumNet.Stg200xTriggerStateIdleNet;
             Stg200xPollStatusEvent?.Invoke(0, status, new int[0]);
         }
 
@@ -751,19 +772,27 @@ namespace Branelor.Usb
 
         public void SendChannelData(uint channel, ushort[] data, ulong[] duration)
         {
+            if (IsExternalStg)
+                SimulatedDevice.Instance.StgChannelData[channel] = ((ushort[])data.Clone(), (ulong[])duration.Clone());
         }
 
         public void SendSyncData(uint channel, ushort[] data, ulong[] duration)
         {
+            if (IsExternalStg)
+                SimulatedDevice.Instance.StgSyncData[channel] = ((ushort[])data.Clone(), (ulong[])duration.Clone());
         }
 
         public void ClearChannelData(uint channel)
         {
             channelData.Remove(channel);
+            if (IsExternalStg)
+                SimulatedDevice.Instance.StgChannelData.Remove(channel);
         }
 
         public void ClearSyncData(uint channel)
         {
+            if (IsExternalStg)
+                SimulatedDevice.Instance.StgSyncData.Remove(channel);
         }
 
         public int GetCurrentRangeInNanoAmp(uint channel) => 0;
@@ -778,23 +807,26 @@ namespace Branelor.Usb
 
         public long GetMemory() => 0;
 
-        public int GetNumberOfAnalogChannels() => 0;
+        // the external stimulus generator: 2 channels at 50 kHz, ±8 V in 1 mV steps, ±16 mA in 1 µA steps, 16-bit DACs
+        // with a sign bit, 2 trigger inputs
+        public int GetNumberOfAnalogChannels() => IsExternalStg ? 2 : 0;
 
-        public int GetOutputRate() => 0;
+        public int GetOutputRate() => IsExternalStg ? 50000 : 0;
 
-        public void GetAnalogRanges(int channel, ref int current, ref int voltage)
+        public void GetAnalogRanges(int channel, ref int voltage, ref int current)
         {
-            current = voltage = 0;
+            voltage = IsExternalStg ? 8000 : 0;
+            current = IsExternalStg ? 16000 : 0;
         }
 
-        public void GetAnalogResolution(int channel, ref int current, ref int voltage)
+        public void GetAnalogResolution(int channel, ref int voltage, ref int current)
         {
-            current = voltage = 0;
+            voltage = current = IsExternalStg ? 1 : 0;
         }
 
-        public int GetDACResolution() => 0;
+        public int GetDACResolution() => IsExternalStg ? 16 : 0;
 
-        public uint GetNumberOfTriggerInputs() => 0;
+        public uint GetNumberOfTriggerInputs() => IsExternalStg ? 2u : 0u;
 
         public void SetBlankingEnable(uint channel, bool enable)
         {
@@ -874,26 +906,53 @@ namespace Branelor.Usb
     /// <summary>
     /// The device the stand-in simulates when the environment variable BRANELOR_USB_SIMULATE is "MEA2100": an MEA2100
     /// with 60 channels and an integrated stimulator, firmware 1.0.0 in its amplifier and its FPGA; "MEA2100-2x60": the
-    /// same with a second amplifier, which the driver lists as a second device (serial number -B).
+    /// same with a second amplifier, which the driver lists as a second device (serial number -B); "ME2100+STG": an
+    /// ME2100 with an HS32 headstage and no integrated stimulator, and beside it an external stimulus generator.
     /// </summary>
     public class SimulatedDevice
     {
         // the AD converter of an amplifier: 60 electrodes and 4 analog inputs
         internal const int Channels = 64;
         private static SimulatedDevice instance;
+        private string simulate;
 
         public static SimulatedDevice Instance
         {
             get
             {
                 string simulate = Environment.GetEnvironmentVariable("BRANELOR_USB_SIMULATE");
-                if (simulate != "MEA2100" && simulate != "MEA2100-2x60")
+                if (simulate != "MEA2100" && simulate != "MEA2100-2x60" && simulate != "ME2100+STG")
                     return null;
-                int amplifiers = simulate == "MEA2100" ? 1 : 2;
-                if (instance == null || instance.Entries.Count != amplifiers)
-                    instance = new SimulatedDevice(amplifiers);
+                if (instance == null || instance.simulate != simulate)
+                    instance = simulate == "ME2100+STG" ? new SimulatedDevice() : new SimulatedDevice(simulate == "MEA2100" ? 1 : 2);
+                instance.simulate = simulate;
                 return instance;
             }
+        }
+
+        /// <summary>
+        /// The ME2100 with its HS32 headstage and the external stimulus generator.
+        /// </summary>
+        private SimulatedDevice()
+        {
+            Entries.Add(new CBranelorUsbListEntryNet
+            {
+                DeviceId = new DeviceIdNet { IdVendor = VendorIdEnumNet.BRANELOR, IdProduct = ProductIdEnumNet.ME2100_120, BusType = BranelorBusTypeEnumNet.BRANELOR_USB3_DEVICE, BcdDevice = 0x300 },
+                DeviceName = "ME2100-System (simulated)",
+                SerialNumber = "SIM00002-A",
+                Manufacturer = "Branelor",
+                Product = "ME2100",
+                HwVersion = "1"
+            });
+            Entries.Add(new CBranelorUsbListEntryNet
+            {
+                DeviceId = new DeviceIdNet { IdVendor = VendorIdEnumNet.BRANELOR, IdProduct = ProductIdEnumNet.USB_PID_STG200X, BusType = BranelorBusTypeEnumNet.BRANELOR_USB_DEVICE },
+                DeviceName = "STG (simulated)",
+                SerialNumber = "SIM00003",
+                Manufacturer = "Branelor",
+                Product = "STG",
+                HwVersion = "1"
+            });
         }
 
         private SimulatedDevice(int amplifiers)
@@ -923,6 +982,21 @@ namespace Branelor.Usb
         /// The levels of the digital inputs, bit 0 = input 0; nothing is wired to them, so they stay low unless set.
         /// </summary>
         public ushort DigitalIn { get; set; }
+
+        /// <summary>
+        /// What the external stimulus generator holds per channel: the downloaded DAC words and their durations (µs).
+        /// </summary>
+        public Dictionary<uint, (ushort[] Data, ulong[] Duration)> StgChannelData { get; } = new Dictionary<uint, (ushort[] Data, ulong[] Duration)>();
+
+        /// <summary>
+        /// The sync output pattern of the external stimulus generator per channel.
+        /// </summary>
+        public Dictionary<uint, (ushort[] Data, ulong[] Duration)> StgSyncData { get; } = new Dictionary<uint, (ushort[] Data, ulong[] Duration)>();
+
+        /// <summary>
+        /// The channels of the external stimulus generator that run, bit 0 = channel 0.
+        /// </summary>
+        public uint StgRunning { get; internal set; }
 
         public Dictionary<CFirmwareDestinationNet, uint> Firmware { get; } = new Dictionary<CFirmwareDestinationNet, uint>
         {
