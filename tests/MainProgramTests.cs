@@ -63,6 +63,28 @@ namespace Cardio2D.Tests
             return control;
         }
 
+        /// <summary>
+        /// Runs an action of a dialog and counts the message boxes it shows; each is modal, so a timer inside its loop
+        /// closes it.
+        /// </summary>
+        private int MessagesWhile(Form dialog, Action action)
+        {
+            int messages = 0;
+            var closer = new System.Windows.Forms.Timer { Interval = 100 };
+            closer.Tick += (sender, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != form && f != dialog).ToList())
+                {
+                    messages++;
+                    open.Close();
+                }
+            };
+            closer.Start();
+            action();
+            closer.Dispose();
+            return messages;
+        }
+
         private static Control ControlOf(MainForm mainForm)
         {
             return (Control)typeof(MainForm).GetField("control", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mainForm);
@@ -282,22 +304,8 @@ namespace Cardio2D.Tests
             series = (TextBox)typeof(DlgCompoundSettings).GetField("textBoxSeries", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
             dialog.Show();
             series.Text = "1 nM, 3 parsecs";
-            int messages = 0;
-            // the message box is modal: close it from a timer inside its loop
-            var closer = new System.Windows.Forms.Timer { Interval = 100 };
-            closer.Tick += (sender, e) =>
-            {
-                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != form && f != dialog).ToList())
-                {
-                    messages++;
-                    open.Close();
-                }
-            };
-            closer.Start();
-            dialog.Close();
-            closer.Dispose();
 
-            Assert.Equal(1, messages);
+            Assert.Equal(1, MessagesWhile(dialog, dialog.Close));
             Assert.True(dialog.Visible);
             Assert.Equal(new long[] { 0, 1000, 3000000 }, control.Settings.Experiment.Series);
             dialog.Dispose();
@@ -327,20 +335,7 @@ namespace Cardio2D.Tests
             Assert.Equal(0u, stg.StgRunning);
 
             Input("textBoxFirstAmplitude").Text = "";
-            int messages = 0;
-            var closer = new System.Windows.Forms.Timer { Interval = 100 };
-            closer.Tick += (sender, e) =>
-            {
-                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != form && f != dialog).ToList())
-                {
-                    messages++;
-                    open.Close();
-                }
-            };
-            closer.Start();
-            start.PerformClick();
-            closer.Dispose();
-            Assert.Equal(1, messages);
+            Assert.Equal(1, MessagesWhile(dialog, start.PerformClick));
             Assert.Equal(0u, stg.StgRunning);
             Assert.Equal("Start", start.Text);
             dialog.Dispose();
