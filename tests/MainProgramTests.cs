@@ -254,6 +254,28 @@ namespace Cardio2D.Tests
         }
     
         [Fact]
+        public void BasicSwitchesTheRecordingsOfAnExperimentFromTheFirstStart()
+        {
+            Control control = StartOnSimulatedDevice("MEA2100", 1);
+            control.Configuration.Record = false;
+            PanelControl panel = Descendants(form).OfType<PanelControl>().Single();
+            MethodInfo basic = typeof(PanelControl).GetMethod("OnManualClick", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            control.Command(enTask.Experiment, enCommand.Start);
+            for (int recording = 0; recording <= 1; recording++)
+            {
+                basic.Invoke(panel, new object[] { null, null });
+                for (int i = 0; i < 100 && control.CurrentRecordingID < recording; i++)
+                    Thread.Sleep(50);
+            }
+            control.Command(enTask.Experiment, enCommand.Stop);
+            for (int i = 0; i < 100 && control.GetTaskState(enTask.Experiment) != enTaskState.Enabled; i++)
+                Thread.Sleep(50);
+
+            Assert.Equal(new[] { 0, 1 }, control.Settings.Experiment.InfoRecordings.Select(r => r.RecordingID));
+        }
+    
+        [Fact]
         public void StimulationOnTheSimulatedDeviceIsDownloadedStartedAndStopped()
         {
             Control control = StartOnSimulatedDevice("MEA2100", 1);
