@@ -924,8 +924,10 @@ namespace Branelor.Usb
                 if (simulate != "MEA2100" && simulate != "MEA2100-2x60" && simulate != "ME2100+STG")
                     return null;
                 if (instance == null || instance.simulate != simulate)
+                {
                     instance = simulate == "ME2100+STG" ? new SimulatedDevice() : new SimulatedDevice(simulate == "MEA2100" ? 1 : 2);
-                instance.simulate = simulate;
+                    instance.simulate = simulate;
+                }
                 return instance;
             }
         }
