@@ -225,7 +225,12 @@ namespace Cardio2D.Tests
             Control control = StartOnSimulatedDevice("MEA2100", 1);
             control.Configuration.Record = false;
             PropertyExternalTriggerConfig config = control.Settings.Experiment.ExternalTriggerConfig;
-            control.Settings.Experiment.SwitchRecordingTrigger = enSwitchRecordingTrigger.ExternalTrigger;
+            using (var basic = new DlgBasicSettings(control))     // offered with the device's digital channel
+            {
+                basic.Show();
+                ((ComboBox)typeof(DlgBasicSettings).GetField("comboBoxTrigger", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(basic)).SelectedItem = "External Trigger";
+                basic.AcceptButton.PerformClick();
+            }
             config.AssignTriggerToProperty(config.StartExperiment, "Bit 0");
             config.AssignTriggerToProperty(config.StartMeasurementPhase, "Bit 2");
             config.AssignTriggerToProperty(config.EndExperiment, "Bit 3");
@@ -344,11 +349,10 @@ namespace Cardio2D.Tests
             Button start = (Button)typeof(DlgStimulusExtSTG).GetField("buttonStart", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
             Input("textBoxFirstAmplitude").Text = "500 mV";
             Input("textBoxFirstDuration").Text = "1 ms";
-            Input("textBoxSecondAmplitude").Text = "-500 mV";
-            Input("textBoxSecondDuration").Text = "1 ms";
             Input("textBoxInterval").Text = "1 s";
             Branelor.Usb.SimulatedDevice stg = Branelor.Usb.SimulatedDevice.Instance;
 
+            Assert.False(Input("textBoxSecondAmplitude").Enabled);                          // symmetric: the first phase mirrored
             start.PerformClick();
             Assert.Equal(1u, stg.StgRunning);                                                // channel 1 runs
             Assert.Equal(new ushort[] { 500, 0x8000 | 500, 0 }, stg.StgChannelData[0].Data);  // mV steps, sign bit

@@ -640,6 +640,7 @@ namespace Cardio2D
         public void SetDevice(DataSource.DataAcquisitionDevices device)
         {
             DataSource.CurrentDevice = device;
+            ActivityLog.DataSourceInfo = device == null ? "" : DataSource.GetDeviceInfo();
             Log(ActivityLog.Event.enEvent.DacqSelection, device == null ? "" : device.DeviceName + " " + device.SerialNumber);
         }
 

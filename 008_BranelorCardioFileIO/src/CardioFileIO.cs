@@ -60,7 +60,7 @@ namespace Branelor.CardioFileIO
             /// MEA2100_Mini_system
             /// </summary>
             MEA2100_Mini                    = 50504,
-            // systems under the names the device code uses
+            // systems under the names the device code uses (the MEA2100 family by its product ID, as above)
             Undefined = UndefinedOrNotSupported,
             Unknown = UndefinedOrNotSupported,
             BIOCAM_X = 60000,
@@ -71,11 +71,11 @@ namespace Branelor.CardioFileIO
             MC_MEA60_USB = 60005,
             MC_USB1020_SENSORBOARD = 60006,
             MC_USB_DEVICE = 60007,
-            ME2100_120 = 60008,
-            MEA2100_120 = 60009,
-            MEA2100_120B = 60010,
-            MEA2100_32 = 60011,
-            MEA2100_60 = 60012,
+            ME2100_120 = ME2100,
+            MEA2100_120 = MEA2100_Lite,
+            MEA2100_120B = MEA2100_Mini,
+            MEA2100_32 = 50688,
+            MEA2100_60 = MEA2100,
             MEAMEA1K1020SensorBoard = 60013,
             MEAMEA1K1020SensorBoardHS32 = 60014,
             MEAMEA2100256USBInterfaceAdapter = 60015,

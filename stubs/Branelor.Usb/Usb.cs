@@ -939,7 +939,7 @@ namespace Branelor.Usb
         {
             Entries.Add(new CBranelorUsbListEntryNet
             {
-                DeviceId = new DeviceIdNet { IdVendor = VendorIdEnumNet.BRANELOR, IdProduct = ProductIdEnumNet.ME2100_120, BusType = BranelorBusTypeEnumNet.BRANELOR_USB3_DEVICE, BcdDevice = 0x300 },
+                DeviceId = new DeviceIdNet { IdVendor = VendorIdEnumNet.BRANELOR, IdProduct = ProductIdEnumNet.ME2100_120, BusType = BranelorBusTypeEnumNet.BRANELOR_USB_DEVICE, BcdDevice = 0x300 },
                 DeviceName = "ME2100-System (simulated)",
                 SerialNumber = "SIM00002-A",
                 Manufacturer = "Branelor",
