@@ -169,12 +169,12 @@ namespace Cardio2D.Tests
             form = new MainForm(new string[0]);
             control = (Control)typeof(MainForm).GetField("control", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
             int replayed = 0;
-            control.GetAllMEAs().Values.Single().EvtRawData += e => Interlocked.Increment(ref replayed);
+            control.GetAllMEAs().Values.Single().Analyzer.EvtHBDetected += (s, e) => Interlocked.Increment(ref replayed);
             control.Command(enTask.Viability, enCommand.Start);
             WaitFor(() => replayed >= 2);
             control.Command(enTask.Viability, enCommand.Stop);
             WaitFor(() => control.GetTaskState(enTask.Viability) == enTaskState.Enabled);
-            Assert.True(replayed >= 2);
+            Assert.True(replayed >= 2);                     // beats found with the recording's analysis settings
         }
     
         [Fact]

@@ -192,7 +192,13 @@ namespace Cardio2D.Tests
         [InlineData("MEA2100-2x60", 2)]     // two amplifiers, two data queues
         public void ViabilityRunsOnTheSimulatedDevice(string device, int meas)
         {
-            Control control = StartOnSimulatedDevice(device, meas);
+            StartOnSimulatedDevice(device, meas);
+            Menu("menuFileSaveDefaults").PerformClick();    // a restart on the saved defaults maps the device's MEAs
+            form.Dispose();
+            Thread.Sleep(1000);                             // the session log is named by the second
+            form = new MainForm(new string[0]);
+            Control control = ControlOf(form);
+            Assert.Equal(Enumerable.Range(1, meas), control.Settings.DataSource.GetMEAIDs().OrderBy(id => id));
             int[] packets = new int[meas + 1];
             var electrodes = new System.Collections.Generic.HashSet<int>[meas + 1];
             for (int id = 1; id <= meas; id++)

@@ -1420,6 +1420,7 @@ namespace Cardio2D
                             propDataSource.UsbInfo = UsbInfoAS();
 
                             propDataSource.SetMeaConnectors(currentDevice.MEAConnectors);
+                            SetDeviceMeaMap(propDataSource.ChannelRouting);     // the map of the routing the settings hold
 
                             Disconnect();
                             Initialized = true;

@@ -363,6 +363,7 @@ namespace Branelor.CardioFileIO
                 MEA.DataSource.DeviceBus = enDeviceBus.Simulator; // this line forces the simulator to be the data source
                 MEA.MEA.Read(reader);
                 MEA.Analyze.Read(reader);
+                MEA.Analyze.CopySettingsForMonitoring(); // the recording's analysis settings are the live ones
                 MEA.MapFieldPotential.Read(reader);
                 MEA.MapPropagation.Read(reader);
                 MEA.MovieFieldPotential.Read(reader);
