@@ -286,6 +286,39 @@ namespace Cardio2D.Tests
             Assert.Equal(new[] { 0, 1 }, control.Settings.Experiment.InfoRecordings.Select(r => r.RecordingID));
         }
     
+        [Theory]
+        [InlineData(enSwitchRecordingTrigger.Manual)]           // the panel ends the test phases and stops
+        [InlineData(enSwitchRecordingTrigger.ManualOrTimer)]    // the timer switches and stops, the panel's clicks do nothing
+        public void CompoundSeriesRecordsItsPhasesAndStopsAfterTheLastDose(enSwitchRecordingTrigger trigger)
+        {
+            Control control = StartOnSimulatedDevice("MEA2100", 1);
+            control.Configuration.Record = false;
+            Menu(enExperiment.Compound.ToString()).PerformClick();
+            control.Settings.Experiment.SeriesAS = "0 pM, 1 nM";
+            control.Settings.Experiment.SwitchRecordingTrigger = trigger;
+            control.Settings.Experiment.TimerDurationAS = "1 s";
+            control.Settings.Experiment.RecordApplyPhase = true;
+            PanelControl panel = Descendants(form).OfType<PanelControl>().Single();
+            MethodInfo compound = typeof(PanelControl).GetMethod("OnPerfuseClick", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            control.Command(enTask.Experiment, enCommand.Start);
+            int clicked = -1;
+            for (int i = 0; i < 300 && control.GetTaskState(enTask.Experiment) != enTaskState.Enabled; i++)
+            {
+                int recording = control.CurrentRecordingID;
+                if (recording % 2 == 1 && recording != clicked)
+                {
+                    compound.Invoke(panel, new object[] { null, null });
+                    clicked = recording;
+                }
+                Thread.Sleep(50);
+            }
+
+            Assert.Equal(enTaskState.Enabled, control.GetTaskState(enTask.Experiment));
+            Assert.Equal(new[] { 0, 1, 2, 3 }, control.Settings.Experiment.InfoRecordings.Select(r => r.RecordingID));
+            Assert.Equal(new long[] { 0, 0, 1000, 1000 }, control.Settings.Experiment.InfoRecordings.Select(r => r.Dose));
+        }
+    
         [Fact]
         public void StimulationOnTheSimulatedDeviceIsDownloadedStartedAndStopped()
         {

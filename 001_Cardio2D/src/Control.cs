@@ -87,6 +87,7 @@ namespace Cardio2D
         private string applicationSettingsFile;
         private bool sourceReady;
         private System.Threading.Timer recordingTimer;
+        private long recordingPeriod;
         private readonly Dictionary<int, int> lastDigitalWords = new Dictionary<int, int>();
         #endregion
 
@@ -345,19 +346,29 @@ namespace Cardio2D
             SwitchState(task, task == enTask.Experiment ? enTaskState.StandBy : enTaskState.Running);
             EvtNewRecording?.Invoke(new NewRecordingEventArgs(CurrentRecordingID, Settings.Experiment.GetRecordingType(CurrentRecordingID), 0, ""));
             DataSource.Start();
-            if (task == enTask.Experiment && Settings.Experiment.SwitchRecordingTrigger == enSwitchRecordingTrigger.Timer && Settings.Experiment.TimerDuration > 0)
+            // a Manual experiment with an apply phase leaves its standby and its recorded apply phases on the timer:
+            // the panel's clicks switch only the test phases
+            bool timer = Settings.Experiment.SwitchRecordingTrigger == enSwitchRecordingTrigger.Timer ||
+                (Settings.Experiment.SwitchRecordingTrigger == enSwitchRecordingTrigger.Manual && Settings.Experiment.ExperimentWithApplyPhase);
+            if (task == enTask.Experiment && timer && Settings.Experiment.TimerDuration > 0)
             {
-                long period = Math.Max(1, Settings.Experiment.TimerDuration / 1000);
-                recordingTimer = new System.Threading.Timer(OnRecordingTimer, null, period, period);
+                recordingPeriod = Math.Max(1, Settings.Experiment.TimerDuration / 1000);
+                recordingTimer = new System.Threading.Timer(OnRecordingTimer, null, recordingPeriod, recordingPeriod);
             }
         }
 
         /// <summary>
-        /// Switches to the next recording after each timer duration, and stops after the set recording count.
+        /// Switches to the next recording after each timer duration, and stops after the last recording: the set
+        /// recording count, or a compound series' last dose.
         /// </summary>
         private void OnRecordingTimer(object state)
         {
-            if (Settings.Experiment.SetRecordingCount && CurrentRecordingID + 1 >= Settings.Experiment.RecordingCount)
+            PropertyExperiment experiment = Settings.Experiment;
+            if (experiment.SwitchRecordingTrigger == enSwitchRecordingTrigger.Manual && CurrentRecordingID >= 0 && !(experiment.RecordApplyPhase && CurrentRecordingID % 2 == 0))
+                return;
+            int last = experiment.Experiment == enExperiment.Compound ? experiment.Series.Length * (experiment.RecordApplyPhase ? 2 : 1) - 1
+                : experiment.SetRecordingCount ? experiment.RecordingCount - 1 : int.MaxValue;
+            if (CurrentRecordingID >= last)
                 Command(enTask.Experiment, enCommand.Stop);
             else
                 DataSource.SyncNextRecording();
@@ -513,6 +524,7 @@ namespace Cardio2D
                 Log(ActivityLog.Event.enEvent.ExperimentStart, "Experiment started");
             }
             EvtNewRecording?.Invoke(new NewRecordingEventArgs(CurrentRecordingID, type, e.TimeStampDataAcquisition, dose >= 0 ? CaldaNor.Convert.Dose(dose) : ""));
+            recordingTimer?.Change(recordingPeriod, recordingPeriod);      // each phase lasts the duration from its start
         }
 
         /// <summary>
