@@ -365,7 +365,7 @@ namespace Cardio2D
         {
             PropertyExperiment experiment = Settings.Experiment;
             if (experiment.SwitchRecordingTrigger == enSwitchRecordingTrigger.Manual && CurrentRecordingID >= 0 && !(experiment.RecordApplyPhase && CurrentRecordingID % 2 == 0))
-                return;
+                return;     // a test phase of a Manual experiment ends by the panel's click
             int last = experiment.Experiment == enExperiment.Compound ? experiment.Series.Length * (experiment.RecordApplyPhase ? 2 : 1) - 1
                 : experiment.SetRecordingCount ? experiment.RecordingCount - 1 : int.MaxValue;
             if (CurrentRecordingID >= last)
