@@ -279,6 +279,7 @@ namespace Cardio2D
       upDown2DMinClusterChannels.ValueChanged += OnSettingsChanged;
 
       buttonClose.Click += OnButtonCloseClick;
+      FormClosed += (s, ev) => Unsubscribe();
 
       // Subscribing to Control and settings events runs after all the controls are filled, and
       // Enable locks the inputs at once if an experiment is already running.
@@ -529,8 +530,8 @@ namespace Cardio2D
           comboBoxTimeStampType.SelectedIndex = comboBoxTimeStampType.Items.IndexOf(propAnalyzeRecording.HBTimeStampType);
           comboBoxMinMaxType.SelectedIndex = comboBoxMinMaxType.Items.IndexOf(propAnalyzeRecording.HBMinMaxMode);
           upDown2DPropagationTime.Value = (long)(propAnalyzeRecording.PropagationTimeMax * 1e-3);
-          // Unlike Initialize, this value is not clamped to the maximum.
-          upDown2DMinClusterChannels.Value = propAnalyzeRecording.MinimumClusterChannels;
+          // As in Initialize, this value is clamped to the maximum.
+          upDown2DMinClusterChannels.Value = Math.Min(propAnalyzeRecording.MinimumClusterChannels, upDown2DMinClusterChannels.Maximum);
 
           checkBoxAveragingOn.Checked = propAnalyze.AveragerOn;
           upDownAveragerPostInterval.Value = (long)(propAnalyzeRecording.AveragePostHBInterval * 1e-3);
