@@ -156,6 +156,8 @@ namespace Cardio2D
 			}
 			else
 			{
+				if ( this.radioButtonOverwrite.Checked )
+					fileName = oldFileName;
 				applyToAll = false;
 				this.DialogResult = DialogResult.OK;
 				this.Close();
@@ -174,6 +176,8 @@ namespace Cardio2D
 			{
 				// This handler differs from the single apply only in this flag. The caller reads
 				// it through ApplyToAll.
+				if ( this.radioButtonOverwrite.Checked )
+					fileName = oldFileName;
 				applyToAll = true;
 				this.DialogResult = DialogResult.OK;
 				this.Close();
