@@ -256,7 +256,7 @@ namespace Cardio2D
         /// Detaches from the controller and lab book events, which would otherwise keep calling
         /// into this form after it has closed. The text box and button handlers stay attached
         /// because they belong to the form's own controls. Both closing paths call this before
-        /// Close.
+        /// Close, and OnFormClosed calls it for any other way of closing.
         /// </summary>
         private void Unsubscribe()
         {
@@ -761,6 +761,16 @@ namespace Cardio2D
 
             this.Unsubscribe();
             this.Close();
+        }
+
+        /// <summary>
+        /// Detaches from the controller and lab book events however the form was closed, for
+        /// example through the window's close box.
+        /// </summary>
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            this.Unsubscribe();
+            base.OnFormClosed(e);
         }
 
         /// <summary>
