@@ -116,6 +116,7 @@ namespace Cardio2D
             catch (Exception ex)
             {
                 MessageBox.Show("Initialize Docking failed: "+ex.Message);
+                throw;
             }
            
             // Runs after the panels and dock are in place; the MEA selection and summary page
