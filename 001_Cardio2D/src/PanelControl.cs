@@ -151,6 +151,7 @@ namespace Cardio2D
       if (controlItems.ContainsKey(old))
       {
         Controls.Remove(controlItems[old]);
+        controlItems[old].Dispose();
         controlItems.Remove(old);
       }
 
