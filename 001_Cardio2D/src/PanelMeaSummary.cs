@@ -80,7 +80,7 @@ namespace Cardio2D
             int width = ClientSize.Width - 2 * lineWidth;
             int height = ClientSize.Height - checkBoxMeaSelected.Bottom - 2 * lineWidth;
 
-            if (pictureBoxCardioMap.Height != height)
+            if (pictureBoxCardioMap.Height != height || pictureBoxCardioMap.Width != width)
             {
                 pictureBoxCardioMap.Size = new Size(width, height);
                 pictureBoxCardioMap.Location = new Point(lineWidth, checkBoxMeaSelected.Bottom + lineWidth);
