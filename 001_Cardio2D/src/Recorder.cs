@@ -30,7 +30,7 @@ namespace Cardio2D
             // Since these modes record timestamp and data at different points in time, 
             // we need to increase the buffer size to avoid timestamps with shifted index
             // as a result of late arrival of the following data chunk.
-            if (controlMEA.Control.Settings.MEAs[controlMEA.Control.Settings.MEAs.MEAIDs[0]].MEA.Layout == Branelor.CardioFileIO.enLayout.MEA69_513_RE_GI)
+            if (controlMEA.Control.Settings.MEAs[controlMEA.MEAID].MEA.Layout == Branelor.CardioFileIO.enLayout.MEA69_513_RE_GI)
                 this.writeBufferSize = 10; 
         }
 
