@@ -380,8 +380,9 @@ namespace Cardio2D {
  {
  connectedStg.SetupTrigger(0, channelSet, syncChannelSet, pulseDurationInMicroSecs);
  }
- catch(Exception)
+ catch(Exception ex)
  {
+ EvtError?.Invoke(new DeviceErrorArgs(DateTime.Now.Ticks, enError.Unknown, ex.Message));
  }
  
  int[] stgIDs = GetStg2100AvailableStimulatorIDsForDevice(deviceId, headStageConfiguration[connectedStg.SerialNumber]);
@@ -483,8 +484,9 @@ namespace Cardio2D {
  {
  connectedStg.SendStart(channels);
  }
- catch
+ catch(Exception ex)
  {
+ EvtError?.Invoke(new DeviceErrorArgs(DateTime.Now.Ticks, enError.Unknown, ex.Message));
  }
  }
  }
@@ -510,8 +512,9 @@ namespace Cardio2D {
  {
  connectedStg.SendStop(channels);
  }
- catch
+ catch(Exception ex)
  {
+ EvtError?.Invoke(new DeviceErrorArgs(DateTime.Now.Ticks, enError.Unknown, ex.Message));
  }
  }
  }
@@ -543,13 +546,14 @@ namespace Cardio2D {
  /// Function to download the stimulus to the stimulator
  public bool DownloadStimulus(int stimulusID)
  {
- if(stimDefFitsMemory[stimulusID] == false)
+ if(stimDefFitsMemory.TryGetValue(stimulusID, out bool fitsMemory) && fitsMemory == false)
  return false; // stimdef is too large to fit mem on stg
  
  SetState(stimulusID, enTask.DownloadStimulus, enState.Starting, true, "Downloading stimulus data to STG.");
  ClearStimulusDefinitionFromStg(stimulusID);
  ClearSyncSignalFromStg(stimulusID);
  STG_DestinationEnumNet stg_destination;
+ bool success = true;
 
  if(Settings.StgMode == PropertyStimulate2100.enStgMode.Current)
  stg_destination = STG_DestinationEnumNet.STG_DEST_CHANNEL;
@@ -581,14 +585,16 @@ namespace Cardio2D {
  connectedStg.PrepareAndSendData((uint)stimulatorID, sideBands[stimulusID].Sideband, sideBands[stimulusID].Duration, STG_DestinationEnumNet.STG_DEST_CHANNEL_DIG);
  }
  }
- catch(Exception)
+ catch(Exception ex)
  {
+ success = false;
+ EvtError?.Invoke(new DeviceErrorArgs(DateTime.Now.Ticks, enError.Unknown, ex.Message));
  }
  }
  }
  SetupTrigger();
  SetState(stimulusID, enTask.DownloadStimulus, enState.Idle, true, "Downloading stimulus data to STG.");
- return true;
+ return success;
  }
  /// Function to set the stimulus patterns
  public void SetStimulus(int stimulusID, List<DataPoint> stimulusPattern, List<DataPoint> blankingMarker, List<DataPoint> syncSignal, bool infiniteLoop)
@@ -762,7 +768,7 @@ namespace Cardio2D {
  {
  if(sidebandStimulusDeviceData.UnrolledAmplitude[i] != 0)
  break;
- totalDurationZeroValue += sideBandDuration[i];
+ totalDurationZeroValue += (ulong)sidebandStimulusDeviceData.UnrolledDuration[i];
  }
 
  if(totalDurationZeroValue < extraTime)
@@ -1315,8 +1321,9 @@ public void UpdateElectrodeConfiguration(Dictionary<int, List<InfoSite>> selecte
  //Then download it
  DownloadElectrodeConfiguration();
  }
- catch(Exception)
+ catch(Exception ex)
  {
+ EvtError?.Invoke(new DeviceErrorArgs(DateTime.Now.Ticks, enError.Unknown, ex.Message));
  }
  }
  /// Function to download the electrode configuration
@@ -1445,8 +1452,14 @@ public void UpdateElectrodeConfiguration(Dictionary<int, List<InfoSite>> selecte
  connectedStg.Stg200xPollStatusEvent += OnStgPollStatusCallback;
  if(connectedStg.Connect(se) != 0)
  {
+ connectedStg.Stg200xPollStatusEvent -= OnStgPollStatusCallback;
+ connectedStg.Dispose();
  foreach(CStg200xDownloadNet c in connectedStgs)
+ {
  c.Disconnect();
+ c.Stg200xPollStatusEvent -= OnStgPollStatusCallback;
+ c.Dispose();
+ }
  
  connectedStgs.Clear();
  headStageConfiguration.Clear();
@@ -1457,6 +1470,7 @@ public void UpdateElectrodeConfiguration(Dictionary<int, List<InfoSite>> selecte
  currentSerialNumbers.Clear();
  currentFwVersion = noDevice;
  currentHwVersion = noDevice;
+ connecting = false;
  
  return false;
  }
@@ -1842,8 +1856,9 @@ public void UpdateElectrodeConfiguration(Dictionary<int, List<InfoSite>> selecte
  {
  connectedStg.SetExternalElectrodeEnable((uint)stimulatorID, 0, enable);
  }
- catch(Exception)
+ catch(Exception ex)
  {
+ EvtError?.Invoke(new DeviceErrorArgs(DateTime.Now.Ticks, enError.Unknown, ex.Message));
  }
  }
  }
