@@ -325,7 +325,7 @@ namespace CardioInstruments
 					// For the first cluster (monitoring) add all chIDs
 					if (id == settings.MEA.ClusterIDs[0])
 					{
-						clusterChIDs = this.settings.MEA.ChIDs;
+						clusterChIDs = new List<int>(this.settings.MEA.ChIDs);
 
 						// Remove channels that allready included in the other clusters
 						foreach (var keyValue in this.settings.MEA.HBCluster)
@@ -619,7 +619,7 @@ namespace CardioInstruments
 				{
 					foreach (var avg in this.tdetectAve)
 					{
-						Results.Average average = results.GetAverage(this.recordingID, avg.Key, 0);
+						Results.Average average = this.Monitoring ? resultsMonitoring.GetAverage(Define.MonitoringRecordingID, avg.Key) : results.GetAverage(this.recordingID, avg.Key, 0);
 						if (average != null)
 							avg.Value.Detect(average.Mean, this.settings.Analyze.GetRecording(this.recordingID).AveragePreHBInterval);
 					}
@@ -822,13 +822,14 @@ namespace CardioInstruments
 		// Get the index of NaPeak2D with the nearest time stamp
 		public int GetNaPeak2DIndex(int recordingID, long timeStamp)
 		{
-			if (this.results.GetRecordingIDs().Contains(recordingID))
+			if (recordingID == Define.MonitoringRecordingID || this.results.GetRecordingIDs().Contains(recordingID))
 			{
+				var naPeaks2D = recordingID == Define.MonitoringRecordingID ? this.resultsMonitoring.GetNaPeaks2D(recordingID) : this.results.GetNaPeaks2D(recordingID);
 				int foundIndex = 0;
 				long minDifference = long.MaxValue;
-				for (int i = 0; i < results.GetNaPeaks2D(recordingID).Count; i++)
+				for (int i = 0; i < naPeaks2D.Count; i++)
 				{
-					long diff = Math.Abs(this.results.GetNaPeaks2D(recordingID)[i].TimeStamp - timeStamp);
+					long diff = Math.Abs(naPeaks2D[i].TimeStamp - timeStamp);
 					if (diff < minDifference)
 					{
 						minDifference = diff;
@@ -910,6 +911,8 @@ namespace CardioInstruments
 		// Clear the propagation paths and set the NaPeak2D data again to the path analyzers
 		private void ReAnalyzePath(int recordingID)
 		{
+			int currentRecordingID = this.recordingID;
+
 			// Monitoring
 			if (recordingID == Define.MonitoringRecordingID)
 			{
@@ -932,6 +935,8 @@ namespace CardioInstruments
 				foreach (NaPeak2D naPeak2D in results.GetNaPeaks2D(recordingID))
 					this.pathAnalyzer[naPeak2D.ClusterID].Data(naPeak2D);
 			}
+
+			this.recordingID = currentRecordingID;
 		}
 
 
@@ -965,9 +970,10 @@ namespace CardioInstruments
 			qtinterval.TTimeStamp = e.TDetection.TimeStamp;
 			qtinterval.TAmplitude = e.TDetection.Amplitude;
 			qtinterval.ManuallyChanged = false;
-			if (this.Monitoring && e.TDetection.TimeStamp > -1)
+			if (this.Monitoring)
 			{
-				this.resultsMonitoring.SetQTFromAverage(Define.MonitoringRecordingID, e.ChID, qtinterval);
+				if (e.TDetection.TimeStamp > -1)
+					this.resultsMonitoring.SetQTFromAverage(Define.MonitoringRecordingID, e.ChID, qtinterval);
 			}
 			else
 			{
@@ -1228,6 +1234,7 @@ namespace CardioInstruments
 					}
 					if (changed)
 					{
+						analyzer.PathChIDs = new List<int>();
 						foreach (int pathID in e.PropertyAnalyzeRecording.PropagationPathElectrodeIDs)
 							analyzer.PathChIDs.Add(pathID);
 					}
