@@ -32,11 +32,11 @@ namespace Branelor.GuiTools
             for (int i = 0; i < pathParts.Length - 1; i++)
             {
                 strBld.Append(pathParts[i] + "\\");
-                if (TextRenderer.MeasureText(strBld.ToString() + "..." + lastPart, TextFont).Width >= Length)
+                if (TextRenderer.MeasureText(strBld.ToString() + "...\\" + lastPart, TextFont).Width >= Length)
                 {
                     return shortPath;
                 }
-                shortPath = strBld.ToString() + "..." + lastPart;
+                shortPath = strBld.ToString() + "...\\" + lastPart;
             }
             return shortPath;
         }
