@@ -122,6 +122,8 @@ namespace Branelor.CardioTools
 
                 item.SetProgress(timeStampTo);
             }
+
+            DiscoverCluster();
         }
 
         private void DiscoverCluster()
