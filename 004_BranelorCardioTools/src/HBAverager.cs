@@ -166,7 +166,7 @@ namespace Branelor.CardioTools
                     stdDevs[i] = CalcStdDev(stdSums[i], averageHBs[i], samples);
                 }
             }
-            AverageHBEvent?.Invoke(this, new AverageHBEventArgs(ChID, hbWritePosFirst, hbWritePosLast, averageHBs, stdDevs, samples));
+            AverageHBEvent?.Invoke(this, new AverageHBEventArgs(ChID, hbWritePosFirst, hbWritePosLast, (long[])averageHBs.Clone(), (long[])stdDevs.Clone(), samples));
         }
 
         private long CalcStdDev(double sum, double mean, int samples)
@@ -239,11 +239,14 @@ namespace Branelor.CardioTools
             lock (lockObj)
             {
 
-                queue.Clear();
-
                 raw.Reset();
 
                 raw.Tick = this.Tick;
+            }
+
+            lock (queue)
+            {
+                queue.Clear();
             }
         }
 
@@ -263,6 +266,7 @@ namespace Branelor.CardioTools
       
         public void Start(long preHBInterval, long postHBInterval)
         {
+            lock (queue)
             lock (lockObj)
             {
                 this.raw.Size = this.BufferSize;
