@@ -235,9 +235,10 @@ namespace Branelor.CardioTools
                 lock (lockObj)
                 {
                     _SignalDefinedThreshold = value;
+                    stdBuf.Clear();
+                    stdDetectTimeSpan = 0;
+                    if (_HBDetectMode == enHBDetectMode.SignalDefinedThreshold) needCalcThreshold = true;
                 }
-                stdBuf.Clear();
-                if (_HBDetectMode == enHBDetectMode.SignalDefinedThreshold) needCalcThreshold = true;
             }
             get
             {
@@ -253,9 +254,10 @@ namespace Branelor.CardioTools
                 lock (lockObj)
                 {
                     _SignalDefinedThresholdDuration = value;
+                    stdBuf.Clear();
+                    stdDetectTimeSpan = 0;
+                    if (_HBDetectMode == enHBDetectMode.SignalDefinedThreshold) needCalcThreshold = true;
                 }
-                stdBuf.Clear();
-                if (_HBDetectMode == enHBDetectMode.SignalDefinedThreshold) needCalcThreshold = true;
             }
             get
             {
@@ -348,6 +350,7 @@ namespace Branelor.CardioTools
         public HBDetector(int chID, int exponent = -9)
         {
             this.ChID = chID;
+            this._SignalExponent = exponent;
             this.HBTimeStampType = enHBTimeStampType.Minimum;
             this.rawBuf = new RingBuffer<int>();
             this.rawBuf.Size = 50;
@@ -750,6 +753,7 @@ namespace Branelor.CardioTools
             lock (lockObj)
             {
                 stdBuf.Clear();
+                stdDetectTimeSpan = 0;
 
                 beforeTimeStamp = NOT_DETECTED;
                 prevHBTime = _MaxRiseTime;
