@@ -263,7 +263,7 @@ namespace Branelor.CardioTools
                         this.Distance = int.Parse(attribute3);
                     string attribute4 = reader.GetAttribute("Latency");
                     if (attribute4 != null)
-                        this.Latency = int.Parse(attribute4);
+                        this.Latency = long.Parse(attribute4);
                 }
             }
         }
