@@ -57,11 +57,11 @@ namespace Branelor.CardioTools
                 case enQTCorrectionProcedure.Bazett:
                     return "QTc[s]";
                 case enQTCorrectionProcedure.Framingham:
-                    return "QTc[ms]";
+                    return "QTc[s]";
                 case enQTCorrectionProcedure.Fridericia:
                     return "QT/RR^0.33";
                 case enQTCorrectionProcedure.Hodge:
-                    return "QTc[ms]";
+                    return "QTc[s]";
                 default:
                     return "";
             }
