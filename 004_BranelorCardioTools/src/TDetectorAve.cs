@@ -407,7 +407,7 @@ namespace Branelor.CardioTools
                 searchIntervalTimeStamp = SearchIntervalStartOffset;
                 //search interval calculated
 
-                if (searchInterval.Length < 2) { return; } //Search interval too short
+                if (searchInterval.Length < Math.Max(2, 2 * FirstDiffNeighbours + 1)) { return; } //Search interval too short
 
                 firstDerivative = CalculateFirstDerivative(searchInterval, FirstDiffNeighbours, Tick, ConversionFactor); //first derivative
                 firstDerivativeTimeStamp = searchIntervalTimeStamp + FirstDiffNeighbours * Tick;
