@@ -65,7 +65,7 @@ namespace Branelor.RawDataFileIO
         {
             if (arg != null)
             { 
-               string.Format("DebugWriter: " + text, arg);
+               System.Diagnostics.Debug.WriteLine(string.Format("DebugWriter: " + text, arg));
             }
         }
 
