@@ -184,6 +184,7 @@ namespace Branelor.RawDataFileIO
             // Start an continuous dispatching of data.
             this.stopping = false;
             this.thisRecording = recording;
+            this.thisROI = recording;
 
             this.sampledStreams.Clear();
             this.thisROIs = rois;
@@ -379,6 +380,7 @@ namespace Branelor.RawDataFileIO
             this.thisROIs = rois;
 
 
+            this.running = true;
             this.dispatcherThread = new Thread(new ThreadStart(this.DispatchStreams));
             this.dispatcherThread.Start();
         }
@@ -493,6 +495,8 @@ namespace Branelor.RawDataFileIO
                                         cont = this.DispatchSegmentStreamWithSEGMENTs(this.thisROI, stream, this.currentChannels, SegmentCounters[stream]);
                                     }
                                     SegmentCounters[stream] += segmentSearchInterval;
+                                    if (SegmentCounters[stream] >= this.currentEndTime)
+                                        cont = false;
                                     break;
                                 case enStreamType.TIME_STAMP:
                                     if (this.currentChannels == null)
@@ -504,6 +508,8 @@ namespace Branelor.RawDataFileIO
                                         cont = this.DispatchEventTillTime(this.thisROI, stream, this.currentChannels, TimestampCounters[stream]);
                                     }
                                     TimestampCounters[stream] += segmentSearchInterval;
+                                    if (TimestampCounters[stream] >= this.currentEndTime)
+                                        cont = false;
                                     break;
                                 default:
                                     this.running = false;
@@ -685,7 +691,7 @@ namespace Branelor.RawDataFileIO
                                 if (chunk.TimeStamp <= this.currentEndTime)
                                 {
                                     max = chunk.TimeStamp;
-                                    returnChunks.Add(i, chunk);
+                                    returnChunks.Add(returnChunks.Count, chunk);
                                 }
                                 else
                                 {
