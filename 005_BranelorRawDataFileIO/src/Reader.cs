@@ -51,6 +51,8 @@ namespace Branelor.RawDataFileIO
                 throw new ExcFileIO("Error:FileIO:FileNotFound:" + fileName); // throw exception
             ReaderClear(); // delete all data
             fr = new BinaryReader(File.OpenRead(fileName)); // create reader
+            try
+            {
             FileHdr = ReadFileHeader(); // read file header            
             // go through recording headers in chain and read them in dictionary
             curPosRecordingHeader = FileHdr.FileFirstRecordingHeaderPosition;
@@ -59,6 +61,12 @@ namespace Branelor.RawDataFileIO
                 RecordingHeader hdr = ReadRecordingHeader(curPosRecordingHeader); // read recording header
                 RecordingHdr.Add(hdr.RecordingID, hdr);
                 curPosRecordingHeader = hdr.ThisRecordingNextRecordingHeaderPosition; // update position            
+            }
+            }
+            catch
+            {
+                fr.Close();
+                throw;
             }
             IsFileOpen = true;
         }
@@ -76,11 +84,19 @@ namespace Branelor.RawDataFileIO
             InfoFile result = new InfoFile("", -1);
             if (File.Exists(fileName))
             {
-                using (fr = new BinaryReader(File.OpenRead(fileName)))
+                BinaryReader openReader = fr;
+                try
                 {
-                    string name = ReadString(StrHeader.Name, 50);
-                    int fileVersion = ReadInt32(StrHeader.FileVersion, 50);
-                    result = new InfoFile(name.Replace(StrHeader.NameTag, "").TrimEnd(new char[] { ' ', '\r', '\n' }), fileVersion);
+                    using (fr = new BinaryReader(File.OpenRead(fileName)))
+                    {
+                        string name = ReadString(StrHeader.Name, 50);
+                        int fileVersion = ReadInt32(StrHeader.FileVersion, 50);
+                        result = new InfoFile(name.Replace(StrHeader.NameTag, "").TrimEnd(new char[] { ' ', '\r', '\n' }), fileVersion);
+                    }
+                }
+                finally
+                {
+                    fr = openReader;
                 }
             }
             return result;
@@ -104,7 +120,7 @@ namespace Branelor.RawDataFileIO
         {
             bool result = true;
             if (!ReaderExists(recording, stream))
-                return result;
+                return false;
             currentRecording = recording;
 
             List<int> streamEntityIDs = new List<int>(RecordingHdr[recording].streamEntityIDs[stream].Values);
@@ -151,11 +167,11 @@ namespace Branelor.RawDataFileIO
         {
             bool result = false;
 
-            enStreamType streamType = RecordingHdr[recording].GetStreamType(stream);
-            if (streamType != enStreamType.SEGMENT)
+            if (!ReaderExists(recording, stream, id))
                 return result;
 
-            if (!ReaderExists(recording, stream, id))
+            enStreamType streamType = RecordingHdr[recording].GetStreamType(stream);
+            if (streamType != enStreamType.SEGMENT)
                 return result;
 
             int analogID = RecordingHdr[recording].streamEntityIDs[stream][id];
