@@ -41,7 +41,7 @@ namespace CardioPlots
 					else
 						marginY = _heightMinDefined;
 
-					_centerStartBar = _xMin + ((double)_sliderValue / (_sliderMax - _sliderMin)) * _length;
+					_centerStartBar = _xMin + ((double)(_sliderValue - _sliderMin) / (_sliderMax - _sliderMin)) * _length;
 
 					_rectSlider.X = (int)(this.Width * (_centerStartBar - _widthSlider / 2));
 					_rectSlider.Y = (int)(marginY * _yMin) + 1;
@@ -176,7 +176,7 @@ namespace CardioPlots
 					_rectSlider.X = (int)(this.Width * (_centerStartBar - _widthSlider / 2));
 					_labelValue.Left = _rectSlider.X + _rectSlider.Width / 2 - _labelValue.Width / 2;
 
-					SliderValue = (int)(((_centerStartBar - _xMin) / _length) * (_sliderMax - _sliderMin) + 0.5); // Rounded						
+					SliderValue = (int)(((_centerStartBar - _xMin) / _length) * (_sliderMax - _sliderMin) + 0.5) + _sliderMin; // Rounded						
 					
 					this.Invalidate();
 				}
@@ -287,6 +287,10 @@ namespace CardioPlots
 			_labelValue.Top = space;
 
 			// Arrows
+			_gPLeftArrow.Dispose();
+			_regionLeftArrow.Dispose();
+			_gPRightArrow.Dispose();
+			_regionRightArrow.Dispose();
 			_gPLeftArrow = new GraphicsPath();
 			Point[] pt = new Point[4];
 			pt[0].X = _rectTrackBar.X - 5;
@@ -618,13 +622,14 @@ namespace CardioPlots
 				if (toolStrip[index].Items.Count > 0)
 				{
 					int length = 0;
+					bool vertical = toolStrip[index].Dock == DockStyle.Left || toolStrip[index].Dock == DockStyle.Right;
 					for (int i = 0; i < toolStrip[index].Items.Count; i++)
 					{
-						length += toolStrip[index].Items[i].Width;
-						length += toolStrip[index].Items[i].Margin.Left;
-						length += toolStrip[index].Items[i].Margin.Right;
+						length += vertical ? toolStrip[index].Items[i].Height : toolStrip[index].Items[i].Width;
+						length += vertical ? toolStrip[index].Items[i].Margin.Top : toolStrip[index].Items[i].Margin.Left;
+						length += vertical ? toolStrip[index].Items[i].Margin.Bottom : toolStrip[index].Items[i].Margin.Right;
 					}
-					int pad = (this.Width - (length - toolStrip[index].Items[0].Margin.Left)) / 2;
+					int pad = ((vertical ? this.Height : this.Width) - (length - (vertical ? toolStrip[index].Items[0].Margin.Top : toolStrip[index].Items[0].Margin.Left))) / 2;
 					if (toolStrip[index].Dock == DockStyle.Bottom || toolStrip[index].Dock == DockStyle.Top)
 							toolStrip[index].Items[0].Margin = new Padding(pad, 0, toolStrip[index].Items[0].Margin.Right, 0);
 					if (toolStrip[index].Dock == DockStyle.Left || toolStrip[index].Dock == DockStyle.Right)
