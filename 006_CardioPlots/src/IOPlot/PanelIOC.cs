@@ -782,7 +782,9 @@ namespace CardioPlots.IOPlot
             bool emptyChannel = true;
             foreach (KeyValuePair<int, PlotChannelTrace> item in traces)
             {
-                emptyChannel = (item.Value.Count == 0) ? true : false;
+                if (item.Value.Count == 0)
+                    continue;
+                emptyChannel = false;
                 if (item.Value.XMin < min)
                     min = item.Value.XMin;
                 if (item.Value.XMax > max)
@@ -802,7 +804,9 @@ namespace CardioPlots.IOPlot
             bool emptyChannel = true;
             foreach (KeyValuePair<int, PlotChannelTrace> item in traces)
             {
-                emptyChannel = (item.Value.Count == 0) ? true : false;
+                if (item.Value.Count == 0)
+                    continue;
+                emptyChannel = false;
                 if (item.Value.YMin < min)
                     min = item.Value.YMin;
                 if (item.Value.YMax > max)
@@ -812,8 +816,9 @@ namespace CardioPlots.IOPlot
             if (emptyChannel)
                 return;
 
-            min = min - 0.1 * (Math.Abs(max) - Math.Abs(min));
-            max = max + 0.1 * (Math.Abs(max) - Math.Abs(min));
+            double pad = 0.1 * (max - min);
+            min = min - pad;
+            max = max + pad;
 
             plot.YAxes[yAxisID].Min = min;
             plot.YAxes[yAxisID].Span = max - min;
@@ -918,8 +923,9 @@ namespace CardioPlots.IOPlot
                 }
                 set
                 {
-                    ROIAnnotation.X = value + (ROIAnnotation.Right - value) / 2;
-                    ROIAnnotation.Width = ROIAnnotation.Right - value;
+                    double right = ROIAnnotation.Right;
+                    ROIAnnotation.X = value + (right - value) / 2;
+                    ROIAnnotation.Width = right - value;
                 }
             }
             public double Right
@@ -930,7 +936,9 @@ namespace CardioPlots.IOPlot
                 }
                 set
                 {
-                    ROIAnnotation.Width = value - ROIAnnotation.Left;
+                    double left = ROIAnnotation.Left;
+                    ROIAnnotation.X = left + (value - left) / 2;
+                    ROIAnnotation.Width = value - left;
                 }
             }
             public bool Visible
