@@ -290,10 +290,11 @@ namespace CardioPlots.IOPlot
             if (createMarkerChannel)
             {
                 // The marker channel shares the trace colour but shows only markers, with its line
-                // hidden; it sets no YAxisName here.
+                // hidden; it is bound to the right-hand axis like the trace.
                 PlotChannelTrace marker = new PlotChannelTrace()
                 {
                     Name = $"Marker {label}",
+                    YAxisName = plot.YAxes[yAxis2ID].Name,
                     Color = trace.Color,
                 };
 
