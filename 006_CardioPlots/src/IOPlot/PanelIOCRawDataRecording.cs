@@ -314,7 +314,7 @@ namespace CardioPlots.IOPlot
             double difference = this.YMin - (double)((NumericUpDownUnit)sender).Value / this.yAxisUnitFactor;
             double temp = this.YSpan + difference;
 
-            if (temp < (double)valueIncrement)
+            if (temp < (double)valueIncrement / this.yAxisUnitFactor)
             {
                 ((NumericUpDownUnit)sender).Value = (decimal)(this.YMin * this.yAxisUnitFactor);
             }
@@ -331,7 +331,7 @@ namespace CardioPlots.IOPlot
             double difference = (this.YMin + this.YSpan) - (double)((NumericUpDownUnit)sender).Value / this.yAxisUnitFactor;           
             double temp = this.YSpan - difference;
 
-            if (temp < (double)valueIncrement)
+            if (temp < (double)valueIncrement / this.yAxisUnitFactor)
             {
                 ((NumericUpDownUnit)sender).Value = storeYMin;
             }
