@@ -72,6 +72,7 @@ namespace CardioPlots.IOPlot
     protected double xAxisUnitFactor = 1.0;
 
     private List<PlotAnnotationBase> chAnnotations = new List<PlotAnnotationBase>();
+    private static readonly System.Drawing.Font chAnnotationFont = new System.Drawing.Font("Microsoft Sans Serif", 8, System.Drawing.FontStyle.Bold);
     protected Dictionary<int, PlotChannelTrace> traces = new Dictionary<int, PlotChannelTrace>();
     protected Dictionary<int, PlotChannelTrace> markers = new Dictionary<int, PlotChannelTrace>(); // For each trace, a marker channel can be added for separate rendering
     protected Dictionary<int, string> chLabels = new Dictionary<int, string>();
@@ -84,7 +85,7 @@ namespace CardioPlots.IOPlot
       get
       {
         double ret = -1.0;
-        switch (this.branelorCursorX.UnitTypeWidth)
+        switch (this.branelorCursorX.UnitTypeX)
         {
           case Iocomp.Types.PlotUnitType.Percent:
             ret = this.x1Axis.PercentToValue(this.branelorCursorX.X) / xAxisUnitFactor;
@@ -101,7 +102,7 @@ namespace CardioPlots.IOPlot
       }
       set
       {
-        switch (this.branelorCursorX.UnitTypeWidth)
+        switch (this.branelorCursorX.UnitTypeX)
         {
           case Iocomp.Types.PlotUnitType.Percent:
             this.branelorCursorX.X = this.plot.XAxes[this.xAxisID].ValueToPercent(value * xAxisUnitFactor);
@@ -1085,7 +1086,7 @@ namespace CardioPlots.IOPlot
           XAxisName = plot.XAxes[this.xAxisID].Name //make sure the "x" is relative to correct axis
         };
         annotationText.Text = label;
-        annotationText.Font = new System.Drawing.Font("Microsoft Sans Serif", 8, System.Drawing.FontStyle.Bold);
+        annotationText.Font = chAnnotationFont;
         annotationText.FixedSize = true; //this will prevent the zooming on the annotation text
         annotationText.ForeColor = Color.Red;
         annotationText.Visible = true;
