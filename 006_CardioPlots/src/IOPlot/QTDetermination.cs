@@ -727,7 +727,7 @@ namespace CardioPlots.IOPlot
 				{
 					for (int i = 0; i < data.Length; i += downSampleFactor)
 					{
-						trace.AddXY(xAxisUnitFactor * timeStamp, yAxisUnitFactor * data[i]);
+						trace.AddXY(xAxisUnitFactor * timeStamp, yAxisUnitFactor * data[i] * conversionFactor);
 						timeStamp += timeStampStep;
 					}
 				}
@@ -735,7 +735,7 @@ namespace CardioPlots.IOPlot
 				{
 					for (int i = 0; i < data.Length; i++)
 					{
-						trace.AddXY(xAxisUnitFactor * timeStamp, yAxisUnitFactor * data[i]);
+						trace.AddXY(xAxisUnitFactor * timeStamp, yAxisUnitFactor * data[i] * conversionFactor);
 						timeStamp += tick;
 					}
 				}
