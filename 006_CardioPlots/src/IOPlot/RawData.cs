@@ -405,10 +405,10 @@ namespace CardioPlots.IOPlot
                         } else if (DownSamplingMode == enDownSamplingMode.Average) {
                             for (int i = 0; i < data.Length; i += rate) {
                                 double y = 0d;
-                                for (int j = i; j < i + rate; ++j) {
+                                for (int j = i; j < i + rate && j < data.Length; ++j) {
                                     y += data[j];
                                 }
-                                y /= rate;
+                                y /= Math.Min(rate, data.Length - i);
                                 ch.AddXY(xAxisUnitFactor * xx, yAxisUnitFactor * y * xy);
                                 xx += xz;
                             }
@@ -472,10 +472,10 @@ namespace CardioPlots.IOPlot
                         } else if (DownSamplingMode == enDownSamplingMode.Average) {
                             for (int i = 0; i < data.Length; i += rate) {
                                 double y = 0d;
-                                for (int j = i; j < i + rate; ++j) {
+                                for (int j = i; j < i + rate && j < data.Length; ++j) {
                                     y += data[j];
                                 }
-                                y /= rate;
+                                y /= Math.Min(rate, data.Length - i);
                                 ch.AddXY(xAxisUnitFactor * xx, yAxisUnitFactor * y * xy);
                                 xx += xz;
                             }
@@ -539,10 +539,10 @@ namespace CardioPlots.IOPlot
                         } else if (DownSamplingMode == enDownSamplingMode.Average) {
                             for (int i = 0; i < data.Length; i += rate) {
                                 double y = 0d;
-                                for (int j = i; j < i + rate; ++j) {
+                                for (int j = i; j < i + rate && j < data.Length; ++j) {
                                     y += data[j];
                                 }
-                                y /= rate;
+                                y /= Math.Min(rate, data.Length - i);
                                 ch.AddXY(xAxisUnitFactor * xx, yAxisUnitFactor * y);
                                 xx += xz;
                             }
