@@ -14,6 +14,7 @@ namespace CardioPlots.IOPlot
         private double cutOutX1 = -1, cutOutX2 = -1;        //切り出し始点座標、終点座標
         private int rangeSelect_ID = -1;                    //切り出し区間ID
         private int rangeDeleteID = -1;                     //切り出し削除ID
+        private ContextMenu cutOutMenu = null;              //区間の右クリックメニュー
 
         private enMouseMode mouseMode = enMouseMode.SetROI; //マウスモード
 
@@ -602,6 +603,11 @@ namespace CardioPlots.IOPlot
             c_Delete.Click += new EventHandler(TrendRepresentationMenuItem_Click);
 
             ContextMenu c = new ContextMenu(new MenuItem[] { c_Delete });
+            if (cutOutMenu != null)
+            {
+                cutOutMenu.Dispose();
+            }
+            cutOutMenu = c;
 
             c.Disposed += new EventHandler(TrendRepresentationMenuItem_Disposed);           // The MenuItems could possibly be shared with another menu, so remove the event handler when disposed.
             c.Show(this, new Point(e.X, e.Y));
@@ -629,6 +635,19 @@ namespace CardioPlots.IOPlot
                 plot.Annotations.Remove(cutoutsDic[rangeDeleteID]);
                 cutoutsDic.Remove(rangeDeleteID);
                 rangeDeleteID = -1;
+
+                //コールバック
+                if (EvtCutOutsChanged != null)
+                {
+                    List<CutOut> cList = new List<CutOut>();
+                    foreach (PlotBarWithCutOut c in cutoutsDic.Values)
+                    {
+                        cList.Add(new CutOut(c.X - c.Width / 2, c.X + c.Width / 2));
+                    }
+
+                    cList.Sort();
+                    EvtCutOutsChanged(this, new CutOutsChangedEventArgs(ID, cList.ToArray()));
+                }
             }
         }
 
