@@ -59,10 +59,12 @@ namespace CardioPlots.IOPlot
             {
                 m_selectedClusterID = value;
 
-                if (m_tStripClusters.DropDownItems.Count >= m_selectedClusterID)
+                foreach (ToolStripItem item in m_tStripClusters.DropDownItems)
                 {
-                    var item = m_tStripClusters.DropDownItems[0];
-                    m_tStripClusters.Image = item.Image;
+                    if (Equals(item.Tag, m_selectedClusterID))
+                    {
+                        m_tStripClusters.Image = item.Image;
+                    }
                 }
             }
         }
@@ -84,6 +86,7 @@ namespace CardioPlots.IOPlot
                 this.m_tStripClusters.DisplayStyle = ToolStripItemDisplayStyle.Image;
                 this.m_tStripClusters.ToolTipText = LanguageStrings.QC_Dropdown_Cluster;
                 this.m_tStripClusters.DropDownItemClicked += this.Ts_Cluster_DropDownItemClicked;
+                this.AddToolStripItem(tsPosition, this.m_tStripClusters);
 
                 this.m_tStripStepBackwards = new ToolStripButton();
                 this.m_tStripStepBackwards.ToolTipText = LanguageStrings.QC_Button_StepBackwards;
@@ -144,6 +147,11 @@ namespace CardioPlots.IOPlot
         {
             this.m_tStripClusters.Image = e.ClickedItem.Image;
             this.m_tStripClusters.HideDropDown();
+            if (e.ClickedItem.Tag is int)
+            {
+                this.m_selectedClusterID = (int)e.ClickedItem.Tag;
+            }
+            this.EvtControl?.Invoke(this, new ControlEventArgs(enCommand.Cluster));
         }
 
         private void Ts_Forwards_Click(object sender, EventArgs e)
