@@ -447,12 +447,13 @@ namespace CardioPlots.IOPlot
             }
 
             base.ClearData(recordingID);
-            NewRawDataSegment(recordingID, preHBTime, data);
+            if (data != null)
+                NewRawDataSegment(recordingID, preHBTime, data);
             ((PlotObject)GetTrace(recordingID)).Name = Resources.strChannelRecordPrefix 
                 + recordingID.ToString(Resources.strChannelRecordFormat) 
                 + Resources.strChannelRecordContent + samples.ToString() + Resources.strChannelRecordSuffix;
 
-            if (samples > 0 && data.Length > 0 && ((recordings[recordingID] == enRecordingType.Apply &&
+            if (samples > 0 && data != null && data.Length > 0 && ((recordings[recordingID] == enRecordingType.Apply &&
                 tscbOverlayType.SelectedItem.ToString() == overlayApply) ||
                 (recordings[recordingID] == enRecordingType.Test &&
                 tscbOverlayType.SelectedItem.ToString() == overlayZero) ||
@@ -460,6 +461,11 @@ namespace CardioPlots.IOPlot
             {
                 ((PlotObject)GetTrace(recordingID)).Visible = true;
                 ((PlotChannelBase)GetTrace(recordingID)).VisibleInLegend = true;
+            }
+            else if (hideEmptyRecordings && (samples <= 0 || data == null || data.Length == 0))
+            {
+                ((PlotObject)GetTrace(recordingID)).Visible = false;
+                ((PlotChannelBase)GetTrace(recordingID)).VisibleInLegend = false;
             }
 
             samplesInRecording[recordingID] = samples;
