@@ -94,7 +94,7 @@ namespace CardioPlots.IOPlot
         //
         public bool XAxesVisible
         {
-            get { return detections[0].XAxisVisible; }
+            get { return detections.Values.First().XAxisVisible; }
             set
             {
                 foreach(var d in detections.Values)
@@ -108,7 +108,7 @@ namespace CardioPlots.IOPlot
         //
         public bool YAxesVisible
         {
-            get { return detections[0].YAxisVisible; }
+            get { return detections.Values.First().YAxisVisible; }
             set
             {
                 foreach (var d in detections.Values)
@@ -123,7 +123,7 @@ namespace CardioPlots.IOPlot
         //
         public bool XAxesEnabled
         {
-            get { return detections[0].XAxisEnabled; }
+            get { return detections.Values.First().XAxisEnabled; }
             set
             {
                 foreach (var d in detections.Values)
@@ -137,7 +137,7 @@ namespace CardioPlots.IOPlot
         //
         public bool YAxesEnabled
         {
-            get { return detections[0].YAxisEnabled; }
+            get { return detections.Values.First().YAxisEnabled; }
             set
             {
                 foreach (var d in detections.Values)
@@ -151,7 +151,7 @@ namespace CardioPlots.IOPlot
         //
         public long XMin
         {
-            get => detections[0].XMin;
+            get => detections.Count > 0 ? detections.Values.First().XMin : xMin;
             set
             {
                 this.xMin = value;
@@ -167,7 +167,7 @@ namespace CardioPlots.IOPlot
         //
         public long XSpan
         {
-            get => detections[0].XSpan;
+            get => detections.Count > 0 ? detections.Values.First().XSpan : xSpan;
             set
             {
                 this.xSpan = value;
@@ -316,6 +316,7 @@ namespace CardioPlots.IOPlot
                 pl.EvtQTIntervalManuallyChanged -= OnQTIntervalManuallyChanged;
                 pl.EvtRecordingSelectionChanged -= OnRecordingSelectionChanged;
                 panelRecordings.Controls.Remove(pl);
+                pl.Dispose();
             }
 
             this.recordingIDs = new int[] { };
@@ -446,6 +447,7 @@ namespace CardioPlots.IOPlot
                 pl.EvtQTIntervalManuallyChanged -= OnQTIntervalManuallyChanged;
                 pl.EvtRecordingSelectionChanged -= OnRecordingSelectionChanged;
                 panelRecordings.Controls.Remove(pl);
+                pl.Dispose();
             }
 
             //---------------------
