@@ -197,7 +197,7 @@ namespace CardioPlots.IOPlot
         /// </summary>
         public bool TracesVisible
         {
-            get { return m_dicMultiIOPlot[m_recordingIDs[0]].TraceVisible; }
+            get { return m_recordingIDs.Length > 0 && m_dicMultiIOPlot[m_recordingIDs[0]].TraceVisible; }
             set
             {
                 foreach (RawDataMultiROI traces in m_dicMultiIOPlot.Values)
@@ -302,6 +302,7 @@ namespace CardioPlots.IOPlot
             m_voltagesSortedAscending = voltages;
             m_voltagesSortedAscending.Sort();
             m_defaultVoltageIndex = defaultIndex;
+            m_comboSetVoltage.Items.Clear();
             foreach (long voltage in m_voltagesSortedAscending)
                 m_comboSetVoltage.Items.Add("±" + voltage.ToString() + " mV");
             m_comboSetVoltage.SelectedIndex = m_defaultVoltageIndex;
@@ -754,6 +755,7 @@ namespace CardioPlots.IOPlot
                 ioplot.EvtCutOutsChanged -= new RawDataMultiROI.CutOutsChangedEventHandler(Event_RawDataMultiROICutOutsChanged);
                 ioplot.EvtSelectedStateChanged -= new RawDataMultiROI.SelectedStateChangedEventHandler(Event_RawDataMultiROISelectedStateChanged);
                 m_plotsPanel.Controls.Remove(ioplot);
+                ioplot.Dispose();
             }
             m_dicMultiIOPlot.Clear();
             m_selectedIDs.Clear();
