@@ -158,6 +158,7 @@ namespace CardioPlots
 			_patches[id].EvtPatchClicked -= Patch_EvtClicked;
 
 			Controls.Remove(_patches[id]);
+			_patches[id].Dispose();
 
 			_patches.Remove(id);
 
@@ -175,7 +176,13 @@ namespace CardioPlots
 				patch.Value.EvtPatchClicked -= Patch_EvtClicked;
 			}
 			Controls.Clear();
+			foreach (var patch in _patches)
+			{
+				patch.Value.Dispose();
+			}
 			_patches.Clear();
+			_selPatches.Clear();
+			_selPatch = -1;
 		}
 		/// <summary>
 		/// This method sets an underlying channel to active (or inactive) from the user's point of view.
@@ -196,11 +203,11 @@ namespace CardioPlots
 
 			if (SelectionMode == enSelectionMode.SinglePatch)
 			{
-				if (_selPatches.Count == 1)
+				if (_selPatch != -1)
 				{
 					if (EvtEnterPatch != null)
 					{
-						EvtEnterPatch(this, new EnterPatchEventArgs(CurrentTimeStamp, _selPatches[0]));
+						EvtEnterPatch(this, new EnterPatchEventArgs(CurrentTimeStamp, _selPatch));
 					}
 				}
 			}
