@@ -113,10 +113,22 @@ namespace CardioPlots.MEA
 
         public void SetBorderLine(bool visible, Color color, int width)
         {
+            if (PenBorder != null)
+                PenBorder.Dispose();
             if (visible)
                 PenBorder = new Pen(color, width);
             else
                 PenBorder = null;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && PenBorder != null)
+            {
+                PenBorder.Dispose();
+                PenBorder = null;
+            }
+            base.Dispose(disposing);
         }
 
         // Sizes the Plots in the Plot container
