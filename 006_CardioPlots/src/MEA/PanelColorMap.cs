@@ -171,13 +171,15 @@ namespace CardioPlots.MEA
             //everything must be removed from view before this!
             ToolStripVisible(itemsVisible);
 
-            Bitmap bitmap = new Bitmap(Width, Height);
-            DrawToBitmap(bitmap, new Rectangle(0, 0, Width, Height));
+            using (Bitmap bitmap = new Bitmap(Width, Height))
+            {
+                DrawToBitmap(bitmap, new Rectangle(0, 0, Width, Height));
 
-            itemsVisible = true;
-            ToolStripVisible(itemsVisible);
+                itemsVisible = true;
+                ToolStripVisible(itemsVisible);
 
-            Clipboard.SetImage(bitmap);
+                Clipboard.SetImage(bitmap);
+            }
         }
 
         void buttonSave_Click(object sender, EventArgs e)
@@ -193,14 +195,16 @@ namespace CardioPlots.MEA
 
             ToolStripVisible(itemsVisible);
 
-            Bitmap bitmap = new Bitmap(Width, Height);
-            DrawToBitmap(bitmap, new Rectangle(0, 0, Width, Height));
+            using (Bitmap bitmap = new Bitmap(Width, Height))
+            {
+                DrawToBitmap(bitmap, new Rectangle(0, 0, Width, Height));
 
-            itemsVisible = true;
-            ToolStripVisible(itemsVisible);
+                itemsVisible = true;
+                ToolStripVisible(itemsVisible);
 
-            //save image
-            bitmap.Save(dlgSave.FileName, ImageFormat.Png);
+                //save image
+                bitmap.Save(dlgSave.FileName, ImageFormat.Png);
+            }
         }
 
         void buttonSettings_Click(object sender, EventArgs e)
@@ -255,7 +259,7 @@ namespace CardioPlots.MEA
 
         public void MovieFinished()
         {
-            buttonMovieRecord.Checked = false;
+            MovieRecordingOn = false;
         }
 
         protected override void OnSizeChanged(EventArgs e)
