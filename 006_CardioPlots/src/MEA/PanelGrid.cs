@@ -52,6 +52,11 @@ namespace CardioPlots.MEA
 
         public void SetBorderLine(bool visible, Color color, int width)
         {
+            if (this.penBorderLine != null)
+            {
+                this.penBorderLine.Dispose();
+            }
+
             if (visible)
             {
                 this.penBorderLine = new Pen(color, width);
