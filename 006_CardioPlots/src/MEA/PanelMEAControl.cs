@@ -345,11 +345,11 @@ namespace CardioPlots.MEA
 
             // enable proper initial data
 
-            if (_propGUI.ShowControlShowChannelData)
+            if (_propGUI.ShowToolStrip && _propGUI.ShowControlShowChannelData)
             {
                 _btnShowChannelData.Checked = true;
             }
-            else if (_propGUI.ShowControlCluster)
+            else if (_propGUI.ShowToolStrip && _propGUI.ShowControlCluster)
             {
                 _btnClusters[0].Checked = true;
             }
