@@ -172,8 +172,12 @@ namespace CardioPlots.MEA
                 {
                     foreach (KeyValuePair<int, Plot> kv in panelGrid)
                     {
+                        if (kv.Value.Excluded || !kv.Value.Selected)
+                            continue;
                         kv.Value.Selected = false;
                         kv.Value.BackColor = this.propGUI.PlotBackColor;
+                        if (this.EvtChannelClicked != null)
+                            this.EvtChannelClicked(this, new ChannelClickedEventArgs(kv.Key, enState.Deselect));
                     }
                     this.panelGrid[chID].Selected = true;
                     this.panelGrid[chID].BackColor = this.colorSelectedPlot;
