@@ -73,7 +73,7 @@ namespace CardioPlots.MEA
         }
         protected override void OnMouseClick(MouseEventArgs e)
         {
-            this.EvtMouseClick(this, new MouseClickEventArgs(ID));
+            this.EvtMouseClick?.Invoke(this, new MouseClickEventArgs(ID));
 
             base.OnMouseClick(e);
         }
@@ -105,7 +105,7 @@ namespace CardioPlots.MEA
         {
             Graphics g = e.Graphics;
 
-            if (Label.Length != 0)
+            if (!string.IsNullOrEmpty(Label))
                 g.DrawString(Label, labelFont, LabelBrush, labelRectangle, labelStringFormat);
 
             if (borderline != null)
