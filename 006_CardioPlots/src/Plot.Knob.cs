@@ -18,7 +18,7 @@ class PlotMEA : Plot
     private Rectangle mEllipse;
 
     public Color SelectedColor { get; set; } = Color.Black;
-    public Color LabelColor { set { LabelBrush = new SolidBrush(m_Color); } }
+    public Color LabelColor { set { LabelBrush = new SolidBrush(value); } }
     public Color BorderColor
     {
         set
@@ -115,6 +115,7 @@ class PlotMEA : Plot
 
     public void Set(bool enabled)
     {
+        if (mBrush != null) mBrush.Dispose();
         if (enabled)
             mBrush = new SolidBrush(Color.FromArgb(m_Max, m_Color));
         else
@@ -125,6 +126,7 @@ class PlotMEA : Plot
     {
         m_CurrentStep = 0;
         int alpha = m_Max - (int)(m_Delta * m_CurrentStep);
+        if (mBrush != null) mBrush.Dispose();
         mBrush = new SolidBrush(Color.FromArgb(alpha, m_Color));
         Invalidate();
         m_Timer.Start();
@@ -135,6 +137,7 @@ class PlotMEA : Plot
         if (m_CurrentStep <= m_TimerStep)
         {
             int alpha = m_Max - (int)(m_Delta * m_CurrentStep);
+            if (mBrush != null) mBrush.Dispose();
             mBrush = new SolidBrush(Color.FromArgb(alpha, m_Color));
             Invalidate();
         }
