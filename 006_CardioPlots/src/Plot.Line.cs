@@ -125,7 +125,9 @@ class MeaPlot : Plot
 
     public void SetPlotProperties(Color color, int width)
     {
+        Pen oldPen = pen;
         pen = new Pen(color, width);
+        if (oldPen != null) oldPen.Dispose();
     }
 
 
@@ -136,9 +138,9 @@ class MeaPlot : Plot
         {
             mData.Clear();
             points.Clear();
+            max = long.MinValue;
+            min = long.MaxValue;
         }
-        max = int.MinValue;
-        min = int.MaxValue;
         
         this.Invalidate();
     }
@@ -261,7 +263,7 @@ class MeaPlot : Plot
             int x = 0;
             foreach (long d in mData)
             {
-                int py = (int)((plotMin - (int)d) * granularity);
+                int py = (int)((plotMin - d) * granularity);
                 x++;
                 if ((x % 2) == 0)
                 {
