@@ -55,8 +55,18 @@ namespace CydeVo
 
         private void MDataQueue_EvtData(object sender, Bitmap data)
         {
-            EncodeFrame(data);
-            data.Dispose();
+            try
+            {
+                EncodeFrame(data);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+            finally
+            {
+                data.Dispose();
+            }
         }
 
         #endregion
@@ -183,9 +193,13 @@ namespace CydeVo
 
             byte[] data = null;
 
-            byte[] bitmapDataByteArray = new byte[bitmapData.Stride * bm.Height];
+            int rowLength = bm.Width * Image.GetPixelFormatSize(bm.PixelFormat) / 8;
+            byte[] bitmapDataByteArray = new byte[rowLength * bm.Height];
 
-            Marshal.Copy(bitmapData.Scan0, bitmapDataByteArray, 0, bitmapDataByteArray.Length);
+            for (int y = 0; y < bm.Height; y++)
+            {
+                Marshal.Copy(IntPtr.Add(bitmapData.Scan0, y * bitmapData.Stride), bitmapDataByteArray, y * rowLength, rowLength);
+            }
 
             bm.UnlockBits(bitmapData);
 
@@ -213,7 +227,7 @@ namespace CydeVo
                 throw new VideoCreatorException("Resize Width and height must both be greater than zero!");
             }
 
-            using (Bitmap resizedBitmap = new Bitmap(newSize.Width, newSize.Height))
+            using (Bitmap resizedBitmap = new Bitmap(newSize.Width, newSize.Height, Settings.PixelFormat))
             {
                 using (Graphics graphics = Graphics.FromImage(resizedBitmap))
                 {
@@ -246,7 +260,7 @@ namespace CydeVo
                 throw new VideoCreatorException("Resize Width and height must both be greater than zero!");
             }
 
-            using (Bitmap resizedBitmap = new Bitmap(newSize.Width, newSize.Height))
+            using (Bitmap resizedBitmap = new Bitmap(newSize.Width, newSize.Height, Settings.PixelFormat))
             {
                 using (Graphics graphics = Graphics.FromImage(resizedBitmap))
                 {
