@@ -281,9 +281,14 @@ internal class FfmpegProcess
         }
 
         //変換待機
-        WaitConversion();
-
-        ffmpegProcess = null;
+        try
+        {
+            WaitConversion();
+        }
+        finally
+        {
+            ffmpegProcess = null;
+        }
     }
 
 
@@ -296,12 +301,13 @@ internal class FfmpegProcess
             ffmpegProc.WaitForExit();
         }
 
-        if (ffmpegProcess.ExitCode != 0)
-        {
-            throw new FfmpegProcessException(ffmpegProcess.ExitCode, exceptionReason ?? "Unknown Error");
-        }
-
+        int exitCode = ffmpegProcess.ExitCode;
         ffmpegProcess.Close();
+
+        if (exitCode != 0)
+        {
+            throw new FfmpegProcessException(exitCode, exceptionReason ?? "Unknown Error");
+        }
 
     }
 
