@@ -13,7 +13,7 @@ namespace Branelor.CardioFileIO
     /// <summary>
     /// Activity log for Cardio DaVaSigProcessor
     /// </summary>
-    public class ActivityLog
+    public class ActivityLog : IDisposable
     {
         /// <summary>
         /// Extension of all activity log files associated to a single experiment
@@ -195,6 +195,15 @@ namespace Branelor.CardioFileIO
         public List<Event> GetPastEvents()
         {
             return new List<Event>(myEvents);
+        }
+
+        /// <summary>
+        /// Closes the general log file
+        /// </summary>
+        public void Dispose()
+        {
+            myMainWriter?.Dispose();
+            myMainWriter = null;
         }
 
         public void WriteExperimentLog(string pDirectory, string pFileName)
