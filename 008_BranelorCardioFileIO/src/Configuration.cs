@@ -299,7 +299,7 @@ namespace Branelor.CardioFileIO
         /// <returns>true in case of success, otherwise false</returns>
         public bool Write()
         {
-            if (this.FileName.Length == 0)
+            if (string.IsNullOrEmpty(this.FileName))
                 return false;
             
             XmlWriterSettings xmlsettings = new XmlWriterSettings { Indent = true, IndentChars = "  " };
