@@ -192,8 +192,9 @@ namespace Branelor.CardioFileIO.Movie
 
         private void OnState(enTask task, enTaskState taskState)
         {
-            if (_evtState != null)
-                _evtState(this, new StateEventArgs(task, taskState));
+            StateEventHandler handler = _evtState;
+            if (handler != null)
+                handler(this, new StateEventArgs(task, taskState));
         }
         #endregion
     }
