@@ -147,6 +147,7 @@ namespace Branelor.CardioFileIO.Movie
             _videoCreator.Settings.OutputFrameRate = _props.FrameRate;
             _videoCreator.Settings.OutputSize = new Size(frameWidth, frameHeight);
 
+            _videoFrame?.Dispose();
             _videoFrame = new Bitmap(frameWidth, frameHeight);
         }
 
