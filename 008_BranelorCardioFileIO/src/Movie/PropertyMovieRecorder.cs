@@ -175,7 +175,7 @@ namespace Branelor.CardioFileIO.Movie {
             {
                 this.Notify = false;
                 {
-                    this.FileName = string.Copy(property.FileName);
+                    this.FileName = property.FileName == null ? null : string.Copy(property.FileName);
 
                     this.FrameRate = property.FrameRate;
                     this.From = property.From;
@@ -196,10 +196,11 @@ namespace Branelor.CardioFileIO.Movie {
         /// <returns></returns>
         public PropertyMovieRecorder DeepCopy() {
             PropertyMovieRecorder property = new PropertyMovieRecorder(this.mapParameter);
+            Boolean notifyTemp = this.Notify;
             this.Notify = false;
 
             {
-                property.FileName = string.Copy(this.FileName);
+                property.FileName = this.FileName == null ? null : string.Copy(this.FileName);
 
                 property.FrameRate = this.FrameRate;
                 property.From = this.From;
@@ -210,7 +211,7 @@ namespace Branelor.CardioFileIO.Movie {
                 property.Version = this.Version;
             }
 
-            this.Notify = true;
+            this.Notify = notifyTemp;
 
             return property;
         }
