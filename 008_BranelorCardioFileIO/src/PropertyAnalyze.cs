@@ -241,7 +241,9 @@ namespace Branelor.CardioFileIO
             PropertyAnalyze propertyAnalyze = new PropertyAnalyze();
             propertyAnalyze.Notify = false;
             propertyAnalyze.AveragerOn = AveragerOn;
+            propertyAnalyze.UnsubscribeEventsRecording(propertyAnalyze.mPropertyAnalyzeRecordingMonitoring);
             propertyAnalyze.mPropertyAnalyzeRecordingMonitoring = mPropertyAnalyzeRecordingMonitoring.DeepCopy();
+            propertyAnalyze.SubscribeEventsRecording(propertyAnalyze.mPropertyAnalyzeRecordingMonitoring);
             foreach (int num in GetRecordingIDs())
             {
                 propertyAnalyze.AddRecording(num, mPropertyAnalyzeRecordings[num].DeepCopy());
