@@ -488,6 +488,8 @@ namespace Branelor.CardioFileIO
     public void Read(XmlReader reader)
     {
       Notify = false;
+      try
+      {
       reader.Read();
       reader.IsStartElement();
       if (nameOfSection != reader.Name)
@@ -550,7 +552,11 @@ namespace Branelor.CardioFileIO
       {
         this.ElectrodeRecord = bool.Parse(reader.GetAttribute(str_ElectrodeRecord));
       }
-      Notify = true;
+      }
+      finally
+      {
+        Notify = true;
+      }
     }
 
     /// <summary>
