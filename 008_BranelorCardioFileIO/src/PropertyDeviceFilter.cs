@@ -167,7 +167,7 @@ namespace Branelor.CardioFileIO
 
                     else if ("HighPassFilterOrder" == reader.Name)
                         {
-                        this.HighPassFilterOrder = reader.ReadElementContentAsInt();
+                        this.HighPassFilterOrder = System.Xml.XmlConvert.ToInt32(reader.ReadString());
                         }
 
                     else if ("HighPassFilterCutOffFrequency" == reader.Name)
@@ -182,7 +182,7 @@ namespace Branelor.CardioFileIO
 
                     else if ("LowPassFilterOrder" == reader.Name)
                         {
-                        this.LowPassFilterOrder = reader.ReadElementContentAsInt();
+                        this.LowPassFilterOrder = System.Xml.XmlConvert.ToInt32(reader.ReadString());
                         }
 
                     else if ("LowPassFilterCutOffFrequency" == reader.Name)
