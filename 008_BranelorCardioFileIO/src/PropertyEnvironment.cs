@@ -223,8 +223,10 @@ namespace Branelor.CardioFileIO
             {
 
 
+            bool OldNotify = this.Notify;
             this.Notify = false;
-
+            try
+                {
             reader.Read();
             reader.IsStartElement();
 
@@ -284,7 +286,11 @@ namespace Branelor.CardioFileIO
                         }
                     }
                 }
-            this.Notify = true;
+                }
+            finally
+                {
+                this.Notify = OldNotify;
+                }
             }
 
         #endregion
