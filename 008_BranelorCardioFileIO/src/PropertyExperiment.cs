@@ -363,7 +363,10 @@ namespace Branelor.CardioFileIO
 
     public void Read(XmlReader reader)
     {
+      bool vNotify = Notify;
       Notify = false;
+      try
+      {
       while (reader.Read())
       {
         if (reader.IsStartElement())
@@ -418,7 +421,11 @@ namespace Branelor.CardioFileIO
         ExternalTriggerConfig.InitializeAvailableDigInBits(_availableDigInBits.ToList());
       }
 
-            Notify = true;
+      }
+      finally
+      {
+        Notify = vNotify;
+      }
     }
     #endregion
 
