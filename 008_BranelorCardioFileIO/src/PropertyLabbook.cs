@@ -222,7 +222,10 @@ namespace Branelor.CardioFileIO {
 		}
 		//--------------------------------------------
 		public void Read(System.Xml.XmlReader reader) {
-			Notify = false; Reset(); reader.Read();
+			bool lbNotify = Notify;
+			Notify = false;
+			try {
+			Reset(); reader.Read();
 			reader.IsStartElement();
 			if(fsKeyValue == reader.Name) {
 				string lsVersion = reader.GetAttribute("Version");
@@ -247,7 +250,9 @@ namespace Branelor.CardioFileIO {
 					if("Comment" == reader.Name)		fsComment = reader.ReadString();
 				}
 			}
-			Notify = true;
+			} finally { Notify = lbNotify; }
+			LastChangedValue = enValue.All;
+			NotifyParameterChange();
 		}
 	}
 }
