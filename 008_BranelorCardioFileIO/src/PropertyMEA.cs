@@ -129,6 +129,7 @@ namespace Branelor.CardioFileIO
         public PropertyMEA(int meaID, string neame, enLayout layout, string layoutPath)
         {
             MEAID = meaID;
+            Name = neame;
             LayoutPath = layoutPath;
             Layout = layout;
         }
@@ -224,6 +225,7 @@ namespace Branelor.CardioFileIO
                 mLayout = value;
                 string lay  = LayoutPath + mLayout.ToString() +".cfg";
 
+                UnregisterChannelChanges(new List<PropertyChannel>(Channels.Values));
                 Channels.Clear();
                 Load_MEA_Layout(lay);
 
@@ -496,7 +498,7 @@ namespace Branelor.CardioFileIO
             GridSpaceX = property.GridSpaceX;
             GridSpaceY = property.GridSpaceY;
             GridWidth = property.GridWidth;
-            Layout = property.Layout;
+            mLayout = property.Layout;
             LayoutPath = String.Copy(property.LayoutPath);
             MEAID = property.MEAID;
             Name = String.Copy(property.Name);
@@ -524,7 +526,8 @@ namespace Branelor.CardioFileIO
             property.GridSpaceX = this.GridSpaceX;
             property.GridSpaceY = this.GridSpaceY;
             property.GridWidth = this.GridWidth;
-            property.Layout = this.Layout;
+            property.mLayout = this.Layout;
+            property.RegisterChannelChanges(new List<PropertyChannel>(property.Channels.Values));
             property.LayoutPath = String.Copy(this.LayoutPath);
             property.MEAID = this.MEAID;
             property.Name = String.Copy(this.Name);
@@ -566,6 +569,7 @@ namespace Branelor.CardioFileIO
 
         public void Read(System.Xml.XmlReader reader)
         {
+            bool bNotify = this.Notify;
             this.Notify = false;
 
             UnregisterChannelChanges(new List<PropertyChannel>(Channels.Values));
@@ -633,7 +637,7 @@ namespace Branelor.CardioFileIO
             }
 
             RegisterChannelChanges(new List<PropertyChannel>(Channels.Values));
-            this.Notify = true;
+            this.Notify = bNotify;
             LastChangedValue = enValue.All;
             NotifyParameterChange();
         }
