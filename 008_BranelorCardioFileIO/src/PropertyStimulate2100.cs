@@ -268,6 +268,7 @@ namespace Branelor.CardioFileIO
             CurrentResolution = property.CurrentResolution;
             VoltageRange = property.VoltageRange;
             VoltageResolution = property.VoltageResolution;
+            MemorySizePerChannel = property.MemorySizePerChannel;
             LastChangedValue = enValue.All;
             Notify = notify;
             NotifyParameterChange();
@@ -294,6 +295,7 @@ namespace Branelor.CardioFileIO
             propertyStimulate2100.CurrentResolution = CurrentResolution;
             propertyStimulate2100.VoltageRange = VoltageRange;
             propertyStimulate2100.VoltageResolution = VoltageResolution;
+            propertyStimulate2100.MemorySizePerChannel = MemorySizePerChannel;
             propertyStimulate2100.Notify = true;
 
             return propertyStimulate2100;
@@ -356,28 +358,28 @@ namespace Branelor.CardioFileIO
                         case "CurrentRange":
                             if (Version >= 2)
                             {
-                                CurrentRange = reader.ReadElementContentAsLong();
+                                CurrentRange = XmlConvert.ToInt64(reader.ReadString());
                             }
 
                             break;
                         case "CurrentResolution":
                             if (Version >= 2)
                             {
-                                CurrentResolution = reader.ReadElementContentAsInt();
+                                CurrentResolution = XmlConvert.ToInt32(reader.ReadString());
                             }
 
                             break;
                         case "VoltageRange":
                             if (Version >= 2)
                             {
-                                VoltageRange = reader.ReadElementContentAsLong();
+                                VoltageRange = XmlConvert.ToInt64(reader.ReadString());
                             }
 
                             break;
                         case "VoltageResolution":
                             if (Version >= 2)
                             {
-                                VoltageResolution = reader.ReadElementContentAsInt();
+                                VoltageResolution = XmlConvert.ToInt32(reader.ReadString());
                             }
 
                             break;
