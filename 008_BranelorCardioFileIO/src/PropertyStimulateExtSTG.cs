@@ -441,7 +441,9 @@ namespace Branelor.CardioFileIO
 
         public void Read( XmlReader reader )
         {
+            bool notifyCurrent = Notify;
             Notify = false;
+            try {
             reader.Read();
             // skip to the start element
             reader.IsStartElement();
@@ -514,7 +516,9 @@ namespace Branelor.CardioFileIO
                     }
                 }
             }
-            Notify = true;
+            } finally {
+                Notify = notifyCurrent;
+            }
         }
         #endregion public methods
     }
