@@ -222,6 +222,7 @@ namespace Branelor.CardioFileIO {
 			CurrentResolution = property.CurrentResolution;
 			VoltageRange = property.VoltageRange;
 			VoltageResolution = property.VoltageResolution;
+			MemorySizePerChannel = property.MemorySizePerChannel;
 			LastChangedValue = enValue.All;
 			Notify = notify;
 			NotifyParameterChange();
@@ -247,6 +248,7 @@ namespace Branelor.CardioFileIO {
 			property.CurrentResolution = CurrentResolution;
 			property.VoltageRange = VoltageRange;
 			property.VoltageResolution = VoltageResolution;
+			property.MemorySizePerChannel = MemorySizePerChannel;
 			property.Notify = true;
 			return property;
 		}
@@ -267,13 +269,13 @@ namespace Branelor.CardioFileIO {
 					if("BCDDevice" == reader.Name) { BCDDevice = (int)Convert.ToInt32(reader.ReadString(), 16); } else 
 					if("SerialNumber" == reader.Name) { SerialNumber = reader.ReadString(); } else 
 					if("HardwareVersion" == reader.Name) { HardwareVersion = reader.ReadString(); } else if("FirmwareVersion" == reader.Name) { FirmwareVersion = reader.ReadString(); } else 
-					if("Stimulate" == reader.Name) { Stimulate = bool.Parse(reader.ReadString()); } else 
+					if("Stimulate" == reader.Name) { string lsStimulate = reader.ReadString(); if(reader.NodeType == XmlNodeType.Element && "Stimulate" == reader.Name) { lsStimulate = reader.ReadString(); } Stimulate = bool.Parse(lsStimulate); } else 
 					if("StgMode" == reader.Name) { StgMode = (enStgMode)Enum.Parse(typeof(enStgMode), reader.ReadString()); } else 
 					if("BlankingMode" == reader.Name) { BlankingMode = (enBlankingMode)Enum.Parse(typeof(enBlankingMode), reader.ReadString()); } else 
-					if("CurrentRange" == reader.Name && Version > 1) { CurrentRange = reader.ReadElementContentAsLong(); } else 
-					if("CurrentResolution" == reader.Name && Version > 1) { CurrentResolution = reader.ReadElementContentAsInt(); } else 
-					if("VoltageRange" == reader.Name && Version > 1) { VoltageRange = reader.ReadElementContentAsLong(); } else 
-					if("VoltageResolution" == reader.Name) { if(Version > 1) { VoltageResolution = reader.ReadElementContentAsInt(); } }
+					if("CurrentRange" == reader.Name && Version > 1) { CurrentRange = Int64.Parse(reader.ReadString()); } else 
+					if("CurrentResolution" == reader.Name && Version > 1) { CurrentResolution = int.Parse(reader.ReadString()); } else 
+					if("VoltageRange" == reader.Name && Version > 1) { VoltageRange = Int64.Parse(reader.ReadString()); } else 
+					if("VoltageResolution" == reader.Name) { if(Version > 1) { VoltageResolution = int.Parse(reader.ReadString()); } }
 				}
 			}
 			Notify = true;
