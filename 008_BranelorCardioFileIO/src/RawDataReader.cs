@@ -41,21 +41,34 @@ namespace Branelor.CardioFileIO
         public void FileOpen(string fileName)
         {
             m_hdr.Clear();
-            m_reader = new BinaryReader(File.OpenRead(fileName));
-            m_File = ReadFileProperty();
-            if (m_File.DataPos != -1)
+            if (m_reader != null)
             {
-                HashSet<long> visitedRecPos = new HashSet<long>();
-                visitedRecPos.Add(m_File.DataPos);
-                m_hdr.Add(ReadRecordingProperty(m_File.DataPos));
-                while (m_hdr[m_hdr.Count - 1].NextRecPos != -1)
+                m_reader.Close();
+                m_fileOpen = false;
+            }
+            m_reader = new BinaryReader(File.OpenRead(fileName));
+            try
+            {
+                m_File = ReadFileProperty();
+                if (m_File.DataPos != -1)
                 {
-                    if (!visitedRecPos.Add(m_hdr[m_hdr.Count - 1].NextRecPos))
+                    HashSet<long> visitedRecPos = new HashSet<long>();
+                    visitedRecPos.Add(m_File.DataPos);
+                    m_hdr.Add(ReadRecordingProperty(m_File.DataPos));
+                    while (m_hdr[m_hdr.Count - 1].NextRecPos != -1)
                     {
-                        throw new InvalidDataException("Recording chain refers back to an earlier recording.");
+                        if (!visitedRecPos.Add(m_hdr[m_hdr.Count - 1].NextRecPos))
+                        {
+                            throw new InvalidDataException("Recording chain refers back to an earlier recording.");
+                        }
+                        m_hdr.Add(ReadRecordingProperty(m_hdr[m_hdr.Count - 1].NextRecPos));
                     }
-                    m_hdr.Add(ReadRecordingProperty(m_hdr[m_hdr.Count - 1].NextRecPos));
                 }
+            }
+            catch
+            {
+                m_reader.Close();
+                throw;
             }
 
             m_fileOpen = true;
@@ -65,12 +78,20 @@ namespace Branelor.CardioFileIO
         {
             if (File.Exists(fileName))
             {
-                using (BinaryReader reader = m_reader = new BinaryReader(File.OpenRead(fileName)))
+                BinaryReader previousReader = m_reader;
+                try
                 {
-                    string version = ReadValueString("FIVersion=" , 50);
-                    int    guid    = ReadValueInt("GUID="      , 50);
-                    return new InfoFile(version.Replace("#", "").TrimEnd(' ', '\r', '\n'), guid);
-                }    
+                    using (BinaryReader reader = m_reader = new BinaryReader(File.OpenRead(fileName)))
+                    {
+                        string version = ReadValueString("FIVersion" , 50);
+                        int    guid    = ReadValueInt("GUID"      , 50);
+                        return new InfoFile(version.Replace("#", "").TrimEnd(' ', '\r', '\n'), guid);
+                    }
+                }
+                finally
+                {
+                    m_reader = previousReader;
+                }
             }
 
             return new InfoFile("", -1);
@@ -87,9 +108,17 @@ namespace Branelor.CardioFileIO
         {
             if (File.Exists(fileName))
             { 
-                using (BinaryReader reader = m_reader = new BinaryReader(File.OpenRead(fileName)))
+                BinaryReader previousReader = m_reader;
+                try
                 {
-                    return ReadFileProperty().Guid;
+                    using (BinaryReader reader = m_reader = new BinaryReader(File.OpenRead(fileName)))
+                    {
+                        return ReadFileProperty().Guid;
+                    }
+                }
+                finally
+                {
+                    m_reader = previousReader;
                 }
             }
 
@@ -180,7 +209,7 @@ namespace Branelor.CardioFileIO
                     m_nextSegPos = ReadInt64(50);
                     m_nextChPos  = ReadInt64(50);
                     m_curChPos   = ReadInt64(50);
-                    if (m_nextChPos == -1)
+                    if (m_nextChPos == -1 && read.ChID != chID)
                     {
                         return null;
                     }
