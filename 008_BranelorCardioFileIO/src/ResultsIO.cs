@@ -228,6 +228,8 @@ namespace Branelor.CardioFileIO
             FileInfo fileInfo = new FileInfo(fileName);
             FileStream fs = fileInfo.Open(FileMode.Create, FileAccess.ReadWrite);
             StreamWriter sw = new StreamWriter(fs, System.Text.Encoding.UTF8);
+            try
+            {
 
             string line = string.Empty;
             if(max              == true)
@@ -402,8 +404,12 @@ namespace Branelor.CardioFileIO
             }
 
             sw.Flush();
+            }
+            finally
+            {
             sw.Close();
             fs.Close();
+            }
             return;
         }
 
@@ -419,6 +425,8 @@ namespace Branelor.CardioFileIO
             FileInfo fileInfo = new FileInfo(fileName);
             FileStream fs = fileInfo.Open(FileMode.Create, FileAccess.ReadWrite);
             StreamWriter sw = new StreamWriter(fs, Encoding.UTF8);
+            try
+            {
 
             string line = "TimeStamp";
 
@@ -506,8 +514,12 @@ namespace Branelor.CardioFileIO
             }
 
             sw.Flush();
+            }
+            finally
+            {
             sw.Close();
             fs.Close();
+            }
 
             return;
         }
@@ -580,6 +592,8 @@ namespace Branelor.CardioFileIO
             FileInfo fileInfo = new FileInfo(fileName);
             FileStream fs = fileInfo.Open(FileMode.Create, FileAccess.ReadWrite);
             StreamWriter sw = new StreamWriter(fs, Encoding.UTF8);
+            try
+            {
 
             string line = "Recording;Dose [mol]";
 
@@ -610,11 +624,11 @@ namespace Branelor.CardioFileIO
             }
             if(qt                == true)
             {
-                line = line + ";QT Time;";
+                line = line + ";QT Time";
             }
             if(qtAmp                == true)
             {
-                line = line + ";QT Amp;";
+                line = line + ";QT Amp";
             }
             sw.WriteLine(line);
 
@@ -818,8 +832,12 @@ namespace Branelor.CardioFileIO
 
 
             sw.Flush();
+            }
+            finally
+            {
             sw.Close();
             fs.Close();
+            }
 
             return;
         }
@@ -832,6 +850,8 @@ namespace Branelor.CardioFileIO
             FileInfo fileInfo = new FileInfo(fileName);
             FileStream fs = fileInfo.Open(FileMode.Create, FileAccess.ReadWrite);
             StreamWriter sw = new StreamWriter(fs, Encoding.UTF8);
+            try
+            {
 
             string line = "Recording;Dose [mol]";
 
@@ -929,8 +949,12 @@ namespace Branelor.CardioFileIO
 
 
             sw.Flush();
+            }
+            finally
+            {
             sw.Close();
             fs.Close();
+            }
 
             return;
         }
