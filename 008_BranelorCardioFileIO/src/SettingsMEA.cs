@@ -143,6 +143,7 @@ namespace Branelor.CardioFileIO
       MoviePropagation    = property.MoviePropagation.DeepCopy();
       StimulateExtStg     = property.StimulateExtStg.DeepCopy();
       Stimulate2100       = property.Stimulate2100.DeepCopy();
+      StimulationTool     = property.StimulationTool.DeepCopy();
       LastChangedValue    = enValue.All;
 
       Notify = notify;
@@ -167,6 +168,7 @@ namespace Branelor.CardioFileIO
       s.MoviePropagation    = MoviePropagation.DeepCopy();
       s.StimulateExtStg     = StimulateExtStg.DeepCopy();
       s.Stimulate2100       = Stimulate2100.DeepCopy();
+      s.StimulationTool     = StimulationTool.DeepCopy();
       s.Notify = true;
       return s;
     }

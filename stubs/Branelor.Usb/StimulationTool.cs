@@ -41,6 +41,14 @@ namespace Branelor.StimulationTool
             if (reader.IsEmptyElement) return;
             while (reader.Read() && !(reader.NodeType == XmlNodeType.EndElement && reader.Name == ElementName)) { }
         }
+
+        /// <summary>
+        /// A copy of these settings.
+        /// </summary>
+        public SettingsStimulationTool DeepCopy()
+        {
+            return new SettingsStimulationTool { Version = Version };
+        }
     }
     /// <summary>
     /// A point of a stimulus pattern: how long (µs) a value holds.
