@@ -47,7 +47,6 @@ namespace Branelor.DataStream
         Single = 9,
         Double = 10,
         String = 11,
-        None = Undefined,
         Int16 = Short,
         Int32 = Int,
         UInt16 = UShort,

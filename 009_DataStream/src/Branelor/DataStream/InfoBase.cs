@@ -120,7 +120,7 @@ namespace Branelor.DataStream
         {
             switch (type)
             {
-                case enRawDataType.None:
+                case enRawDataType.Undefined:
                     {
                         return -1;
                     }
