@@ -61,6 +61,11 @@ namespace Branelor.DataStream
             if (rightFromIndex <= rightToIndex)
             {
                 Dictionary<int, DataChunk<T>> cutDatas = this.CopyData(rightFromIndex, rightToIndex);
+                foreach (int key in cutDatas.Keys.ToList())
+                {
+                    DataChunk<T> c = cutDatas[key];
+                    cutDatas[key] = new DataChunk<T>(c.ID, c.TimeStamp + rightFromIndex * tick, c.Last, c.Data);
+                }
 
                 tmp = new RawDataPacket<T>(this.From + rightFromIndex * tick, this.From + (rightToIndex + 1) * tick, cutDatas);
             }
