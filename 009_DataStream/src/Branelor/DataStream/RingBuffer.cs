@@ -82,11 +82,13 @@ namespace Branelor.DataStream
                 readIndex = 0;
                 fromTimeStamp = 0;
                 toTimeStamp = 0;
+                cachedChunk = null;
             }
         }
      
         public void Write(DataChunk<T> chunk)
         {
+            NewDataEventArgs args;
             lock (syncRoot)
             {
                 chunks[writeIndex] = chunk;
@@ -107,9 +109,11 @@ namespace Branelor.DataStream
                     fromTimeStamp = chunks[0].TimeStamp;
 
                 toTimeStamp = chunk.TimeStamp + (chunk.Data.Length * Tick) - Tick;
+                args = new NewDataEventArgs(fromTimeStamp, toTimeStamp);
             }
-            if (newDataHandler != null)
-                newDataHandler(this, new NewDataEventArgs(fromTimeStamp, toTimeStamp));
+            NewDataEventHandler handler = newDataHandler;
+            if (handler != null)
+                handler(this, args);
         }
 
         public DataChunk<T> GetCurrentChunk()
@@ -141,9 +145,9 @@ namespace Branelor.DataStream
 
         public T[] Read(long from, long to) 
         { 
-            if (from >= fromTimeStamp && to <= toTimeStamp)
+            lock (syncRoot)
             {
-                lock (syncRoot)
+                if (from >= fromTimeStamp && to <= toTimeStamp)
                 {
                     int len = (int)((to - from) / Tick);
                     T[] data = new T[len];
