@@ -106,7 +106,9 @@ internal sealed class DeflateHelpers
                 if (storedRemaining > 0)
                 {
                     int length = Math.Min(count, storedRemaining);
+                    long before = reader.position;
                     reader.ReadBytes(buffer, offset, length);
+                    length = (int)((reader.position - before) >> 3);
                     window.Write(buffer, offset, length);
                     storedRemaining -= length;
                     count -= length;
