@@ -130,8 +130,10 @@ namespace Branelor.DigitalEventTool
 
         public void Initialize( int digitalBits )
         {
-            // Empties the dictionary directly, so no remove events are raised here and output
-            // entities are left untouched.
+            // Empties the dictionary directly, so no remove events are raised here. The matching
+            // output entities are removed along with it.
+            foreach( int key in this.myEventDefinitions.Keys )
+                this.OutputStreamEvent.Entities.Remove( key );
             this.myEventDefinitions.Clear();
             this.DigitalBits = digitalBits;
         }
@@ -176,7 +178,9 @@ namespace Branelor.DigitalEventTool
 
         public void RemoveInputStream()
         {
+            this.InputStreamDigital.EvtEntities -= this.InputStreamDigital_EvtEntities;
             this.InputStreamDigital = new InfoStreamAnalog();
+            this.InputStreamDigital.EvtEntities += this.InputStreamDigital_EvtEntities;
             // Guid.Empty leaves the output stream with no source stream.
             this.OutputStreamEvent.SourceStream = Guid.Empty;
         }
