@@ -281,6 +281,7 @@ namespace WelviNia
 
             this.StopRecordingWhenFinished = false;
             this.RecordingToReplay = recording;
+            this.DispatchingROIRecording = recording;
 
 			this.Streams.Clear();
             RegionsOfInterest = rois.Select(roi => (roi, streams)).ToList();
@@ -499,6 +500,7 @@ namespace WelviNia
             this.DispatchingROIRecording = recording;
             this.RegionsOfInterest = rois;
 
+            IsPlaying = true;
             this.ThdDispatch = new Thread(DataPump);
             ThdDispatch.Start();
         }
