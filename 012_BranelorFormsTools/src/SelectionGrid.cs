@@ -419,9 +419,9 @@ namespace Branelor.FormsTools
         {
             // a List of Tuple pairs an index position on the grid and a label to be displayed.
             List<Tuple<Point, string>> gridPositions = new List<Tuple<Point, string>>();
-            for (int n = 0; n < columns; n++)
+            for (int n = 1; n <= columns; n++)
             {
-                for (int m = 0; m < rows; m++)
+                for (int m = 1; m <= rows; m++)
                 {
                     // here, every element is considered present; no electrode labels to be displayed.
                     gridPositions.Add(Tuple.Create(new Point(n, m), string.Empty));
@@ -500,7 +500,7 @@ namespace Branelor.FormsTools
                         raElement.backgroundColor = UnselectedElementColor;
                         int x = 0;
                         // interactiveBorderGap is the distance between electrodes and the inactive area
-                        int y = InteractiveBorderGap + row * ElementSize.Width;
+                        int y = InteractiveBorderGap + row * ElementSize.Height;
                         raElement.rectangle = new Rectangle(x, y, ElementSize.Width, ElementSize.Height);
                         grid.Add(new Point(0, row), raElement);
                     }
@@ -641,13 +641,41 @@ namespace Branelor.FormsTools
                 foreach (KeyValuePair<Point, GridElement> element in grid)
                 {
                     // if the panel hosting the SelectionGrid gets resized, the size of the grid elements needs to be recalculated
-                    int x = (element.Key.X - 1) * ElementSize.Width;
-                    int y = (element.Key.Y - 1) * ElementSize.Height;
-                    element.Value.rectangle = new Rectangle(x, y, ElementSize.Width, ElementSize.Height);
+                    element.Value.rectangle = ElementRectangle(element.Key, element.Value.type);
+                }
+                foreach (KeyValuePair<Point, GridElement> element in grid_disabled)
+                {
+                    element.Value.rectangle = ElementRectangle(element.Key, element.Value.type);
                 }
                 this.Invalidate();
             }
             base.OnSizeChanged(e);
+        }
+
+        private Rectangle ElementRectangle(Point key, enType type)
+        {
+            int x, y;
+            if (type == enType.RowElement)
+            {
+                x = 0;
+                y = InteractiveBorderGap + key.Y * ElementSize.Height;
+            }
+            else if (type == enType.ColumnElement)
+            {
+                x = InteractiveBorderGap + key.X * ElementSize.Width;
+                y = 0;
+            }
+            else if (InteractiveBorder)
+            {
+                x = 1 + InteractiveBorderGap + key.X * ElementSize.Width;
+                y = 1 + InteractiveBorderGap + key.Y * ElementSize.Height;
+            }
+            else
+            {
+                x = 1 + (key.X - 1) * ElementSize.Width;
+                y = 1 + (key.Y - 1) * ElementSize.Height;
+            }
+            return new Rectangle(x, y, ElementSize.Width, ElementSize.Height);
         }
 
         /// <summary>
@@ -725,7 +753,10 @@ namespace Branelor.FormsTools
             // issue grid element entered positions, both for enabled (i.e. white) and disabled (i.e. grey) grid elements
             if (LocationInSelectionGridElements(e.Location))
             {
-                wasNotified = true;
+                if (LocationInGrid(e.Location))
+                {
+                    wasNotified = true;
+                }
                 if (LocationInGrid(e.Location) && EvtMouseEnterGridElement != null)
                 {
                     EvtMouseEnterGridElement(new MousePositionEventArgs(grid[position].type, position));
@@ -770,6 +801,7 @@ namespace Branelor.FormsTools
                 {
                     EvtMouseLeaveGridElement(new EventArgs());
                 }
+                wasNotified = false;
             }
         }
 
@@ -797,7 +829,7 @@ namespace Branelor.FormsTools
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
-            if (EnableSelection)
+            if (EnableSelection && e.Button == MouseButtons.Left)
             {
                 isLeftDown = true;
                 startPoint = e.Location;
@@ -815,7 +847,7 @@ namespace Branelor.FormsTools
         protected override void OnMouseUp(MouseEventArgs e)
         {
             base.OnMouseUp(e);
-            if (EnableSelection)
+            if (EnableSelection && e.Button == MouseButtons.Left)
             {
                 Point leftTopPosition = new Point();
                 Point rightBottomPosition = new Point();
@@ -890,7 +922,10 @@ namespace Branelor.FormsTools
                         if (gridElement.Value.type == enType.GridElement)
                         {
                             Rectangle r = new Rectangle(gridElement.Value.rectangle.X, gridElement.Value.rectangle.Y, gridElement.Value.rectangle.Width - 2, gridElement.Value.rectangle.Height - 2);
-                            g.FillRectangle(new SolidBrush(gridElement.Value.backgroundColor), r);
+                            using (SolidBrush fill = new SolidBrush(gridElement.Value.backgroundColor))
+                            {
+                                g.FillRectangle(fill, r);
+                            }
                             if (GridBorder)
                             {
                                 g.DrawRectangle(pen, gridElement.Value.rectangle);
@@ -937,7 +972,10 @@ namespace Branelor.FormsTools
                     {
                         if (gridElement.Value.type == enType.GridElement)
                         {
-                            g.FillRectangle(new SolidBrush(gridElement.Value.backgroundColor), gridElement.Value.rectangle);
+                            using (SolidBrush fill = new SolidBrush(gridElement.Value.backgroundColor))
+                            {
+                                g.FillRectangle(fill, gridElement.Value.rectangle);
+                            }
                         }
                     }
                 }
@@ -960,7 +998,10 @@ namespace Branelor.FormsTools
                             int width = gridElement.Value.rectangle.Width - 1;
                             int height = gridElement.Value.rectangle.Height - 1;
                             Rectangle forEllipse = new Rectangle(xOrigin, yOrigin, width, height); // define circle element
-                            g.FillEllipse(new SolidBrush(gridElement.Value.backgroundColor), forEllipse); // decide type of element: circle
+                            using (SolidBrush fill = new SolidBrush(gridElement.Value.backgroundColor))
+                            {
+                                g.FillEllipse(fill, forEllipse); // decide type of element: circle
+                            }
                             if (GridBorder) { g.DrawEllipse(pen, forEllipse); } // define border: circle
                             // electrode labels for gridElement 
                             if (LabelsOnElectrodeVisible && gridElement.Value.label != string.Empty)
@@ -969,13 +1010,20 @@ namespace Branelor.FormsTools
                             }
                         }
                     }
+                    font.Dispose();
+                    brush.Dispose();
+                    format.Dispose();
                 }
                 #endregion circles
                 if (selectionInProgress)
                 {
                     g.DrawRectangle(DragRectangleFrame, dragRectangle);
-                    g.FillRectangle(new SolidBrush(DragRectangleColor), dragRectangle);
+                    using (SolidBrush fill = new SolidBrush(DragRectangleColor))
+                    {
+                        g.FillRectangle(fill, dragRectangle);
+                    }
                 }
+                pen.Dispose();
             }
         }
 
