@@ -91,7 +91,12 @@ internal sealed class Inflater
             if (blockType == 8) {
                 if (storedRemaining > 0) {
                     int chunk = Math.Min(count, storedRemaining);
+                    long before = bitReader.BitPosition;
                     bitReader.ReadBytes(buffer, offset, chunk);
+                    chunk = (int)((bitReader.BitPosition - before) >> 3);
+                    if (chunk <= 0) {
+                        throw new EndOfStreamException();
+                    }
                     window.Write(buffer, offset, chunk);
                     storedRemaining -= chunk;
                     count -= chunk;
