@@ -72,6 +72,7 @@ namespace IxvoVex
                     legendTextWidth = actualLegendTextWidth;
                 }
             }
+            fontLegend.Dispose();
 
             int width2 = 30 + legendTextWidth + 5;
             int height = property.MapHeight;
@@ -82,7 +83,7 @@ namespace IxvoVex
             Bitmap bitmap = new Bitmap(width2, height);
             using (Graphics g = Graphics.FromImage(bitmap))
             {
-                g.FillRectangle(new SolidBrush(property.BackColor), new Rectangle(0, 0, width2, height));
+                using (SolidBrush backBrush = new SolidBrush(property.BackColor)) { g.FillRectangle(backBrush, new Rectangle(0, 0, width2, height)); }
 
                 DrawColorRectangle(property.CustomMapColors.ColorPalette(property.ColorMap, property.ColorMapInvert), colorRectangle.Location, colorRectangle.Size, g);
                 DrawLegend(legendValuesDictionary, legendTextRectangle.Location, legendTextRectangle.Size, g);
@@ -107,6 +108,7 @@ namespace IxvoVex
                     int colorMapOffset = (int)Math.Round((double)(mapSize.Height - 1 - j) * (colorMapPalette.Count - 1) / (mapSize.Height - 1), MidpointRounding.AwayFromZero);
                     Pen pen = new Pen(colorMapPalette[colorMapOffset], 1);
                     graphics.DrawLine(pen, new Point(startPoint.X, startPoint.Y + j), new Point(startPoint.X + mapSize.Width, startPoint.Y + j));
+                    pen.Dispose();
                 }
             }
         }
@@ -126,6 +128,7 @@ namespace IxvoVex
             var difference = legendValuesDictionary.Keys.Max() - legendValuesDictionary.Keys.Min();
             SolidBrush solidBrush = new SolidBrush(Color.Black);
             Pen pen = new Pen(Color.Black, 1);
+            Font fontLabel = new Font(FontFamily.GenericSansSerif, 10);
 
             foreach (var legendValue in legendValuesDictionary)
             {
@@ -135,8 +138,12 @@ namespace IxvoVex
                 graphics.DrawLine(pen, new Point(tickx + 1, ticky), new Point(tickx + ColorMapWidth / 4, ticky));
                 tickx += ColorMapWidth / 4;
 
-                graphics.DrawString(legendValue.Value, new Font(FontFamily.GenericSansSerif, 10), solidBrush, tickx, ticky, sf);
+                graphics.DrawString(legendValue.Value, fontLabel, solidBrush, tickx, ticky, sf);
             }
+            fontLabel.Dispose();
+            pen.Dispose();
+            solidBrush.Dispose();
+            sf.Dispose();
         }
 
         private static string ToString(double value, IMapParameter property)
