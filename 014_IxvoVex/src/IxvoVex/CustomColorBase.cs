@@ -48,6 +48,7 @@ namespace IxvoVex
             }
             catch (Exception)
             {
+                customColor = null;
             }
 
             return customColor;
