@@ -176,6 +176,7 @@ namespace IxvoVex
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 		}
 
