@@ -57,6 +57,10 @@ namespace IxvoVex
 
 		private static double GetGradientX(double[,] rowValues, int index, int row, int totalLength)
 		{
+			if (totalLength < 2)
+			{
+				return 0;
+			}
 			switch (index)
 			{
 				case 0:
@@ -74,6 +78,10 @@ namespace IxvoVex
 
 		private static double GetGradientY(double[,] colValues, int index, int col, int totalLength)
 		{
+			if (totalLength < 2)
+			{
+				return 0;
+			}
 			switch (index)
 			{
 				case 0:
