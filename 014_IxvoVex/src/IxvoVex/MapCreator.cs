@@ -217,13 +217,16 @@ namespace IxvoVex
 
         public void ShowLayout()
         {
-            long manTmp = maxTimeStamp;
-            long minTmp = minTimeStamp;
+            lock (queue)
+            {
+                long manTmp = maxTimeStamp;
+                long minTmp = minTimeStamp;
 
-            MapCreatorProperty(minTmp, manTmp);
-            mapGenerator.RebuildFromPoints();
-            NotifyNewMap(0, Property.Min, Property.Max);
-            NotifyNewLegend();
+                MapCreatorProperty(minTmp, manTmp);
+                mapGenerator.RebuildFromPoints();
+                NotifyNewMap(0, Property.Min, Property.Max);
+                NotifyNewLegend();
+            }
         }
 
         public int GetOptimalScaleSize(int outputMapWidth, int outputMapHeight)
@@ -236,9 +239,12 @@ namespace IxvoVex
         {           
             while (On)
             {
-                MapCreatorProperty(minTimeStamp, maxTimeStamp);
-                NotifyNewMap(timeStamp, mmin, mmax);
-                NotifyNewLegend();
+                lock (queue)
+                {
+                    MapCreatorProperty(minTimeStamp, maxTimeStamp);
+                    NotifyNewMap(timeStamp, mmin, mmax);
+                    NotifyNewLegend();
+                }
                 break;
             }
         }       
@@ -308,7 +314,10 @@ namespace IxvoVex
                     finish = true;
                 Thread.Sleep(50);
             }
-            queue.Clear();
+            lock (queue)
+            {
+                queue.Clear();
+            }
         }
 
         private void CreateMap(MapSnapshot data)
