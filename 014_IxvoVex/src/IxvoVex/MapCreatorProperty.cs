@@ -802,6 +802,8 @@ namespace IxvoVex
 			this.MaskMissingData = property.MaskMissingData;
 			this.BackColor = property.BackColor;
 			this.Notify = notify;
+			if (Notify)
+				this.EvtReset?.Invoke(new ResetEventArgs(this));
 			this.Notify = prevNotify;
 		}
 
@@ -809,6 +811,7 @@ namespace IxvoVex
 		{
 			MapCreatorProperty clone = new MapCreatorProperty(this.MapParameter.Parameter);
 
+			bool prevNotify = this.Notify;
 			this.Notify = false;
 			clone.Arrow = this.Arrow;
 			clone.ColorMap = this.ColorMap;
@@ -846,7 +849,7 @@ namespace IxvoVex
 			clone.DrawOuterRegion = this.DrawOuterRegion;
 			clone.MaskMissingData = this.MaskMissingData;
 			clone.BackColor = this.BackColor;
-			this.Notify = true;
+			this.Notify = prevNotify;
 			return clone;
 		}
 
