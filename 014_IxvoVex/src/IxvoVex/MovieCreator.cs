@@ -89,9 +89,10 @@ namespace IxvoVex
 
         private void OnState(MovieCreator.enTask task, MovieCreator.enTaskState taskState)
         {
-            if (this.stateHandler != null)
+            StateEventHandler handler = this.stateHandler;
+            if (handler != null)
             {
-                this.stateHandler(this, new MovieCreator.StateEventArgs(task, taskState));
+                handler(this, new MovieCreator.StateEventArgs(task, taskState));
             }
         }
 
