@@ -59,7 +59,7 @@ namespace IxvoVex
         public MovieProperty DeepCopy()
         {
             MovieProperty property = new MovieProperty(this.mapParameter);
-            this.Notify = false;
+            property.Notify = false;
             property.Compression = this.Compression;
             property.FileName = (this.FileName == null) ? null : string.Copy(this.FileName);
             property.FrameRate = this.FrameRate;
@@ -69,7 +69,7 @@ namespace IxvoVex
             property.SampleInterval = this.SampleInterval;
             property.To = this.To;
             property.Version = this.Version;
-            this.Notify = true;
+            property.Notify = true;
             return property;
         }
 
