@@ -579,6 +579,7 @@ internal class MapRenderer
 		using (Graphics graphic = Graphics.FromImage(bitmap))
 		{
 			this.DrawBackground(layout, colorLayer, graphic);
+			colorLayer.Dispose();
 			if (this.ShowGrid)
 			{
 				this.DrawGridMask(this.occupied, this.GridColor, layout.Origin, graphic);
@@ -778,9 +779,13 @@ internal class MapRenderer
 				break;
 			}
 		}
-		StringFormat stringFormat = new StringFormat();
-		stringFormat.Alignment = StringAlignment.Center;
-		graphics.DrawString(text, new Font(FontFamily.GenericSansSerif, 10f), new SolidBrush(Color.Black), (float)x, (float)y, stringFormat);
+		using (StringFormat stringFormat = new StringFormat())
+		using (Font font = new Font(FontFamily.GenericSansSerif, 10f))
+		using (SolidBrush solidBrush = new SolidBrush(Color.Black))
+		{
+			stringFormat.Alignment = StringAlignment.Center;
+			graphics.DrawString(text, font, solidBrush, (float)x, (float)y, stringFormat);
+		}
 	}
 
 	private void DrawGridMask(bool[,] cells, Color color, Point spacing, Graphics graphics)
@@ -977,6 +982,16 @@ internal class MapRenderer
 		int half = (int)Math.Round((double)size / 2, MidpointRounding.AwayFromZero);
 		int x = origin.X + spacing.X * record.Start - half;
 		int y = origin.Y + spacing.Y * record.Length - half;
+		if (this.ShiftCells)
+		{
+			x -= spacing.X;
+			y -= spacing.Y;
+			if (this.CellSize % 2 == 0 || this.PadBorder)
+			{
+				x--;
+				y--;
+			}
+		}
 		Rectangle rectangle = new Rectangle(x, y, size, size);
 		graphics.DrawEllipse(new Pen(Color.Black, 2f), rectangle);
 		graphics.FillEllipse(new SolidBrush(Color.Black), rectangle);
@@ -1014,8 +1029,9 @@ internal class MapRenderer
 			}
 			string str = keyValuePair.Value.Label;
 			using (SolidBrush solidBrush = new SolidBrush(color))
+			using (Font font = new Font(FontFamily.GenericSansSerif, 10f))
 			{
-				graphics.DrawString(str, new Font(FontFamily.GenericSansSerif, 10f), solidBrush, (float)x, (float)y, stringFormat);
+				graphics.DrawString(str, font, solidBrush, (float)x, (float)y, stringFormat);
 			}
 		}
 	}
@@ -1051,7 +1067,10 @@ internal class MapRenderer
 							y--;
 						}
 					}
-					graphics.DrawString(str, new Font(FontFamily.GenericSansSerif, 10f), solidBrush, (float)x, (float)y, stringFormat);
+					using (Font font = new Font(FontFamily.GenericSansSerif, 10f))
+					{
+						graphics.DrawString(str, font, solidBrush, (float)x, (float)y, stringFormat);
+					}
 				}
 			}
 		}
