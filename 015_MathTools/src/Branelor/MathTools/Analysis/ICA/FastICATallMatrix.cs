@@ -54,7 +54,7 @@ namespace Branelor.MathTools.Analysis.ICA
             demixingMatrix = C.TransposeAndMultiply(demixingMatrix);
             result.DemixingMatrix = demixingMatrix;
 
-            Matrix<double> mixingMatrix = result.DemixingMatrix.Inverse();
+            Matrix<double> mixingMatrix = result.DemixingMatrix.PseudoInverse();
             result.MixingMatrix = mixingMatrix;
             if(token.IsCancellationRequested)
             {
@@ -82,6 +82,16 @@ namespace Branelor.MathTools.Analysis.ICA
 
         }
 
+        private TallMatrix ComponentBuffer(TallMatrix matrix, int components)
+        {
+            TallMatrix buffer = new TallMatrix();
+            foreach(Matrix<double> mat in matrix.GetMatrices())
+            {
+                buffer.Append(DenseMatrix.Create(mat.RowCount, components, 0.0d));
+            }
+            return buffer;
+        }
+
         /// <summary>
         /// Estimates the solution (equation-space)
         /// </summary>
@@ -104,16 +114,16 @@ namespace Branelor.MathTools.Analysis.ICA
             Matrix<double> A = Matrix<double>.Build.Dense(components, components);
 
             // Cache column wise mean
-            Vector<double> GDashSum = DenseVector.Create(W.ColumnCount, 0.0d);
+            Vector<double> GDashSum = DenseVector.Create(components, 0.0d);
             bool converged = false;
             this.hasConverged = false;
             this.numIterations = 0;
 
             // Cache these matrices as this may be used over and over
-            TallMatrix temp = this.DiagonalMatrix(matrix);
-            TallMatrix squared = this.DiagonalMatrix(matrix);
+            TallMatrix temp = this.ComponentBuffer(matrix, components);
+            TallMatrix squared = this.ComponentBuffer(matrix, components);
 
-            Matrix<double> squaredProduct = DenseMatrix.Create(matrix.ColumnCount, matrix.ColumnCount, 0.0);
+            Matrix<double> squaredProduct = DenseMatrix.Create(matrix.ColumnCount, components, 0.0);
             while(!converged)
             {
                 if(token.IsCancellationRequested)
