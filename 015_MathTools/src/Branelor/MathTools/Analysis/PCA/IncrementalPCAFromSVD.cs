@@ -32,6 +32,10 @@ namespace Branelor.MathTools.Analysis.PCA
         public void BeginBatch(int dataColumns)
         {
             mean = DenseVector.Create(dataColumns, 0);
+            n = 0;
+            m = 0;
+            D = null;
+            V = null;
         }
 
         public void EndBatch()
