@@ -151,7 +151,13 @@ namespace Branelor.MathTools.Analysis
 
             if (timeStamps2.Count == 0)
             {
-                return new Alignment(JitterHandling,0);
+                timeStamps1.Sort();
+                var unmatched = new Alignment(JitterHandling, timeStamps1.Count);
+                for (var i = 0; i < timeStamps1.Count; i++)
+                {
+                    unmatched.AddNonMatchedSpike(new Spike(i, timeStamps1[i]));
+                }
+                return unmatched;
             }
 
             var referenceSpikes = timeStamps1;
