@@ -653,12 +653,12 @@ namespace Branelor.MathTools.Clustering {
 
                 if (indices.DudaHart < 4 && indices.Hartigan < 4)
                 {
-                    return (int)((weightCH * indices.CalinskiHarabasz) + (weightDudaHartFewClusters * indices.DudaHart) +
-                        (weightHartiganFewClusters * indices.Hartigan));
+                    return (int)((weightCH * (indices.CalinskiHarabasz ?? 0)) + (weightDudaHartFewClusters * (indices.DudaHart ?? 0)) +
+                        (weightHartiganFewClusters * (indices.Hartigan ?? 0)));
                 }
 
-                return (int)((weightDudaHart * indices.DudaHart) +
-                    (weightHartigan * indices.Hartigan) + (weightPseudot2 * indices.Pseudot2));
+                return (int)((weightDudaHart * (indices.DudaHart ?? 0)) +
+                    (weightHartigan * (indices.Hartigan ?? 0)) + (weightPseudot2 * (indices.Pseudot2 ?? 0)));
             }
 
             System.Collections.Generic.Dictionary<string, int> indexClusterNumbers;
