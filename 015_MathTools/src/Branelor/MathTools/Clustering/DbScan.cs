@@ -54,7 +54,7 @@ namespace Branelor.MathTools.Clustering
                     ++clusterId;
                 }
             }
-            int cls = points.OrderBy(k => k.ClusterId).Last().ClusterId;
+            int cls = points.Count == 0 ? 0 : points.OrderBy(k => k.ClusterId).Last().ClusterId;
             List<List<DataPoint>> res = new List<List<DataPoint>>();
             if (cls < 1) return res;
             for (int i = 0; i < cls; i++)
