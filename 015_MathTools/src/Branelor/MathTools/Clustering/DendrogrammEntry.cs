@@ -95,7 +95,7 @@ namespace Branelor.MathTools.Clustering
         /// <returns>Hash.</returns>
         public int GetHashCode(DendrogramEntry obj)
         {
-            return obj.GetHashCode();
+            return obj.NodeID.GetHashCode() ^ (obj.ContainedFirstNode ^ obj.ContainedSecondNode).GetHashCode();
         }
     }
 }
