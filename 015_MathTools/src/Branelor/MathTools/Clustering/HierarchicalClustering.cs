@@ -43,7 +43,7 @@ namespace Branelor.MathTools.Clustering
             var idxX = 0;
             while (idxX < nodesListX.Count)
             {
-                if (nodesListX[idxX].Distance - nodesListX[idxX].Distance > epsDist)
+                if (Math.Abs(nodesListX[idxX].Distance - nodesListY[idxX].Distance) > epsDist)
                 {
                     return false;
                 }
@@ -83,6 +83,11 @@ namespace Branelor.MathTools.Clustering
 
             List<LeafeLabelNodeEntry> nodesListX = HierarchicalClustering.RelabelInternalNodesToLeafeLabels(denX);
             List<LeafeLabelNodeEntry> nodesListY = HierarchicalClustering.RelabelInternalNodesToLeafeLabels(denY);
+
+            if (nodesListX.Count != nodesListY.Count)
+            {
+                return false;
+            }
 
             Dictionary<int[], double> dict = new Dictionary<int[], double>(eq);
             foreach (LeafeLabelNodeEntry item in nodesListX)
