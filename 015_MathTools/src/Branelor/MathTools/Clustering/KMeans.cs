@@ -163,7 +163,11 @@ namespace Branelor.MathTools.Clustering
                 //now calculate the new centroid for each cluster
                 foreach (var key in newmeans)
                 {
-                    key.Value.Divide(nearest.Count(m => m == key.Key), key.Value);
+                    int count = nearest.Count(m => m == key.Key);
+                    if (count > 0)
+                        key.Value.Divide(count, key.Value);
+                    else
+                        this.Clusters[key.Key].Centroid.CopyTo(key.Value);
                 }
 
                 // Tick the algorithm (if we want to iterate more than that)
