@@ -103,6 +103,7 @@ namespace Branelor.MathTools
             foreach (var target in targets)
             {
                 results.Add(target, new List<int>());
+                if (!nodes[target].Visited) continue;
 
                 var curNode2 = target;//en sondaki target
                 while (curNode2 != startNode)
