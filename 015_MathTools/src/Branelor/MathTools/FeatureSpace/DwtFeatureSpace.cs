@@ -45,8 +45,12 @@ namespace Branelor.MathTools.FeatureSpace
             this._wavelet = wavelet;
         }
 
-        public void AddDataMatrix(Matrix<double> data) =>
-            this._signalSpace = this._signalSpace == null ? data : this._signalSpace.Append(data);
+        public void AddDataMatrix(Matrix<double> data)
+        {
+            this._signalSpace = this._signalSpace == null ? data : this._signalSpace.Stack(data);
+            this._matrix = null;
+            this._discriminantDimensions = null;
+        }
 
         public void CalcFeatureSpace()
         {
@@ -127,7 +131,7 @@ namespace Branelor.MathTools.FeatureSpace
                 this._discriminantDimensions = calcKolmogorovSmirnovTest(this._matrix);
             }
 
-            var dimensions = dimension < this._signalSpace.ColumnCount ? dimension : this._signalSpace.ColumnCount;
+            var dimensions = dimension < this._matrix.ColumnCount ? dimension : this._matrix.ColumnCount;
             var result = this._discriminantDimensions.GetRange(0, dimensions).Select(pair => pair.Column);
 
             var result2 = DiscreteWaveletTransform.Forward(
