@@ -31,7 +31,7 @@ namespace Branelor.MathTools.FeatureSpace
 
         public void AddDataMatrix(Matrix<double> data)
         {
-            this._signalSpace = this._signalSpace == null ? data : this._signalSpace.Append(data);
+            this._signalSpace = this._signalSpace == null ? data : this._signalSpace.Stack(data);
         }
 
         public void CalcFeatureSpace()
