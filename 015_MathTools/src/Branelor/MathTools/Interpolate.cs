@@ -79,8 +79,8 @@ namespace Branelor.MathTools
 
             double[,] result = new double[outHeight, outWidth];
 
-            int inYstep = outHeight / (inHeight - 1);
-            int inXstep = outWidth / (inWidth - 1);
+            double inYstep = (double)outHeight / (inHeight - 1);
+            double inXstep = (double)outWidth / (inWidth - 1);
 
             for (int y = 0; y < outWidth; ++y)
             {
@@ -156,7 +156,7 @@ namespace Branelor.MathTools
                     int x = interpolate[i].X - data[j].X;
                     int y = interpolate[i].Y - data[j].Y;
 
-                    int res = (int)Math.Sqrt(x * x + y * y);
+                    int res = x * x + y * y;
                     distMatrix.Add(res);
                     if (res < minDist)
                     {
