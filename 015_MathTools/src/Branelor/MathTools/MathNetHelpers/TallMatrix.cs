@@ -559,6 +559,12 @@ namespace Branelor.MathTools.MathNetHelpers {
                 var w = svd.W;
                 w.SetDiagonal(w.Diagonal().Select(v => 1.0 / Math.Sqrt(v)).ToArray());
                 whiteningMatrix = whiteningMatrix.Multiply(w);
+                var means = ColumnMeans();
+                var result = new TallMatrix();
+                foreach (var m in matrixList) {
+                    result.Append(m.SubtractColumnVector(means).Multiply(whiteningMatrix));
+                }
+                return result;
             }
             return Multiply(whiteningMatrix);
         }
