@@ -185,6 +185,14 @@ namespace Branelor.MathTools.PeakDetection
             int y0i = 1;
             double y0 = data[0];
             double yl = data[1];
+            if (double.IsPositiveInfinity(data[0]))
+            {
+                peaks.Add(0);
+            }
+            if (double.IsPositiveInfinity(data[1]))
+            {
+                peaks.Add(1);
+            }
             for (int i = 2; i < data.Count; i++)
             {
                 if (double.IsPositiveInfinity(data[i]))
@@ -472,7 +480,7 @@ namespace Branelor.MathTools.PeakDetection
                 }
                 else
                 {
-                    rightPos = interpolatePeak(x[rightIndex], x[rightIndex + 1], data[rightIndex], data[rightIndex + 1], data[peaks[p].PeakIndex], hh[p]);
+                    rightPos = interpolatePeak(x[rightIndex], x[rightIndex - 1], data[rightIndex], data[rightIndex - 1], data[peaks[p].PeakIndex], hh[p]);
                 }
 
                 peaks[p].LeftWidthPosition = leftPos;
@@ -495,12 +503,12 @@ namespace Branelor.MathTools.PeakDetection
                 FoundPeak peak = peaks[k];
                 if (iinf.Contains(indices[k]))
                 {
-                    int left = System.Math.Max(peak.Index - 1, 0);
-                    int right = System.Math.Min(peak.Index + 1, x.Count - 1);
+                    int left = System.Math.Max(indices[k] - 1, 0);
+                    int right = System.Math.Min(indices[k] + 1, x.Count - 1);
                     peak.IsFinite = false;
                     peak.Base = 0;
-                    peak.LeftProminenceX = 0.5 * (x[peak.Index] + x[left]);
-                    peak.RightProminenceX = 0.5 * (x[peak.Index] + x[right]);
+                    peak.LeftProminenceX = 0.5 * (x[indices[k]] + x[left]);
+                    peak.RightProminenceX = 0.5 * (x[indices[k]] + x[right]);
                     peak.LeftProminenceY = data[left];
                     peak.RightProminenceY = data[right];
                     peak.LeftWidthBorderX = peak.LeftProminenceX;
