@@ -69,7 +69,7 @@ namespace Branelor.MathTools.PeakDetection
 
         private List<Peak> buildPeaks(List<int> ind, Vector<double> data, Vector<double> x)
         {
-            return ind.Select(c => new Peak((long)x[c], data[c])).ToList();
+            return ind.Select(c => new Peak((long)x[c], DetectValleys ? -data[c] : data[c])).ToList();
         }
 
         private List<int> detectPeaks(List<int> ind, Vector<double> data, Vector<double> x)
