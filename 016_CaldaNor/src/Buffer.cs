@@ -89,7 +89,7 @@ namespace CaldaNor
                     if (To == 0)
                         return;
 
-                    ResizeBuffer(From, To);
+                    ResizeBuffer(From, To, true);
                 }
             }
         }
@@ -150,6 +150,8 @@ namespace CaldaNor
 
         public void ResizeBuffer(long newFrom, long newTo)
         {
+            lock (buffer)
+            {
             if (newFrom >= From && newTo <= To)
             {
                 int offset = (int)((newFrom - From) / tick);
@@ -186,6 +188,7 @@ namespace CaldaNor
             {
                 ResizeBuffer(newFrom, newTo, true);
             }
+            }
         }
 
         public void AddData(int chID, long timeStamp, int[] data)
@@ -217,7 +220,6 @@ namespace CaldaNor
                         min[chID] = buffer[chID][i];
                     j++;
                 }
-            }
 
             if (last == buffer[chID].Length - 1)
             {
@@ -234,6 +236,7 @@ namespace CaldaNor
 
             if (isUpdated && EvtUpdateFinished != null)
                 EvtUpdateFinished(this, new UpdateFinishedEventArgs(this));
+            }
         }
 
         public void AddChannel(int chID)
@@ -335,7 +338,7 @@ namespace CaldaNor
                     return 0;
                 }
 
-                if (timeStamp < From || timeStamp > To)
+                if (timeStamp < From || timeStamp >= To)
                     return 0;
 
                 int offset = (int)((timeStamp - From) / tick);
@@ -350,7 +353,7 @@ namespace CaldaNor
             {
                 if (timeStamp < From || tick == 0)
                     return val;
-                if (timeStamp > To)
+                if (timeStamp >= To)
                     return val;
 
                 int offset = (int)((timeStamp - From) / tick);
@@ -431,7 +434,7 @@ namespace CaldaNor
                     return 0;
 
                 int offsetFrom = (int)((from - From) / tick);
-                int offsetTo = offsetFrom + (int)((to - from) / tick);
+                int offsetTo = System.Math.Min(offsetFrom + (int)((to - from) / tick), buffer[chID].Length - 1);
 
                 int min = int.MaxValue;
                 for (int i = offsetFrom; i <= offsetTo; i++)
@@ -457,7 +460,7 @@ namespace CaldaNor
                     return 0;
 
                 int offsetFrom = (int)((from - From) / tick);
-                int offsetTo = offsetFrom + (int)((to - from) / tick);
+                int offsetTo = System.Math.Min(offsetFrom + (int)((to - from) / tick), buffer[chID].Length - 1);
 
                 int max = int.MinValue;
                 for (int i = offsetFrom; i <= offsetTo; i++)
