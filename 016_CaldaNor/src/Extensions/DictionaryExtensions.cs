@@ -10,7 +10,7 @@ namespace CaldaNor.Extensions
             var ret = new Dictionary<TKey, TValue>(original.Count, original.Comparer);
             foreach (var entry in original)
             {
-                ret.Add(entry.Key, (TValue)entry.Value.Clone());
+                ret.Add(entry.Key, entry.Value == null ? entry.Value : (TValue)entry.Value.Clone());
             }
 
             return ret;
