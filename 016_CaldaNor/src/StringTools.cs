@@ -92,7 +92,7 @@ namespace CaldaNor
 
                 if (start < nElements)
                 {
-                    len2 -= elements[++start].Length - 1;
+                    len2 -= elements[start++].Length - 1;
                 }
 
                 if (longestIndex == 0 && start == nElements)
