@@ -86,9 +86,12 @@ namespace Branelor.UsbUpdateNetDll
     {
       buttonClose.Enabled = false;
     
-      foreach (GuiFirmwareEntry entry in guiEntries)
+      if (guiEntries != null)
       {
-        entry.updatebutton.Enabled = false;
+        foreach (GuiFirmwareEntry entry in guiEntries)
+        {
+          entry.updatebutton.Enabled = false;
+        }
       }
       button2_DoUpdate.Enabled = false;
     }
@@ -115,6 +118,12 @@ namespace Branelor.UsbUpdateNetDll
             this.listBox.Controls.Remove(gfe.fileVersionLabel);
             this.listBox.Controls.Remove(gfe.updatebutton);
             this.listBox.Controls.Remove(gfe.status);
+            gfe.productLable.Dispose();
+            gfe.deviceVersionLabel.Dispose();
+            gfe.versionStatusLabel.Dispose();
+            gfe.fileVersionLabel.Dispose();
+            gfe.updatebutton.Dispose();
+            gfe.status.Dispose();
           }
           guiEntries = null;
         }
@@ -218,6 +227,7 @@ namespace Branelor.UsbUpdateNetDll
             {
               guiEntry.versionStatusLabel.Text = "New version";
               guiEntry.fileVersionLabel.Text = DriverVersionNet.FormatVersion(currentEntry.fileversion);
+              guiEntry.fileVersionLabel.Visible = true;
               guiEntry.fileVersionLabel.BackColor = versioncolor;
             }
 
