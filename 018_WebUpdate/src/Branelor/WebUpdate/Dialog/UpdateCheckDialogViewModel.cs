@@ -105,7 +105,7 @@ namespace Branelor.WebUpdate.Dialog
       set
       {
         downloadAllowed = value;
-        OnChanged("DownloadAllowed");
+        OnChanged("CanDownload");
       }
     }
 
