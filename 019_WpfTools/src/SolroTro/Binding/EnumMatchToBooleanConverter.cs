@@ -41,7 +41,7 @@ namespace SolroTro.Binding
 		/// <param name="targetType">The target enum type.</param>
 		/// <param name="parameter">The parameter, the name of the enum value.</param>
 		/// <param name="culture">The culture, not used.</param>
-		/// <returns>Returns the parsed enum value if value is true, otherwise the parameter; null if value or parameter is null.</returns>
+		/// <returns>Returns the parsed enum value if value is true, otherwise Binding.DoNothing; null if value or parameter is null.</returns>
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
 			if (value == null || parameter == null)
@@ -57,7 +57,7 @@ namespace SolroTro.Binding
 				return Enum.Parse(targetType, targetValue);
 			}
 
-			return parameter;
+			return global::System.Windows.Data.Binding.DoNothing;
 		}
 	}
 }
