@@ -9,7 +9,7 @@ namespace WpfTools.Binding
 		/// Initializes a new instance of the <see cref="BooleanToBooleanConverter" /> class.  
 		/// </summary>  
 		public BooleanToBooleanConverter()
-			: base(true, false)
+			: base(false, true)
 		{
 		}
 	}
