@@ -52,13 +52,13 @@ namespace WpfTools.MVVM
 			add
 			{
 				System.Windows.Input.CommandManager.RequerySuggested += value;
-				this.canExecuteChanged = value;
+				this.canExecuteChanged += value;
 			}
 
 			remove
 			{
 				System.Windows.Input.CommandManager.RequerySuggested -= value;
-				this.canExecuteChanged = null;
+				this.canExecuteChanged -= value;
 			}
 		}
 
