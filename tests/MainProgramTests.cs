@@ -428,5 +428,22 @@ namespace Cardio2D.Tests
                 dialog.Dispose();
             }
         }
+
+        [Fact]
+        public void OverwriteKeepsTheExistingFileNameAfterAnotherWasTyped()
+        {
+            using (var dialog = new DlgFileNameConflict(home, "recording", DlgFileNameConflict.enArrayDenomination.MEA))
+            {
+                T Field<T>(string name) => (T)typeof(DlgFileNameConflict).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+                dialog.Show();
+                Field<TextBox>("textBoxNewFileName").Text = "other";
+                typeof(DlgFileNameConflict).GetMethod("OnTextBoxNewFileNameLeave", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { null, EventArgs.Empty });
+                Field<RadioButton>("radioButtonOverwrite").Checked = true;
+                Field<Button>("buttonApply").PerformClick();
+
+                Assert.Equal(DialogResult.OK, dialog.DialogResult);
+                Assert.Equal("recording", dialog.FileName);
+            }
+        }
     }
 }

@@ -68,6 +68,22 @@ namespace Cardio2D.Tests
         }
 
         [Fact]
+        public void CopiesOfAnMeaKeepTheirChannelSettings()
+        {
+            Settings settings = NewSettings();
+            PropertyMEA mea = settings.MEAs[0].MEA;
+            int chID = mea.ChIDs[5];
+            mea.Channels[chID].ClusterID = 2;
+
+            var target = new PropertyMEA();
+            target.DeepCopy(mea, false);
+
+            Assert.Equal(2, mea.DeepCopy().Channels[chID].ClusterID);
+            Assert.Equal(2, target.Channels[chID].ClusterID);
+            Assert.Equal(60, target.Channels.Count);
+        }
+
+        [Fact]
         public void TriggerBitServesOneRoleOnly()
         {
             var trigger = new PropertyExternalTriggerConfig();
