@@ -8,7 +8,7 @@ namespace Branelor.DataStream
         private bool v;
         private T[] w;
         private T[] z;
-        private int aa;
+        private int samples;
 
         public int SegmentID
         {
@@ -54,9 +54,9 @@ namespace Branelor.DataStream
 
         public int Samples
         {
-            get => aa;
+            get => samples;
 
-            private set => aa = value;
+            private set => samples = value;
         }
 
         public DataAverage()

@@ -4,27 +4,27 @@ namespace Branelor.DataStream
 {
     public class DataBlock<T>
     {
-        private T[] ab;
-        private int[] ac;
-        private DataBlockMeta ad;
+        private T[] data;
+        private int[] dims;
+        private DataBlockMeta meta;
 
         public int[] Dims
         {
-            get => ac;
+            get => dims;
 
-            protected set => ac = value;
+            protected set => dims = value;
         }
         public T[] Data
         {
-            get => ab;
+            get => data;
 
-            protected set => ab = value;
+            protected set => data = value;
         }
         public DataBlockMeta Meta
         {
-            get => ad;
+            get => meta;
 
-            set => ad = value;
+            set => meta = value;
         }
 
         public DataBlock()

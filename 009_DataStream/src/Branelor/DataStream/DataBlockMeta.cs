@@ -2,53 +2,53 @@ namespace Branelor.DataStream
 {
     public class DataBlockMeta
     {
-        private long ae;
-        private long af;
-        private long ag;
-        private Frame ah;
-        private int[,] ai;
-        private long[,] aj;
+        private long tick;
+        private long from;
+        private long to;
+        private Frame region;
+        private int[,] sensorID;
+        private long[,] conversionFactor;
 
         public long Tick
         {
-            get => ae;
+            get => tick;
 
-            set => ae = value;
+            set => tick = value;
         }
 
         public long From
         {
-            get => af;
+            get => from;
 
-            set => af = value;
+            set => from = value;
         }
 
         public long To
         {
-            get => ag;
+            get => to;
 
-            set => ag = value;
+            set => to = value;
         }
 
         public Frame Region
         {
-            get => ah;
+            get => region;
 
-            set => ah = value;
+            set => region = value;
         }
 
         public int[,] SensorID
         {
-            get => ai;
+            get => sensorID;
 
-            set => ai = value;
+            set => sensorID = value;
         }
 
         public long[,] ConversionFactor
         {
-            get => aj;
+            get => conversionFactor;
 
-            set => aj = value;
+            set => conversionFactor = value;
         }
 
         public DataBlockMeta()

@@ -4,19 +4,19 @@ namespace Branelor.DataStream
 {
     public class DataSegment<T> where T : struct
     {
-        private readonly int ak;
-        private readonly long al;
-        private bool am;
-        private readonly Dictionary<int, T[]> an;
-        private readonly int ao;
+        private readonly int segmentID;
+        private readonly long timeStamp;
+        private bool last;
+        private readonly Dictionary<int, T[]> segments;
+        private readonly int tag;
 
         public DataSegment(int segmentID, long timeStamp, bool last, Dictionary<int, T[]> segments, int tag = -1)
         {
-            ak = segmentID;
-            al = timeStamp;
+            this.segmentID = segmentID;
+            this.timeStamp = timeStamp;
             Last = last;
-            an = segments;
-            ao = tag;
+            this.segments = segments;
+            this.tag = tag;
         }
 
         public void SetLast()
@@ -24,19 +24,19 @@ namespace Branelor.DataStream
             Last = true;
         }
 
-        public int SegmentID => ak;
+        public int SegmentID => segmentID;
 
-        public long TimeStamp => al;
+        public long TimeStamp => timeStamp;
 
         public bool Last
         {
-            get => am;
+            get => last;
 
-            private set => am = value;
+            private set => last = value;
         }
 
-        public Dictionary<int, T[]> Segments => an;
+        public Dictionary<int, T[]> Segments => segments;
 
-        public int Tag => ao;
+        public int Tag => tag;
     }
 }

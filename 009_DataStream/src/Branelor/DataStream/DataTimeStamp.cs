@@ -4,60 +4,60 @@ namespace Branelor.DataStream
 {
     public class TimeStamp
     {
-        private readonly long ap;
-        private readonly int aq;
+        private readonly long timestamp;
+        private readonly int tag;
 
         public TimeStamp(long timestamp, int tag)
         {
-            ap = timestamp;
-            aq = tag;
+            this.timestamp = timestamp;
+            this.tag = tag;
         }
 
-        public long Timestamp => ap;
+        public long Timestamp => timestamp;
 
-        public int Tag => aq;
+        public int Tag => tag;
     }
 
     public class DataTimeStamp
     {
-        private readonly int ar;
-        private readonly long at;
-        private readonly long au;
-        private bool av;
-        private readonly TimeStamp[] aw;
+        private readonly int timeStampID;
+        private readonly long from;
+        private readonly long to;
+        private bool last;
+        private readonly TimeStamp[] timeStamps;
 
         public DataTimeStamp(int timeStampID, long from, long to, bool last, TimeStamp[] timeStamps)
         {
-            ar = timeStampID;
-            at = from;
-            au = to;
+            this.timeStampID = timeStampID;
+            this.from = from;
+            this.to = to;
             Last = last;
-            aw = timeStamps;
+            this.timeStamps = timeStamps;
         }
 
         public DataTimeStamp(int timeStampID, long from, long to, bool last, long[] timeStamps)
         {
-            ar = timeStampID;
-            at = from;
-            au = to;
+            this.timeStampID = timeStampID;
+            this.from = from;
+            this.to = to;
             Last = last;
-            aw = timeStamps.Select(g => new TimeStamp(g, -1)).ToArray();
+            this.timeStamps = timeStamps.Select(g => new TimeStamp(g, -1)).ToArray();
         }
 
-        public int TimeStampID => ar;
+        public int TimeStampID => timeStampID;
 
-        public long From => at;
+        public long From => from;
 
-        public long To => au;
+        public long To => to;
 
         public bool Last
         {
-            get => av;
+            get => last;
 
-            private set => av = value;
+            private set => last = value;
         }
 
-        public TimeStamp[] TimeStamps => aw;
+        public TimeStamp[] TimeStamps => timeStamps;
 
         public long[] GetTimeStampsForAllTags()
         {

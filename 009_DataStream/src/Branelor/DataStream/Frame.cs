@@ -2,37 +2,37 @@ namespace Branelor.DataStream
 {
     public class Frame
     {
-        private int bc;
-        private int bd;
-        private int be;
-        private int bf;
+        private int left;
+        private int top;
+        private int right;
+        private int bottom;
 
         public int Left
         {
-            get => bc;
+            get => left;
 
-            set => bc = value;
+            set => left = value;
         }
 
         public int Top
         {
-            get => bd;
+            get => top;
 
-            set => bd = value;
+            set => top = value;
         }
 
         public int Right
         {
-            get => be;
+            get => right;
 
-            set => be = value;
+            set => right = value;
         }
 
         public int Bottom
         {
-            get => bf;
+            get => bottom;
 
-            set => bf = value;
+            set => bottom = value;
         }
 
         public int Width => 1 + Right - Left;

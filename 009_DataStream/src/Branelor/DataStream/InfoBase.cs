@@ -9,9 +9,9 @@ namespace Branelor.DataStream
         protected string name = "";
         protected int writeVersion = 1;
 
-        private int bg;
-        private int bh;
-        private string bi;
+        private int id;
+        private int groupID;
+        private string label;
 
         public string Name
         {
@@ -20,16 +20,16 @@ namespace Branelor.DataStream
 
         public int ID
         {
-            get => bg;
+            get => id;
 
-            set => bg = value;
+            set => id = value;
         }
 
         public int GroupID
         {
-            get => bh;
+            get => groupID;
 
-            set => bh = value;
+            set => groupID = value;
         }
 
         public int Version
@@ -39,9 +39,9 @@ namespace Branelor.DataStream
 
         public string Label
         {
-            get => bi;
+            get => label;
 
-            set => bi = value;
+            set => label = value;
         }
 
         public InfoBase()
