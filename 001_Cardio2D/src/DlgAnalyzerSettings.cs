@@ -279,7 +279,6 @@ namespace Cardio2D
       upDown2DMinClusterChannels.ValueChanged += OnSettingsChanged;
 
       buttonClose.Click += OnButtonCloseClick;
-      FormClosed += (s, ev) => Unsubscribe();
 
       // Subscribing to Control and settings events runs after all the controls are filled, and
       // Enable locks the inputs at once if an experiment is already running.
@@ -907,6 +906,16 @@ namespace Cardio2D
     {
       Unsubscribe();
       Close();
+    }
+
+    /// <summary>
+    /// Detaches from Control and the settings objects however the form was closed, for example through the window's
+    /// close box.
+    /// </summary>
+    protected override void OnFormClosed(FormClosedEventArgs e)
+    {
+      Unsubscribe();
+      base.OnFormClosed(e);
     }
 
     #region Windows Form Designer generated code

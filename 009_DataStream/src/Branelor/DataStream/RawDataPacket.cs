@@ -60,19 +60,14 @@ namespace Branelor.DataStream
 
             if (rightFromIndex <= rightToIndex)
             {
-                Dictionary<int, DataChunk<T>> cutDatas = this.CopyData(rightFromIndex, rightToIndex);
-                foreach (int key in cutDatas.Keys.ToList())
-                {
-                    DataChunk<T> c = cutDatas[key];
-                    cutDatas[key] = new DataChunk<T>(c.ID, c.TimeStamp + rightFromIndex * tick, c.Last, c.Data);
-                }
+                Dictionary<int, DataChunk<T>> cutDatas = this.CopyData(rightFromIndex, rightToIndex, tick);
 
                 tmp = new RawDataPacket<T>(this.From + rightFromIndex * tick, this.From + (rightToIndex + 1) * tick, cutDatas);
             }
             return tmp;
         }
      
-        private Dictionary<int, DataChunk<T>> CopyData(int from, int to)
+        private Dictionary<int, DataChunk<T>> CopyData(int from, int to, int tick)
         {
 
             Dictionary<int, DataChunk<T>> cutData = new Dictionary<int, DataChunk<T>>();
@@ -87,7 +82,7 @@ namespace Branelor.DataStream
                     iterator++;
                 }
 
-                DataChunk<T> chunk = new DataChunk<T>(kv.Value.ID, kv.Value.TimeStamp, kv.Value.Last,copiedArray);
+                DataChunk<T> chunk = new DataChunk<T>(kv.Value.ID, kv.Value.TimeStamp + from * tick, kv.Value.Last,copiedArray);
                 cutData.Add(kv.Key, chunk);
 
             }
