@@ -93,6 +93,20 @@ namespace Cardio2D.Tests
         }
 
         [Fact]
+        public void InstrumentBaseTimeAndDistanceRoundTripInNanoseconds()
+        {
+            Assert.Equal(120000000000L, Branelor.InstrumentBase.Convert.Time("2 min"));
+            Assert.Equal(3600000000000L, Branelor.InstrumentBase.Convert.Time("1 h"));
+            Assert.Equal("2 min", Branelor.InstrumentBase.Convert.Time(120000000000L));
+            Assert.Equal("1 h", Branelor.InstrumentBase.Convert.Time(3600000000000L));
+            Assert.Equal("1000 ms", Branelor.InstrumentBase.Convert.Time(1000000000L));
+            Assert.Equal("60 ms", Branelor.InstrumentBase.Convert.Time(60000000L));
+            Assert.Equal("2 min", Branelor.InstrumentBase.Convert.Time(120000000000L, "min"));
+            Assert.Equal("1 m", Branelor.InstrumentBase.Convert.Distance(Branelor.InstrumentBase.Convert.Distance("1 m")));
+            Assert.Equal("3 um", Branelor.InstrumentBase.Convert.Distance(Branelor.InstrumentBase.Convert.Distance("3 um")));
+        }
+
+        [Fact]
         public void ResistanceReadsKiloOhm()
         {
             Assert.Equal(20000L, CaldaNor.Convert.Resistance("20 k\u2126"));

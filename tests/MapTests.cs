@@ -101,12 +101,14 @@ namespace Cardio2D.Tests
             Assert.Equal(enAutoScaleMode.PerMap, read.MaxAutoScaleMode);
         }
 
-        [Fact]
-        public void VideoCreatorWritesTheFramesWithTheVideoProgram()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]      // the frames go through the creator's queue, and Stop finishes the video after them
+        public void VideoCreatorWritesTheFramesWithTheVideoProgram(bool asynchronous)
         {
 
             string fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".avi");
-            var video = new VideoCreator();
+            var video = new VideoCreator(asynchronous);
             video.Settings.OutputSize = new Size(64, 48);
             video.Initialize(fileName);
             video.Start();

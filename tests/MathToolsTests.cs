@@ -67,6 +67,10 @@ namespace Cardio2D.Tests
 
             Assert.True(SamePartition(kmeans.PerformClustering(data), truth));
             Assert.True(SamePartition(new KMeans(2).PerformClustering(new List<double> { 1, 1.2, 0.9, 20, 20.5, 19.8 }), new List<int> { 0, 0, 0, 1, 1, 1 }));
+
+            var clusters = new ClusterCollection(3);      // two centroids at the same value
+            clusters.SetCentroids(new Dictionary<int, Vector<double>> { { 0, Vector<double>.Build.Dense(new[] { 5.0 }) }, { 1, Vector<double>.Build.Dense(new[] { 5.0 }) }, { 2, Vector<double>.Build.Dense(new[] { 9.0 }) } });
+            Assert.Equal(new List<int> { 0, 0, 2 }, clusters.Nearest(Matrix<double>.Build.DenseOfRowArrays(new[] { 4.0, 5.5, 8.0 })));
         }
 
         [Fact]

@@ -149,6 +149,13 @@ namespace Cardio2D.Tests
             Assert.Equal(330000 * property.PlotAxisYUnitFactor, bar.Point1Y, 6);
             Assert.Equal(370000 * property.PlotAxisYUnitFactor, bar.Point2Y, 6);
             Assert.InRange(trace.GetY(1), plot.YAxes[0].Min, plot.YAxes[0].Min + plot.YAxes[0].Span);   // QT in ms on the Y axis
+
+            panel.RemoveSingleResult(2);        // its point and its bar go
+            Assert.Equal(1, trace.Count);
+            Assert.DoesNotContain(bar, plot.Annotations);
+            panel.RemoveSingleResult(0);        // the last one too
+            Assert.Equal(0, trace.Count);
+            Assert.Empty(plot.Annotations.OfType<PlotAnnotationLine>().Where(l => l.Visible));
         }
     }
 }

@@ -84,6 +84,23 @@ namespace Cardio2D.Tests
         }
 
         [Fact]
+        public void AnalyzeRecordingCopiesItsFlagAndCutsTheRangeWithoutChangingItsCutOuts()
+        {
+            var recording = new PropertyAnalyzeRecording { AnalyzeThisRecording = false };
+            var target = new PropertyAnalyzeRecording();
+            target.DeepCopy(recording, false);
+            Assert.False(target.AnalyzeThisRecording);
+            Assert.False(recording.DeepCopy().AnalyzeThisRecording);
+
+            recording.RawDataCutOuts.Add(new PropertyAnalyzeRecording.CutOut { Start = -1000, Stop = 2000 });
+            recording.RawDataCutOuts.Add(new PropertyAnalyzeRecording.CutOut { Start = 1500, Stop = 3000 });
+            recording.RawDataCutOuts.Add(new PropertyAnalyzeRecording.CutOut { Start = 9000, Stop = 12000 });
+            PropertyAnalyzeRecording.CutOut analyzed = recording.GetROIToAnalyze(100, 10000).Single();
+            Assert.Equal(new long[] { 3100, 8900 }, new[] { analyzed.Start, analyzed.Stop });
+            Assert.Equal(new long[] { -1000, 2000, 1500, 3000, 9000, 12000 }, recording.RawDataCutOuts.SelectMany(c => new[] { c.Start, c.Stop }));
+        }
+
+        [Fact]
         public void TriggerBitServesOneRoleOnly()
         {
             var trigger = new PropertyExternalTriggerConfig();
@@ -221,6 +238,9 @@ namespace Cardio2D.Tests
             Assert.True(channel0.Count >= 4);
             Assert.All(channel0.Zip(channel0.Skip(1), (a, b) => b - a), interval => Assert.InRange(interval, 499000, 501000));
             Assert.True(naPeaks2D.Count >= 4);
+
+            analyzer.DispatchHeartbeat(mea.MEA.Channels.Keys.First(), new List<int> { 0 });     // a stored recording's beats
+            Assert.True(analyzer.Monitoring);
         }
     }
 }

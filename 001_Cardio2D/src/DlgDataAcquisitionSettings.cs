@@ -752,9 +752,17 @@ namespace Cardio2D
                 comboBoxRange.SelectedIndexChanged += OnRangeChanged;
                 checkBoxDigitalChannel.Enabled = DeviceHelper.IsDigitalChannelAllowed(control.Settings.DataSource.DataAcquisitionSystem);
                 checkBoxDigitalChannel.Checked = control.Settings.DataSource.DigitalChannelEnabled;
-                // Reloaded while the check box handlers are attached, so each change also passes
-                // through OnCheckBoxAnalogChannelCheckedChanged.
+                // Reloaded with the check box handlers detached, so the boxes' old states are not
+                // written into the new device's settings while they are loaded one by one.
+                foreach (var box in checkBoxesAuxAnalogIn)
+                {
+                    box.CheckedChanged -= OnCheckBoxAnalogChannelCheckedChanged;
+                }
                 InitAuxAnalogInCheckBoxes(true);
+                foreach (var box in checkBoxesAuxAnalogIn)
+                {
+                    box.CheckedChanged += OnCheckBoxAnalogChannelCheckedChanged;
+                }
 
                 if (control.Settings.DataSource.Gain >= 0.001)
                 {
@@ -857,13 +865,14 @@ namespace Cardio2D
                     }
                 }
 
-                // The full layout list per connector position, with the same LNA rule as
-                // CreateComboBoxesMEA, tells where the ExtI32 entry belongs.
+                // The full layout list per combo slot, with the same LNA rule and the same slots per
+                // connector as CreateComboBoxesMEA (two for a DualConnector, none for NoConnector),
+                // tells where the ExtI32 entry belongs.
                 var layouts = new Dictionary<int, List<enLayout>>();
                 for (int i = 0; i < control.DataSource.CurrentDevice.MEAConnectors.Count; i++)
                 {
                     var connector = control.DataSource.CurrentDevice.MEAConnectors[i];
-                    layouts.Add(i, control.Configuration.GetMEALayouts((int)control.DataSource.CurrentDevice.DeviceID.IdVendor, (int)control.DataSource.CurrentDevice.DeviceID.IdProduct, connector));
+                    var connectorLayouts = control.Configuration.GetMEALayouts((int)control.DataSource.CurrentDevice.DeviceID.IdVendor, (int)control.DataSource.CurrentDevice.DeviceID.IdProduct, connector);
 
                     // MEA2100-HS32_####_StdIF-ExtI32 and -EXT can't be mounted at the Side connector
                     // if LNA is mounted
@@ -871,8 +880,13 @@ namespace Cardio2D
                     {
                         if (control.DataSource.CurrentDevice.MEAConnectors.Contains(enMEAConnector.LNA))
                         {
-                            layouts[i].Remove(enLayout.MEA2100_HS32_ExtI32);
+                            connectorLayouts.Remove(enLayout.MEA2100_HS32_ExtI32);
                         }
+                    }
+                    int number = connector == enMEAConnector.DualConnector ? 2 : connector == enMEAConnector.NoConnector ? 0 : 1;
+                    for (int slot = 0; slot < number; slot++)
+                    {
+                        layouts.Add(layouts.Count, connectorLayouts);
                     }
                 }
 

@@ -277,12 +277,13 @@ namespace Cardio2D
         }
 
         /// <summary>
-        /// Reacts only to Layout changes, which set the grid size. The channel layout is rebuilt, then the scale factor is
+        /// Reacts only to Layout changes, which set the grid size, of an array that has a map creator (SetMEAPanels makes
+        /// creators only for the arrays selected at that time). The channel layout is rebuilt, then the scale factor is
         /// recomputed, because it depends on the grid's rows and columns.
         /// </summary>
         private void OnMEA_EvtPropertyChanged(object sender)
         {
-            if (((PropertyMEA)sender).LastChangedValue == PropertyMEA.enValue.Layout)
+            if (((PropertyMEA)sender).LastChangedValue == PropertyMEA.enValue.Layout && this.mapCreators.ContainsKey(((PropertyMEA)sender).MEAID))
             {
                 int meaID = ((PropertyMEA)sender).MEAID;
                 this.SetMapCreatorLayout((PropertyMEA)sender);
@@ -796,10 +797,10 @@ namespace Cardio2D
 
         /// <summary>
         /// Stops the resize timer and removes every subscription this page made on the Control, its
-        /// settings, each array and the template, so those sources no longer call into the page. It
-        /// then runs the normal component disposal.
+        /// settings, each array and the template, so those sources no longer call into the page.
+        /// Called by the component disposal, which the parent form runs.
         /// </summary>
-        public void Dispose()
+        private void DisposeSubscriptions()
         {
             this.timerResize.Stop();
 
@@ -813,10 +814,13 @@ namespace Cardio2D
             this.control.EvtStateSwitch -= this.OnControlEvtStateSwitch;
             this.control.Settings.EvtReset -= this.OnSettingsEvtReset;
             this.mapCreatorProperty.EvtReset -= this.OnMapCreatorPropertyEvtReset;
-            base.Dispose();
         }
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                this.DisposeSubscriptions();
+            }
             if (disposing && (this.components != null))
             {
                 this.components.Dispose();

@@ -657,6 +657,7 @@ namespace CardioInstruments
 			// State event
 			EvtState?.Invoke(this, new StateEventArgs(enTask.DispatchHeartbeat, enTaskState.Running));
 
+			int currentRecordingID = this.recordingID;
 			foreach (int recordingID in recordingIDs)
 			{
                 this.recordingID = recordingID;
@@ -667,6 +668,7 @@ namespace CardioInstruments
 					EvtHBDetected?.Invoke(this, new HBDetectedEventArgs(this.recordingID, timeStampEventArgs));
 				}
 			}
+			this.recordingID = currentRecordingID;
 
 			// State event
 			EvtState?.Invoke(this, new StateEventArgs(enTask.DispatchHeartbeat, enTaskState.Finished));

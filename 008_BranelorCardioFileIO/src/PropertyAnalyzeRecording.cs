@@ -499,6 +499,7 @@ namespace Branelor.CardioFileIO
             bool currentNotify = this.Notify;
             this.Notify = false;
 
+            this.AnalyzeThisRecording = property.AnalyzeThisRecording;
             this.AveragePostHBInterval = property.AveragePostHBInterval;
             this.AveragePreHBInterval = property.AveragePreHBInterval;
             this.DetectDeadTime = property.DetectDeadTime;
@@ -550,6 +551,7 @@ namespace Branelor.CardioFileIO
             PropertyAnalyzeRecording newProperty = new PropertyAnalyzeRecording();
             newProperty.Notify = false;
 
+            newProperty.AnalyzeThisRecording = AnalyzeThisRecording;
             newProperty.AveragePostHBInterval = AveragePostHBInterval;
             newProperty.AveragePreHBInterval = AveragePreHBInterval;
             newProperty.DetectDeadTime = DetectDeadTime;
@@ -617,7 +619,7 @@ namespace Branelor.CardioFileIO
                     lCutOuts.RemoveAt(0);
                     continue;       // no cut outs inside to analyze range
                 }
-                CutOut cut = lCutOuts[0];
+                CutOut cut = lCutOuts[0].DeepCopy();
                 lCutOuts.RemoveAt(0);
                 while (lCutOuts.Count > 0)
                 {

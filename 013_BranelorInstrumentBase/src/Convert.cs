@@ -54,11 +54,11 @@ namespace Branelor.InstrumentBase
             if (values[1] == "nm")
             { }
             else if (values[1] == "m")
-                dist *= 1000;
+                dist *= 1000000;
             else if (values[1] == "mm")
                 dist *= 10000;
             else if (values[1] == "um")
-                dist *= 1000000;
+                dist *= 1000;
             else
                 throw new ArgumentException("Requires a string of the form NNN UM, where 'N' are digits and 'UM' is one of {para(m)m, para(μ)m}");
 
@@ -163,11 +163,11 @@ namespace Branelor.InstrumentBase
                     }
                     else if (values[1] == "min")
                     {
-                        time *= 60000000;
+                        time *= 60000000000L;
                     }
                     else if (values[1] == "h")
                     {
-                        time *= 3600000000L;
+                        time *= 3600000000000L;
                     }
                     else
                         throw new ArgumentException("requires a string of the form NNN UM, where 'N' are digits and 'UM' is one of {ns, us, ms, min, h");
@@ -207,8 +207,14 @@ namespace Branelor.InstrumentBase
                     }
                 case 2:
                     {
+                        str = value + " ms";
+                        break;
+                    }
+                case 3:
+                    {
+                        // whole seconds: whole minutes or hours, else milliseconds
                         x = 0;
-                        for (; x < 3; x++)
+                        for (; x < 2; x++)
                         {
                             if (value < 60)
                                 break;
@@ -224,7 +230,7 @@ namespace Branelor.InstrumentBase
                         {
                             case 0:
                                 {
-                                    str = value + " ms";
+                                    str = value * 1000 + " ms";
                                     break;
                                 }
                             case 1:
@@ -270,7 +276,7 @@ namespace Branelor.InstrumentBase
                 else
                     if (unit == "min")
                     {
-                        value = value / 60000000;
+                        value = value / 60000000000L;
                         str = value + " min";
                     }
                     else

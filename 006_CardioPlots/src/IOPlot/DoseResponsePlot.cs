@@ -268,7 +268,10 @@ namespace CardioPlots.IOPlot
         public void RemoveSingleResult(int recordingID)
         {
             _parameterDictionary.Remove(recordingID);
+            if (_variationDictionary.TryGetValue(recordingID, out PlotAnnotationLine variation))
+                plot.Annotations.Remove(variation);
             _variationDictionary.Remove(recordingID);
+            traces[0].Clear();
 
 
             DoseResponseResult[] tempParam = new DoseResponseResult[_parameterDictionary.Count];
@@ -285,6 +288,8 @@ namespace CardioPlots.IOPlot
                 plot.ClearAllData();
                 //Annotations
                 RemoveChAnnotations();
+                foreach (PlotAnnotationLine variation in _variationDictionary.Values)
+                    plot.Annotations.Remove(variation);
                 plot.EndUpdate();
 
                 _variationDictionary.Clear();

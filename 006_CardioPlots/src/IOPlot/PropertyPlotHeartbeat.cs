@@ -24,11 +24,11 @@ namespace CardioPlots.IOPlot
         {
             _units.Add("bpm");
             _units.Add("hm");
-            SelectedUnit = "bpm";
 
             PlotAxisYUnitFactor = 1;
             PlotAxisYMin = 0;
             PlotAxisYSpan = 1000;
+            SelectedUnit = "bpm";
 
             this.chID = 0;
 

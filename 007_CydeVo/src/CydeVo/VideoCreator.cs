@@ -47,7 +47,7 @@ namespace CydeVo
 
         private void MDataQueue_EvtState(object sender, DataQueueState data)
         {
-            if (data.State == enDataQueueState.Cancelled)
+            if (data.State == enDataQueueState.Cancelled || data.State == enDataQueueState.Finished)
             {
                 mRawVideoCreator?.Close(false);
             }

@@ -178,8 +178,8 @@ namespace WpfTools
 					bitmap.BeginInit();
 					bitmap.StreamSource = mem;
 					bitmap.CacheOption = BitmapCacheOption.OnLoad;
-					returnvalue = bitmap;
 					bitmap.EndInit();
+					returnvalue = bitmap;
 				}
 			}
 			catch (System.Exception ex)

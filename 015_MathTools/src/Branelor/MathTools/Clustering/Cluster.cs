@@ -77,7 +77,7 @@ namespace Branelor.MathTools.Clustering
             else
             {
                 List<int> result = new List<int>();
-                var distDictionary = Centroids.ToDictionary(p => p.Value[0], p => p.Key);
+                var distDictionary = Centroids.GroupBy(p => p.Value[0]).ToDictionary(g => g.Key, g => g.First().Key);
                 List<double> dists = Centroids.Values.Select(v => v[0]).ToList();
                 dists.Sort();
                 List<double> distHalfWay = new List<double>();
