@@ -155,7 +155,7 @@ namespace Cardio2D.Tests
             Assert.DoesNotContain(bar, plot.Annotations);
             panel.RemoveSingleResult(0);        // the last one too
             Assert.Equal(0, trace.Count);
-            Assert.Empty(plot.Annotations.OfType<PlotAnnotationLine>().Where(l => l.Visible));
+            Assert.DoesNotContain(plot.Annotations.OfType<PlotAnnotationLine>(), l => l.Visible);
         }
     }
 }
